@@ -1,0 +1,32 @@
+using UnityEngine;
+using Newtonsoft.Json;
+
+/// <summary>
+/// Lifetime record of a profile, turned into JSON by ToString for saving or sending.
+/// </summary>
+public class PlayerStats
+{
+    public bool isFacebookLogin;
+    public string Player_name;
+    public string Player_imageURL;
+    public string Player_imageName;
+    public int Player_games_won;
+    public int Player_games_lost;
+    public int Player_times_pickled;
+    public int Player_hands_played;
+    public int Player_1chip_wins;
+    public int Player_all_chip_wins;
+    public int Player_ties;
+    public string FacebookId;
+
+    /// <summary>
+    /// This hides object.ToString rather than overriding it, so a call through an object reference
+    /// gets the default text, not JSON.
+    /// </summary>
+    public string ToString()
+    {
+        string _json = JsonConvert.SerializeObject(this);
+
+        return _json;
+    }
+}
