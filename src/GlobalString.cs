@@ -35,11 +35,11 @@
     /// </summary>
     public class GAME_STATE
     {
-        public static string NOT_STARTED = "NOT_STARTED";
-        public static string STARTED = "STARTED";
+        public const string NOT_STARTED = "NOT_STARTED";
+        public const string STARTED = "STARTED";
 
-        public static string DECIDING_EXCHNGE = "DECIDING_EXCHNGE";
-        public static string EXCHANGING = "EXCHANGING";
-        public static string PLAYING_HAND = "PLAYING_HAND";
-        public static string ENDED = "ENDED";
+        public const string DECIDING_EXCHNGE = "DECIDING_EXCHNGE";
+        public const string EXCHANGING = "EXCHANGING";
+        public const string PLAYING_HAND = "PLAYING_HAND";
+        public const string ENDED = "ENDED";
     }

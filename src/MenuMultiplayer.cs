@@ -1702,7 +1702,7 @@ public class MenuMultiplayer : MonoBehaviour
         StartCoroutine(ErrorPopup(message));
     }
 
-    public void ShowServerDisconnectionPopup(bool _show)
+    public void ShowServerDisconnectionPopup(bool _show = true)
     {
         ServerDisconnectionPopupOnListingLAN.SetActive(_show);
     }
@@ -1871,7 +1871,7 @@ public class MenuMultiplayer : MonoBehaviour
         StartCoroutine(ErrorMessage(_msg));
     }
 
-    public void ShowNoPlayerForPlayAgain(bool _show)
+    public void ShowNoPlayerForPlayAgain(bool _show = true)
     {
         PanelNoPlayerForPlayAgain.SetActive(_show);
     }

@@ -17,9 +17,9 @@ public abstract class MultiplayerAPI : MonoBehaviour
     /// connections caps how many clients the LAN host accepts; useNat selects NAT punchthrough for
     /// the listen port.
     /// </summary>
-    public abstract void StartLANServer(int connections, int listenPort, bool useNat);
+    public abstract void StartLANServer(int connections = 9, int listenPort = 25000, bool useNat = false);
     public abstract void StopLANServer();
-    public abstract void Connect(string ip, int port);
+    public abstract void Connect(string ip = "", int port = 25000);
     public abstract void Disconnect();
 
     //Room Options.... may or may nt be defined for every network

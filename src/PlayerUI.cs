@@ -116,7 +116,7 @@ public class PlayerUI : MonoBehaviour
     /// <summary>
     /// Hides every seat, then fills the seats again starting with the local player in slot 0.
     /// </summary>
-    public void GetAllPlayersInfoAndUpdateUI(AllPlayersInfo _info, int _myTurn, bool includeLeftPlayers)
+    public void GetAllPlayersInfoAndUpdateUI(AllPlayersInfo _info, int _myTurn, bool includeLeftPlayers = false)
     {
         ResetAllPlayerPositions();
 

@@ -97,7 +97,7 @@ public class SoundManager : SingeltonBase<SoundManager>
     }
   }
 
-  public void PlayOneShot(SoundState state,float _volume)
+  public void PlayOneShot(SoundState state,float _volume = 1)
   {
     // Effects play only when the pref is exactly 1, matching the check in PlayBgMusic.
     if (PlayerPrefs.GetInt("isSoundOn", 0) == 1)

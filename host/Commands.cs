@@ -1,0 +1,99 @@
+// The start's typed commands, which stand in for touching the screen: call, card, add, wait, show, quit.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.UI;
+
+public static class Commands
+{
+    /// <summary>Runs one command line; returns the seconds to wait before the next one.</summary>
+    public static float Run(string line)
+    {
+        var parts = line.Trim().Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
+        if (parts.Length == 0) return 0;
+        var rest = parts.Length > 1 ? parts[1].Trim() : string.Empty;
+        try
+        {
+            switch (parts[0])
+            {
+                case "call": Call(rest); break;
+                case "add": Add(rest); break;
+                case "wait": return float.Parse(rest, System.Globalization.CultureInfo.InvariantCulture);
+                case "show": Console.Write(Show()); break;
+                case "quit": Application.Quit(); break;
+                default: Console.WriteLine("unknown command: " + parts[0]); break;
+            }
+        }
+        catch (Exception ex)
+        {
+            Console.WriteLine("command failed: " + (ex.InnerException ?? ex).Message);
+        }
+        return 0;
+    }
+
+    static Type GameType(string name) =>
+        typeof(Scenes).Assembly.GetReferencedAssemblies().Select(Assembly.Load).Append(typeof(Scenes).Assembly)
+            .Select(a => a.GetType(name)).FirstOrDefault(t => t != null && typeof(Component).IsAssignableFrom(t))
+        ?? throw new ArgumentException("no such script: " + name);
+
+    /// <summary>`call Type.Method [args]`: what an inspector-wired control does.</summary>
+    public static void Call(string text)
+    {
+        var split = text.Split(' ', 2);
+        var dot = split[0].LastIndexOf('.');
+        var type = GameType(split[0].Substring(0, dot));
+        var name = split[0].Substring(dot + 1);
+        var target = Object.FindObjectOfType(type) ?? throw new ArgumentException("no active " + type.Name);
+        var args = split.Length > 1 ? split[1] : null;
+        var methods = type.GetMethods(BindingFlags.Public | BindingFlags.Instance).Where(m => m.Name == name).ToList();
+        int count = args == null ? 0 : args.Split(' ').Length;
+        var method = methods.FirstOrDefault(m => m.GetParameters().Length == count)
+            ?? methods.FirstOrDefault(m => m.GetParameters().Length == 1 && m.GetParameters()[0].ParameterType == typeof(string))
+            ?? throw new ArgumentException("no method " + name + " taking " + count + " arguments");
+        var ps = method.GetParameters();
+        var values = ps.Length == 1 && ps[0].ParameterType == typeof(string) ? new object[] { args ?? string.Empty }
+            : args == null ? new object[0]
+            : args.Split(' ').Select((a, i) => Engine.Convert(a, ps[i].ParameterType)).ToArray();
+        Engine.Call(target, name, values);
+    }
+
+    /// <summary>`add Type`: places a script on a new active object in the current scene.</summary>
+    public static void Add(string typeName)
+    {
+        var type = GameType(typeName);
+        Engine.BuildScene(() => new GameObject(type.Name).AddComponent(type));
+    }
+
+    /// <summary>`show`: the screen as text.</summary>
+    public static string Show()
+    {
+        var sb = new System.Text.StringBuilder();
+        sb.AppendLine("scene: " + Engine.SceneName);
+        foreach (var go in Engine.AllObjects.Where(g => g && g.activeInHierarchy))
+        {
+            var state = new List<string>();
+            foreach (var c in go.GetComponents<Component>())
+            {
+                switch (c)
+                {
+                    case Text t: state.Add("text '" + t.text + "'"); break;
+                    case TMPro.TextMeshProUGUI t: state.Add("text '" + t.text + "'"); break;
+                    case Button b: state.Add(b.interactable ? "button" : "button (off)"); break;
+                    case Toggle t: state.Add("toggle " + (t.isOn ? "on" : "off")); break;
+                    case Slider s: state.Add("slider " + s.value); break;
+                    case InputField i: state.Add("input '" + i.text + "'"); break;
+                    case TMPro.TMP_InputField i: state.Add("input '" + i.text + "'"); break;
+                }
+            }
+            if (state.Count > 0) sb.AppendLine(Path(go) + ": " + string.Join(", ", state));
+        }
+        var panels = Engine.AllObjects.Where(g => g && g.activeInHierarchy && g.name.Contains("Panel")).Select(Path);
+        sb.AppendLine("panels: " + string.Join(", ", panels));
+        return sb.ToString();
+    }
+
+    public static string Path(GameObject go) =>
+        go.transform.parent == null ? go.name : Path(go.transform.parent.gameObject) + "/" + go.name;
+}
