@@ -45,7 +45,7 @@ public static class Commands
         var dot = split[0].LastIndexOf('.');
         var type = GameType(split[0].Substring(0, dot));
         var name = split[0].Substring(dot + 1);
-        var target = Object.FindObjectOfType(type) ?? throw new ArgumentException("no active " + type.Name);
+        var target = UnityEngine.Object.FindObjectOfType(type) ?? throw new ArgumentException("no active " + type.Name);
         var args = split.Length > 1 ? split[1] : null;
         var methods = type.GetMethods(BindingFlags.Public | BindingFlags.Instance).Where(m => m.Name == name).ToList();
         int count = args == null ? 0 : args.Split(' ').Length;

@@ -41,11 +41,20 @@ public static partial class Scenes
 
     static void BuildOpening()
     {
+        Make<GlobalExceptionCatcher>("GlobalExceptionCatcher");
         var sound = new GameObject("SoundManager");
         sound.AddComponent<AudioSource>();
         sound.AddComponent<SoundManager>();
-        Make<Canvas>("Canvas");
-        Make<SplashScreen>("SplashScreen");
+        var invites = Make<InGameInvitesManaget>("InGameInvitesManaget");
+        invites.gameObject.AddComponent<LanChatServer>();
+        invites.gameObject.AddComponent<LanChatClient>();
+        var popup = new GameObject("InvitePopup");
+        var invitePopup = popup.AddComponent<InvitePopup>();
+        invitePopup.invitationText = Make<Text>("invitationText", popup.transform);
+        invites.InvitePopup = Engine.MakePrefab(popup);
+        var canvas = Make<Canvas>("Canvas").transform;
+        Make<SplashScreen>("SplashScreen", canvas);
+        Make<DebugConsole>("DebugConsole", canvas);
     }
 
     static void BuildMainMenu()

@@ -15,6 +15,7 @@ public class MenuTests : EngineTest
         Assert.NotNull(Find("LoginPanel"));
 
         Do("call SplashScreen.LoginAsGuest");
+        Frames(0.1f);
         Assert.Equal("MainMenu", Engine.SceneName);
         Assert.True(CentralVariables.PLAYER_LOGGED_IN);
         Assert.Matches(@"^Guest_\d{5}$", CentralVariables.PLAYER_DATA.Player_name);
@@ -24,7 +25,6 @@ public class MenuTests : EngineTest
         Assert.Contains("PlayerLostCount: text '0'", screen);
 
         Engine.Reset();
-        PlayerPrefs.Reload();
         Load(Scenes.Opening);
         Frames(2.8f);
         Assert.Equal(Scenes.Opening, Engine.SceneName);

@@ -132,7 +132,7 @@ namespace UnityEngine
             }
         }
 
-        internal static void Reload() => values = null;
+        public static void Reload() => values = null;
 
         static void Set(string key, object value)
         {

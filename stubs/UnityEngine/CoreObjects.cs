@@ -60,6 +60,7 @@ namespace UnityEngine
             var map = new Dictionary<object, object>();
             var clone = Clone(source, map);
             clone.name = source.name + "(Clone)";
+            foreach (var t in clone.transform.Walk()) { t.gameObject.isPrefab = false; Engine.Register(t.gameObject); }
             var pairs = map.Where(p => p.Key is Component).ToList();
             foreach (var p in pairs)
                 CopyFields((Component)p.Key, (Component)p.Value, map);
@@ -100,6 +101,7 @@ namespace UnityEngine
                 {
                     if (f.IsInitOnly || f.IsNotSerialized || !(f.IsPublic || f.IsDefined(typeof(SerializeField), true))) continue;
                     if (f.FieldType.Namespace == "UnityEngine.Events") continue;
+                    if (f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() != typeof(List<>)) continue; // not serialized (e.g. Dictionary): keeps the clone's own
                     f.SetValue(to, CopyValue(f.GetValue(from), map));
                 }
         }
