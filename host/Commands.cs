@@ -19,6 +19,7 @@ public static class Commands
             switch (parts[0])
             {
                 case "call": Call(rest); break;
+                case "card": Card(int.Parse(rest)); break;
                 case "add": Add(rest); break;
                 case "wait": return float.Parse(rest, System.Globalization.CultureInfo.InvariantCulture);
                 case "show": Console.Write(Show()); break;
@@ -59,6 +60,14 @@ public static class Commands
         Engine.Call(target, name, values);
     }
 
+    /// <summary>`card N`: taps the local player's card with card index N, as a touch on it does.</summary>
+    public static void Card(int index)
+    {
+        var hand = Scenes.LocalHand() ?? throw new ArgumentException("no hand on screen");
+        if (!hand.TryGetValue(index, out var card) || !card) throw new ArgumentException("no card " + index + " in the hand");
+        card.GetComponent<Button>().onClick.Invoke();
+    }
+
     /// <summary>`add Type`: places a script on a new active object in the current scene.</summary>
     public static void Add(string typeName)
     {
@@ -71,7 +80,7 @@ public static class Commands
     {
         var sb = new System.Text.StringBuilder();
         sb.AppendLine("scene: " + Engine.SceneName);
-        foreach (var go in Engine.AllObjects.Where(g => g && g.activeInHierarchy))
+        foreach (var go in Engine.AllObjects.Where(g => g && g.activeInHierarchy && !g.GetComponent<CardModel>()))
         {
             var state = new List<string>();
             foreach (var c in go.GetComponents<Component>())
@@ -89,6 +98,7 @@ public static class Commands
             }
             if (state.Count > 0) sb.AppendLine(Path(go) + ": " + string.Join(", ", state));
         }
+        Scenes.ShowCards(sb);
         var panels = Engine.AllObjects.Where(g => g && g.activeInHierarchy && g.name.Contains("Panel")).Select(Path);
         sb.AppendLine("panels: " + string.Join(", ", panels));
         return sb.ToString();

@@ -12,6 +12,7 @@ public static partial class Scenes
     {
         Engine.SceneBuilders[Opening] = BuildOpening;
         Engine.SceneBuilders["MainMenu"] = BuildMainMenu;
+        Engine.SceneBuilders["GameScene"] = BuildGameScene;
     }
 
     /// <summary>A new active object carrying the component, under the parent if one is given.</summary>
@@ -61,6 +62,8 @@ public static partial class Scenes
     {
         var canvas = Make<Canvas>("Canvas").transform;
         var menu = Make<MainMenu>("MainMenu", canvas);
+        menu.AndroidShareLink = "http://www.cardgame.example";
+        menu.ShareTitle = "Card game";
         menu.MainMenuPanel = Panel("MainMenuPanel", canvas);
         menu.SinglePlayerPanel = Panel("SinglePlayerPanel", canvas);
         menu.MultiplayerPanel = Panel("MultiplayerPanel", canvas);

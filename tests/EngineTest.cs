@@ -36,6 +36,18 @@ public abstract class EngineTest : IDisposable
         for (float t = 0; t < seconds - 1e-4f; t += 0.1f) Engine.Step(0.1f);
     }
 
+    /// <summary>Runs frames until the condition holds, for work that finishes in real time (files, sockets).</summary>
+    protected static void WaitFor(Func<bool> condition, double seconds = 10)
+    {
+        var until = DateTime.UtcNow.AddSeconds(seconds);
+        while (!condition() && DateTime.UtcNow < until)
+        {
+            Engine.Step(0.1f);
+            System.Threading.Thread.Sleep(10);
+        }
+        Assert.True(condition());
+    }
+
     protected static void Do(string command)
     {
         Commands.Run(command);

@@ -158,7 +158,7 @@ public static class PhotonNetwork
         return true;
     }
 
-    /// <summary>Leaves the room and the server at once; OnDisconnectedFromPhoton follows in the next frame.</summary>
+    /// <summary>Leaves the room and the server at once; OnDisconnectedFromPhoton follows from the frame loop.</summary>
     public static void Disconnect()
     {
         if (state == State.Disconnected) return;

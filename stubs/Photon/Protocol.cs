@@ -9,7 +9,6 @@
 //   {"s[]":["a",null]} string[], {"i[]":[1,2]} int[], {"o[]":[tagged,...]} object[],
 //   {"h":[[key,value],...]} Hashtable (key and value tagged).
 using System;
-using System.Collections;
 using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;

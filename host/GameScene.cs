@@ -1,0 +1,70 @@
+// The single-player game scene's builder: the controller, the player's UI and input, ten seats with
+// their profiles, and the prefabs the controller instantiates (hands, dealer, cards, chips).
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+
+public static partial class Scenes
+{
+    public const int Seats = 10;
+
+    static void BuildGameScene()
+    {
+        var canvas = Make<Canvas>("Canvas").transform;
+        var ui = Make<UI_Player>("UI_PLAYER", canvas);
+        var game = Make<SinglePlayerGameController>("SinglePlayerManager");
+        game.gameObject.AddComponent<Checker>();
+        game.uiPlayer = ui;
+        game.gameData = Make<GameDataTemp>("GameDataTemp");
+        game.dealCardInput = Make<DealCardInput>("DealCardInput");
+        game.dealCardInput.uiPlayer = ui;
+        Make<PlayerInputManager>("InputManager", canvas).SP_gameController = game;
+        Make<GamePlayMenu>("GamePlayMenu");
+
+        var aiProfile = Panel("AIProfilePanel", canvas);
+        var aiName = Make<Text>("Name", aiProfile.transform);
+        var aiImage = Make<Image>("ProfileImage", aiProfile.transform);
+        game.playerDeckPositions = new Transform[Seats];
+        for (int i = 0; i < Seats; i++)
+        {
+            var seat = Make<UI_Profile>("Seat" + i, canvas);
+            seat.profilePanel = Panel("ProfilePanel", seat.transform);
+            seat.textName = Make<Text>("Name", seat.profilePanel.transform);
+            seat.textChips = Make<Text>("Chips", seat.profilePanel.transform);
+            seat.profileImage = Make<Image>("ProfileImage", seat.profilePanel.transform);
+            seat.messagePanel = Panel("MessagePanel", seat.transform);
+            seat.message = Make<TMPro.TextMeshProUGUI>("Message", seat.messagePanel.transform);
+            if (i > 0)
+            {
+                var show = seat.profilePanel.AddComponent<ShowAIProfile>();
+                show.ProfileObject = aiProfile;
+                show.NameText = aiName;
+                show.ProfileImage = aiImage;
+                show.MyNameText = seat.textName;
+                show.MyProfileImage = seat.profileImage;
+            }
+            game.playerDeckPositions[i] = seat.transform;
+        }
+        game.playerDeckPositions[0].tag = "PlayerDeckPos0";
+
+        // Prefabs are kept out of the scene before their scripts are added, so none of them wakes.
+        var card = Engine.MakePrefab(new GameObject("Card"));
+        card.AddComponent<Image>();
+        card.AddComponent<Button>();
+        card.AddComponent<CardModel>().cardFaces = Enumerable.Range(0, 54).Select(i => new Sprite { name = "Face" + i }).ToArray();
+        card.AddComponent<CardSelection>();
+        card.AddComponent<CardFlipper>().curve = new AnimationCurve(new Keyframe(0, 1), new Keyframe(1, 1));
+        game.playerPrefab = HandPrefab("Player", card, false);
+        game.dealerPrefab = HandPrefab("Dealer", card, true);
+        game.chipPrefabGreen = Engine.MakePrefab(new GameObject("GreenChip"));
+        game.chipPrefabYellow = Engine.MakePrefab(new GameObject("YellowChip"));
+    }
+
+    static GameObject HandPrefab(string name, GameObject card, bool dealer)
+    {
+        var hand = Engine.MakePrefab(new GameObject(name));
+        hand.AddComponent<DeckView>().cardPrefab = card;
+        hand.AddComponent<Deck>().isDealerDeck = dealer;
+        return hand;
+    }
+}
