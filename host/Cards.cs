@@ -1,6 +1,6 @@
 // The cards on screen, for the start's `card N` and `show`: the local player's hand and the table.
-// A hand is a view script's card index -> card object map; the online DeckViewMP and CardSelectionMP
-// go beside DeckView and CardSelection in Hand() and Selected().
+// A hand is a view script's card index -> card object map: DeckView and CardSelection single
+// player, DeckViewMP (held by Players) and CardSelectionMP online.
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
@@ -9,16 +9,26 @@ using UnityEngine.UI;
 
 public static partial class Scenes
 {
-    /// <summary>The cards of the first active hand that is the local player's (local) or the table's.</summary>
+    /// <summary>The cards of the newest active hand that is the local player's (local) or the table's.</summary>
     static Dictionary<int, GameObject> Hand(bool local) =>
         Engine.AllObjects.Where(g => g && g.activeInHierarchy).Select(g => g.GetComponent<DeckView>())
-            .FirstOrDefault(v => v && (local ? v.isPlayer : v.isGameDeck))?.currentDeck;
+            .LastOrDefault(v => v && (local ? v.isPlayer : v.isGameDeck))?.currentDeck ?? OnlineHand(local);
+
+    /// <summary>Online, Players holds the hand and the table; the table's view object may already be
+    /// destroyed (Players.GetCardsForDeck destroys "PlayerMP" by name) while its cards stay on screen.</summary>
+    static Dictionary<int, GameObject> OnlineHand(bool local)
+    {
+        var players = Object.FindObjectOfType<Players>();
+        var view = players == null ? null : local ? players.myDeck : players.GameDeck;
+        return view is object && (local ? view.isPlayer : view.isGameDeck) ? view.currentDeck : null;
+    }
 
     public static Dictionary<int, GameObject> LocalHand() => Hand(true);
 
     public static int CardIndex(GameObject card) => card.GetComponent<CardModel>().cardIndex;
 
-    static bool Selected(GameObject card) => card.GetComponent<CardSelection>() is CardSelection s && s.isSelected;
+    static bool Selected(GameObject card) => card.GetComponent<CardSelection>() is CardSelection s ? s.isSelected
+        : card.GetComponent<CardSelectionMP>() is CardSelectionMP m && m.isSelected;
 
     /// <summary>Each card as its index with its value, and whether it is selected or greyed out.</summary>
     public static void ShowCards(StringBuilder sb)

@@ -12,6 +12,12 @@ public static partial class Scenes
     {
         var canvas = Make<Canvas>("Canvas").transform;
         var ui = Make<UI_Player>("UI_PLAYER", canvas);
+        // The win panel holds its texts, so `show` does not list "playerNameWinPanel" as a panel.
+        ui.WinPanel = Panel("WinPanel", ui.transform);
+        ui.playerNameWinPanel = Make<Text>("playerNameWinPanel", ui.WinPanel.transform);
+        ui.TotalHandsPlayedWin = Make<Text>("TotalHandsPlayedWin", ui.WinPanel.transform);
+        ui.GameWonWin = Make<Text>("GameWonWin", ui.WinPanel.transform);
+        ui.GameLostWin = Make<Text>("GameLostWin", ui.WinPanel.transform);
         var game = Make<SinglePlayerGameController>("SinglePlayerManager");
         game.gameObject.AddComponent<Checker>();
         game.uiPlayer = ui;

@@ -13,6 +13,8 @@ public static partial class Scenes
         Engine.SceneBuilders[Opening] = BuildOpening;
         Engine.SceneBuilders["MainMenu"] = BuildMainMenu;
         Engine.SceneBuilders["GameScene"] = BuildGameScene;
+        Engine.SceneBuilders["ConnectionScene"] = BuildConnectionScene;
+        Engine.SceneBuilders["AcceptingGame"] = BuildAcceptingGame;
     }
 
     /// <summary>A new active object carrying the component, under the parent if one is given.</summary>

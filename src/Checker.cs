@@ -27,7 +27,7 @@ public class Checker : MonoBehaviour
         // Sorting puts each player's lowest card at [0] and highest at the end; the comparison
         // below depends on this order.
         for (int i = 0; i < _players.Count; i++)
-            _players[_turnList[i]].lastCardsPlayed.Sort();
+            _players[_turnList[i]].lastCardsPlayed.Sort((a, b) => CardsValue.GetValueOfCard(a) - CardsValue.GetValueOfCard(b));
 
         loserIndex = _turnList[0];
         for (int indx = 1; indx < _players.Count; indx++)
@@ -80,7 +80,7 @@ public class Checker : MonoBehaviour
         List<int> losers = new List<int>();
 
         for (int i = 0; i < _players.Count; i++)
-            _players[_turnList[i]].lastCardsPlayed.Sort();
+            _players[_turnList[i]].lastCardsPlayed.Sort((a, b) => CardsValue.GetValueOfCard(a) - CardsValue.GetValueOfCard(b));
 
         loserIndex = _turnList[0];
         losers.Add(loserIndex);

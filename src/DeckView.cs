@@ -284,7 +284,12 @@ public class DeckView : MonoBehaviour
             List<int> _cards = new List<int>();
             for (int i = 0; i < _numberOfCards; i++)
             {
+                _cards.Add(deck.GetAllCards().Except(_cards).OrderBy(CardsValue.GetValueOfCard).First());
             }
+            PopOutCardsFromDeck(_cards);
+            PushInCardToDeck(_cards.Select(c => _gameDeck.PopoutCardFromDeck()).ToList());
+            _gameDeck.PushInCardToDeck(_cards);
+            MakeDeck();
         }
         TurnIndication.SetActive(false);
         AIExchangeCallback(true);

@@ -1826,7 +1826,7 @@ public class Players : MonoBehaviour
                 iAmLeading = true;
 
                 msg = CentralVariables.PLAYER_DATA.Player_name + "'s Lead";
-                myPhotonView.RPC("ShowRoundWinnerName", PhotonTargets.Others, msg);
+                myPhotonView.RPC("ShowRoundWinnerName", PhotonTargets.Others, CentralVariables.PLAYER_DATA.Player_name);
                 playerUI.ActiveRoundFinishPanel(msg);
 
                 StartCoroutine(StartNextRound());

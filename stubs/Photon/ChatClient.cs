@@ -85,9 +85,7 @@ namespace ExitGames.Client.Photon.Chat
                 return false;
             }
             userId = authValues?.UserId;
-            string host = Environment.GetEnvironmentVariable("PHOTON_SERVER");
-            if (string.IsNullOrEmpty(host)) host = "127.0.0.1";
-            int port = PhotonNetwork.PhotonServerSettings.ServerPort;
+            PhotonNetwork.ServerEndPoint(out string host, out int port);
             var attempt = new object();
             connecting = attempt;
             State = ChatState.ConnectingToFrontEnd;

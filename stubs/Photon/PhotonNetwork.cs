@@ -1,8 +1,9 @@
 // Stand-in for PUN classic 1.x's PhotonNetwork (Photon Unity Networking), not the real SDK: talks
 // to the loopback PhotonServer (stubs/PhotonServer) at the host in the setting PHOTON_SERVER
-// (default 127.0.0.1) and PhotonServerSettings.ServerPort. A reader thread only queues what
-// arrives; the engine's frame loop (Engine.Frame) applies it and sends PUN's callbacks by name to
-// every active MonoBehaviour (Engine.Broadcast), as PUN does.
+// (default 127.0.0.1) and PhotonServerSettings.ServerPort, or at "host:port" when the setting
+// names a port. A reader thread only queues what arrives; the engine's frame loop (Engine.Frame)
+// applies it and sends PUN's callbacks by name to every active MonoBehaviour (Engine.Broadcast),
+// as PUN does.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -133,9 +134,7 @@ public static class PhotonNetwork
         }
         Hook();
         PhotonNetwork.gameVersion = gameVersion;
-        string host = Environment.GetEnvironmentVariable("PHOTON_SERVER");
-        if (string.IsNullOrEmpty(host)) host = "127.0.0.1";
-        int port = PhotonServerSettings.ServerPort;
+        ServerEndPoint(out string host, out int port);
         serverAddress = host + ":" + port;
         state = State.Connecting;
         var attempt = new object();
@@ -156,6 +155,21 @@ public static class PhotonNetwork
             inbox.Enqueue((new WireChannel(tcp), attempt, Wire.Msg("#open")));
         });
         return true;
+    }
+
+    /// <summary>The server to reach: the setting PHOTON_SERVER, "host" or "host:port" (default
+    /// 127.0.0.1); a port given there takes the place of PhotonServerSettings.ServerPort.</summary>
+    internal static void ServerEndPoint(out string host, out int port)
+    {
+        host = Environment.GetEnvironmentVariable("PHOTON_SERVER");
+        if (string.IsNullOrEmpty(host)) host = "127.0.0.1";
+        port = PhotonServerSettings.ServerPort;
+        int colon = host.LastIndexOf(':');
+        if (colon > 0 && int.TryParse(host.Substring(colon + 1), out int given))
+        {
+            port = given;
+            host = host.Substring(0, colon);
+        }
     }
 
     /// <summary>Leaves the room and the server at once; OnDisconnectedFromPhoton follows from the frame loop.</summary>
@@ -424,9 +438,10 @@ public static class PhotonNetwork
                 currentRoom.players.Remove(p);
                 currentRoom.masterId = (int)msg["master"];
                 RebuildLists();
-                Engine.Broadcast("OnPhotonPlayerDisconnected", p);
-                if (room != null && currentRoom.masterId != oldMaster)
+                // As PUN does: the new master is announced before the player's leaving.
+                if (currentRoom.masterId != oldMaster)
                     Engine.Broadcast("OnMasterClientSwitched", masterClient);
+                Engine.Broadcast("OnPhotonPlayerDisconnected", p);
                 return;
             }
             case "master":
