@@ -81,28 +81,30 @@ public abstract class InProcessOnlineTest : EngineTest
 /// chat user id.</summary>
 public class ChatTests : InProcessOnlineTest
 {
-    /// <summary>Logs this process's player in as a guest and opens the online scene once chat is connected.</summary>
+    /// <summary>Logs this process's player in as a guest and opens the online scene (chat connects
+    /// two seconds after the login).</summary>
     void GuestOnTheOnlineScene()
     {
         Load(Scenes.Opening);
         Do("call SplashScreen.LoginAsGuest");
-        Pump(() => InGameInvitesManaget.Instance.IsConnected, 10);
         Do("call MainMenu.OpenMultiplayerSceen");
         Frames(0.2f);
     }
 
     [Fact]
-    public void OutburstsShowInTheSendersSeatElsewhereUnlessMuted()
+    public async System.Threading.Tasks.Task OutburstsShowInTheSendersSeatElsewhereUnlessMuted()
     {
         var other = System.Threading.Tasks.Task.Run(() => Start());
         GuestOnTheOnlineScene();
         string me = CentralVariables.PLAYER_DATA.Player_name;
-        Assert.Equal(Color.green, Find("PhotonConnectionStatus").GetComponent<Image>().color);
+        var chatLight = Find("PhotonConnectionStatus").GetComponent<Image>();
+        Assert.Equal(Color.red, chatLight.color);
+        Pump(() => chatLight.color.Equals(Color.green), 10);
 
         Do("call MenuMultiplayer.OnlineButtonPressed true");
         Do("call MenuMultiplayer.QuickplayPressed");
         Pump(() => PhotonNetwork.room != null, 10);
-        var b = other.Result;
+        var b = await other;
         b.Send("call MenuMultiplayer.OnlineButtonPressed true", "call MenuMultiplayer.QuickplayPressed");
         Pump(() => PhotonNetwork.playerList.Length == 2, 20);
         Do("call MultiplayerManager.StartGame");
@@ -142,11 +144,12 @@ public class ChatTests : InProcessOnlineTest
     }
 
     [Fact]
-    public void AnInviteToAChatUserIdPopsUpThereAndAcceptingJoinsItsRoom()
+    public async System.Threading.Tasks.Task AnInviteToAChatUserIdPopsUpThereAndAcceptingJoinsItsRoom()
     {
         var invited = System.Threading.Tasks.Task.Run(() => Start("2002:Bo Kim"));
         GuestOnTheOnlineScene();
         string me = CentralVariables.PLAYER_DATA.Player_name, room = "inv-" + Guid.NewGuid().ToString("N").Substring(0, 6);
+        Pump(() => InGameInvitesManaget.Instance.IsConnected, 10);
         Do("call MenuMultiplayer.OnlineButtonPressed true");
         Pump(() => PhotonNetwork.connectedAndReady, 10);
         Do("call MenuMultiplayer.CreatePrivateRoomOption");
@@ -154,7 +157,7 @@ public class ChatTests : InProcessOnlineTest
         Do("call MenuMultiplayer.CreatePrivateRoom");
         Pump(() => PhotonNetwork.room != null, 10);
 
-        var b = invited.Result;
+        var b = await invited;
         server.WaitLine("(chat 2002) chat hello");
         var invite = new PhotonInvite { SenderName = me, roomID = room, inviteMessage = me + " has challenged you in a game." };
         InGameInvitesManaget.Instance.SendInvitation("2002", JsonConvert.SerializeObject(invite));

@@ -23,7 +23,7 @@ public class FacebookOnlineTests : InProcessOnlineTest
     }
 
     [Fact]
-    public void FacebookPrivateRoomIsSentToFriendsAndJoinedWithItsCode()
+    public async System.Threading.Tasks.Task FacebookPrivateRoomIsSentToFriendsAndJoinedWithItsCode()
     {
         var friend = System.Threading.Tasks.Task.Run(() => Start("2002:Bo Kim"));
         FacebookLogin("1001:Ann Lee");
@@ -53,22 +53,24 @@ public class FacebookOnlineTests : InProcessOnlineTest
         server.WaitLine("created room '" + room + "' (max 3, hidden)");
 
         // The app request to the friends, with the room as its data, and a chat invite to each.
-        var b = friend.Result;
+        var b = await friend;
         server.WaitLine("(chat 2002) chat hello");
         Do("call MenuMultiplayer.SendCodeViaFacebookInvite");
         Assert.Contains(Logs, l => l.StartsWith("FB.AppRequest (stand-in): ") && l.Contains("data \"" + room + "\"") && l.EndsWith(" to 2002"));
         Pump(() => server.Lines().Any(l => l.Contains("(chat 1001) private message to '2002' (1 connection(s))")), 10);
         Do("call MenuMultiplayer.SendAppInvitations");
         Assert.Contains(Logs, l => l.StartsWith("FB.Mobile.AppInvite (stand-in): link https://fb.me/"));
-        Do("call MenuMultiplayer.ShareRoomID");
-        Assert.Contains(Logs, l => l.Contains("putExtra") && l.Contains("Let's play pickle cards. Join my room. Room ID: " + room));
 
         // The friend joins with the code from the Facebook lobby.
-        b.Send("call MenuMultiplayer.FBOnlineButtonPressed", "call MenuMultiplayer.OpenJoinRoomFBPanel",
+        b.Send("call MenuMultiplayer.FBOnlineButtonPressed", "wait 1", "call MenuMultiplayer.OpenJoinRoomFBPanel",
             "call MenuMultiplayer.GetRoomID " + room, "call MenuMultiplayer.JoinRoomFB");
         Pump(() => PhotonNetwork.playerList.Length == 2, 20);
-        server.WaitLine("(pun 2002) joined room '" + room + "' as actor 2");
+        server.WaitLine("joined room '" + room + "' as actor 2 ('Bo Kim')");
         Pump(() => b.Show() is var s && s.Text("PlayerName0") == "1. Ann Lee" && s.Text("PlayerName1") == "2. Bo Kim", 10);
+
+        // The code shared through Android's share sheet (the Android stand-in logs the intent).
+        Do("call MenuMultiplayer.ShareRoomID");
+        Assert.Contains(Logs, l => l.Contains("putExtra") && l.Contains("Let's play pickle cards. Join my room. Room ID: " + room));
     }
 
     static void Environment(string name, string value) => System.Environment.SetEnvironmentVariable(name, value);

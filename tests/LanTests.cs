@@ -21,6 +21,12 @@ public class LanTests : EngineTest
     public LanTests()
     {
         Environment.SetEnvironmentVariable("LAN_IP", HereIp);
+        // A fresh start's shared state, which other tests in this process may have changed.
+        CentralVariables.CONNECTION_TYPE = CentralVariables.Connections.None;
+        CentralVariables.CAME_FROM_DEEPLINKING = false;
+        CentralVariables.IS_GAME_STARTED = false;
+        CentralVariables.H_CARDS.Clear();
+        CentralVariables.HIGHEST_CARDS_PLAYED.Clear();
         CentralVariables.PLAYER_DATA = new PlayerStats { Player_name = "Ann", Player_imageURL = string.Empty, Player_imageName = "ProfilePic" };
     }
 
@@ -225,13 +231,21 @@ public class LanTests : EngineTest
         Assert.Equal("Well played", hisSeat.message.text);
         Assert.All(seats.Where(p => p != hisSeat), p => Assert.False(p.messagePanel.activeSelf));
 
-        Do("call InGameInvitesManaget.SendChatMessage Thanks");
-        var mySeat = Regex.Match(Pump(other, s => s.Text("ProfilePanel/Name") != null).All, @"^(Canvas/Seat\d+)/ProfilePanel/Name: text 'Ann'$", RegexOptions.Multiline).Groups[1].Value;
-        var there = Pump(other, s => Regex.IsMatch(s.All, "^" + mySeat + "/.*: text 'Thanks'$", RegexOptions.Multiline));
-        Assert.DoesNotMatch("^Canvas/Seat0/.*: text 'Thanks'$", there.All);
+        // This player picks a smiley in its outburst panel: out of a Photon room, it goes through the
+        // LAN chat, and the other shows it in this player's seat.
+        var seatOfAnn = new Regex(@"^(Canvas/Seat\d+)/ProfilePanel/Name: text 'Ann'$", RegexOptions.Multiline);
+        var mySeat = seatOfAnn.Match(Pump(other, s => seatOfAnn.IsMatch(s.All)).All).Groups[1].Value;
+        Do("call PlayerUI.OpenOutbursts");
+        Find("Smiley0").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+        var there = Pump(other, s => s.Text(mySeat + "/EmojiPanel/EmojiMessage") == ":)");
+        Assert.True(there.Panel(mySeat + "/EmojiPanel"));
+        Assert.False(there.Panel("Canvas/Seat0/EmojiPanel"));
         // The chat server passes each outburst to every client, the sender's own seat included.
-        Pump(() => seats[0].messagePanel.activeSelf && seats[0].message.text == "Thanks");
+        Pump(() => seats[0].EmojiPanel.activeSelf);
         Assert.Equal(HereIp, seats[0].playerchatID);
+        Assert.Equal(":)", seats[0].Emojimessage.text);
+        Assert.True(seats[0].EmojiPanel.transform.Find("Emogi1").gameObject.activeSelf);
+        Assert.DoesNotContain(Logs, l => l.Contains("Exception"));
     }
 
     [Fact]

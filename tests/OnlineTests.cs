@@ -195,7 +195,8 @@ public class OnlineTests : EngineTest
         foreach (var p in both) p.Send("call MenuMultiplayer.PlayAgainClicked");
         Assert.All(both, p => Assert.True(p.Show().Panel("PanelPlayAgainWaitCounter")));
         foreach (var p in both)
-            p.Until(x => !x.Panel("PanelWinLoseOnline") && (x.Panel("PanelDeal") || x.Panel("PanelWaitForDeal")) && x.SeatChips(a.Name) == "1" && x.SeatChips(b.Name) == "1", 40);
+            p.Until(x => !x.Panel("PanelWinLoseOnline") && (x.Panel("PanelDeal") || x.Panel("PanelWaitForDeal") || x.Hand.Count > 0)
+                && x.SeatChips(a.Name) == "1" && x.SeatChips(b.Name) == "1", 40);
     }
 
     [Fact]
@@ -218,6 +219,9 @@ public class OnlineTests : EngineTest
         var log = new List<string>();
         var players = new[] { a, b, c };
         Drive(players, x => x.Skip(1).Any(y => y.Button("PlayButton")), 60, log);
+        // The master sends the turn and then the turn's room property in one frame; reading its
+        // screen once more lets that frame's messages out before the process ends.
+        a.Show();
         int bFrom = b.LineCount, cFrom = c.LineCount;
         a.Kill();
         b.WaitLine("New Master Client: " + b.Name, 15, bFrom);

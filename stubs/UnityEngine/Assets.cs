@@ -448,19 +448,25 @@ namespace UnityEngine
         public ReturnType Call<ReturnType>(string methodName, params object[] args)
         {
             Debug.Log("AndroidJavaObject: " + className + "." + methodName + Args(args));
-            return default(ReturnType);
+            return Result<ReturnType>(methodName);
         }
 
         public ReturnType CallStatic<ReturnType>(string methodName, params object[] args)
         {
             Debug.Log("AndroidJavaObject: static " + className + "." + methodName + Args(args));
-            return default(ReturnType);
+            return Result<ReturnType>(methodName);
         }
 
         public FieldType GetStatic<FieldType>(string fieldName)
         {
             Debug.Log("AndroidJavaObject: static " + className + "." + fieldName);
-            return default(FieldType);
+            return Result<FieldType>(fieldName);
+        }
+
+        /// <summary>A Java object asked for is a new stand-in named after the member, so calls on it are logged too.</summary>
+        static T Result<T>(string member)
+        {
+            return typeof(T) == typeof(AndroidJavaObject) ? (T)(object)new AndroidJavaObject(member) : default(T);
         }
 
         protected static string Args(object[] args)
