@@ -31,6 +31,8 @@ public static partial class Scenes
         var aiName = Make<Text>("Name", aiProfile.transform);
         var aiImage = Make<Image>("ProfileImage", aiProfile.transform);
         game.playerDeckPositions = new Transform[Seats];
+        // A seat shows its name, chips and picture in its profile panel and its message in its
+        // message panel, so only seats in play show them; an AI seat's panel opens its profile.
         for (int i = 0; i < Seats; i++)
         {
             var seat = Make<UI_Profile>("Seat" + i, canvas);

@@ -1640,6 +1640,7 @@ public class MenuMultiplayer : MonoBehaviour
         RoomIDShareContainer.SetActive(false);
         SingeltonBase<SoundManager>.Instance.PlayOneShot(SoundManager.SoundState.Click);
         CentralVariables.CONNECTION_TYPE = CentralVariables.Connections.P2P;
+        manager.AddEvents();
         CentralVariables.IS_PLAYER_CONNECTED = false;
         CentralVariables.IS_MASTERDISCONNECTED_BEFORE_PLAYAGAIN = false;
 
@@ -1674,7 +1675,7 @@ public class MenuMultiplayer : MonoBehaviour
     public void PlayAgainClicked()
     {
         // Play again counts only while another player is still in the room.
-        if (PhotonNetwork.room.PlayerCount > 1)
+        if ((CentralVariables.CONNECTION_TYPE == CentralVariables.Connections.Internet ? PhotonNetwork.room.PlayerCount : Network.connections.Length + 1) > 1)
         {
             CentralVariables.PlayAgainPressedTime = System.DateTime.Now;
             CentralVariables.IS_PLAYAGAIN_CLICKED = true;

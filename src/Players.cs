@@ -2364,7 +2364,7 @@ public class Players : MonoBehaviour
             }
             SceneManager.LoadScene("MainMenu");
         }
-        else if (CentralVariables.IS_PLAYAGAIN_CLICKED && PhotonNetwork.room.PlayerCount < 2)
+        else if (CentralVariables.IS_PLAYAGAIN_CLICKED && (CentralVariables.CONNECTION_TYPE == CentralVariables.Connections.Internet ? PhotonNetwork.room.PlayerCount : Network.connections.Length + 1) < 2)
         {
             Debug.Log("No Player in the room.");
             CentralVariables.IS_GAME_STARTED = false;

@@ -169,8 +169,11 @@ public class LanTests : EngineTest
         // Each starts with one chip (the game's debug slider), so the first game's loser is out.
         Do("add DeugPanel");
         Do("call DeugPanel.UpdateChipsSliderText 1");
+        var T0 = DateTime.UtcNow;
         var other = Start(1, chips: 1)[0];
+        File.AppendAllText("/tmp/timing.txt", $"started {(DateTime.UtcNow - T0).TotalSeconds:F1}\n");
         StartGame(other);
+        File.AppendAllText("/tmp/timing.txt", $"game started {(DateTime.UtcNow - T0).TotalSeconds:F1}\n");
 
         // Each event (what a player did, a panel that newly showed with its message) is logged.
         var log = new List<string>();
@@ -216,7 +219,37 @@ public class LanTests : EngineTest
             Assert.Equal(winner, end.Text("PlayerNickWinLoseLAN"));
             Assert.Equal(winner == "Ann" ? "1" : "0", here.Text("ChipsRemainingWinLoseLAN"));
         }
+
+        // Both press play again and see the LAN wait counter.
+        var ended = DateTime.UtcNow;
+        File.AppendAllText("/tmp/timing.txt", $"game end {(ended - T0).TotalSeconds:F1}\n");
+        Assert.False(Find("PanelPlayAgainWaitCounterLAN"));
+        Do("call MenuMultiplayer.PlayAgainClicked");
+        other.Send("call MenuMultiplayer.PlayAgainClicked");
+        Assert.True(Find("PanelPlayAgainWaitCounterLAN"));
+        // Each player's own check, 18 s after the game's end, keeps one who pressed play again while
+        // another player is there; the host's counter, at 22 s, then sets all up for a new game. The
+        // other start runs in real time, so frames here keep to real time until its check has passed
+        // (its counter, 20 at the game's end, shows 1).
+        float stepped = 0.1f;
+        for (Screen there; (there = other.Show()).Text("PlayAgainCounterTextLAN") != "1"; Thread.Sleep(50))
+        {
+            Assert.True(there.Panel("PanelPlayAgainWaitCounterLAN"), "the other left the wait for play again:\n" + there.Filled);
+            if (DateTime.UtcNow > ended.AddSeconds(25)) throw new TimeoutException("the other's counter did not run out:\n" + there.Filled);
+            for (; stepped < (DateTime.UtcNow - ended).TotalSeconds; stepped += 0.1f) Engine.Step(0.1f);
+        }
+        // A new game: once the cards are shuffled, the dealer is asked to deal and the other waits.
+        bool Ready(Screen s) => !s.Panel("PanelWinLoseLAN") && !s.Panel("PanelPlayAgainWaitCounterLAN") && !s.Panel("PanelWaitingForPlayers") && (s.Panel("PanelDeal") || s.Panel("PanelWaitForDeal"));
+        Pump(() => Ready(new Screen(Screen)), 10);
+        var again = Pump(other, Ready, 10);
+        Assert.True(Find("PanelDeal") ? again.Panel("PanelWaitForDeal") : again.Panel("PanelDeal") && Find("PanelWaitForDeal"));
+        // The dealer deals seven cards to each; the seats show each with its starting chip again.
+        if (Find("PanelDeal")) Do("call Players.Deal"); else other.Send("call Players.Deal");
+        bool Fresh(Screen s) => s.Hand.Count == 7 && s.SeatChips("Ann") == "1" && s.SeatChips(other.Name) == "1";
+        Pump(other, s => Fresh(s) && Fresh(new Screen(Screen)), 10);
+        File.AppendAllText("/tmp/timing.txt", $"dealt {(DateTime.UtcNow - T0).TotalSeconds:F1}\n");
         Assert.DoesNotContain(Logs, l => l.Contains("Exception"));
+        Assert.DoesNotContain(other.Lines(), l => l.Contains("Exception") && !l.Contains("ExceptionMessage: text"));
     }
 
     [Fact]

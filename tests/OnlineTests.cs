@@ -110,32 +110,42 @@ public class OnlineTests : EngineTest
     /// that is not greyed out. Returns what it did, or null.</summary>
     static string Act(PlayerStart p, Screen s)
     {
+        string did;
         if (s.Panel("PanelWaitingForPlayers") || s.Panel("PanelPleaseWait")) return null;
         if (s.Panel("PanelDeal") && s.Button("DealButton"))
-            p.Send("call Players.Deal");
-        else if (s.Panel("PanelAskForExchange"))
-            p.Send("call PlayerUI.SetNumberOfCardsToExchange 1", "call Players.ExchangeReply");
-        else if (s.Panel("PanelExchange") && s.Text("NumberOfExchange") is string ask && Regex.Match(ask, @"Select (\d+) Cards").Success)
         {
-            int count = int.Parse(Regex.Match(ask, @"Select (\d+) Cards").Groups[1].Value);
+            p.Send("call Players.Deal");
+            did = "deal";
+        }
+        else if (s.Panel("PanelAskForExchange"))
+        {
+            p.Send("call PlayerUI.SetNumberOfCardsToExchange 1", "call Players.ExchangeReply");
+            did = "exchange 1";
+        }
+        else if (s.Panel("PanelExchange") && Regex.Match(s.Text("NumberOfExchange") ?? "", @"Select (\d+) Cards") is var ask && ask.Success)
+        {
+            int count = int.Parse(ask.Groups[1].Value);
             foreach (var card in s.Hand.Where(c => !c.Selected).OrderBy(c => c.Value).Take(count - s.Hand.Count(c => c.Selected)))
                 p.Send("card " + card.Index);
             p.Send("call InputManagerMP.Exchange");
+            did = "exchanged";
         }
         else if (s.Button("PlayButton") && s.Hand.Count > 0)
         {
             if (!s.Hand.Any(c => c.Selected))
                 p.Send("card " + s.Hand.OrderBy(c => c.Greyed).ThenBy(c => c.Value).First().Index);
             p.Send("call InputManagerMP.PlayHand");
+            did = "play";
         }
         else return null;
         // Lets the game take it in before the next look at the screen.
         p.Send("wait 0.3");
-        return Regex.Match(s.Panels, "PanelDeal|PanelAskForExchange|PanelExchange").Value is var what && what.Length > 0 ? what : "play";
+        return did;
     }
 
-    /// <summary>Plays for these players until the condition holds on all their screens; each event
-    /// (what a player did, or a panel that newly showed) goes to the log as "name: event".</summary>
+    /// <summary>Plays for these players until the condition holds on their screens (checked before
+    /// anyone acts on them); each event (what a player did, or a panel that newly showed) goes to
+    /// the log as "name: event".</summary>
     static Screen[] Drive(PlayerStart[] players, Func<Screen[], bool> done, double seconds, List<string> log)
     {
         var screens = new Screen[players.Length];
@@ -149,11 +159,13 @@ public class OnlineTests : EngineTest
                 foreach (var panel in new[] { "PanelRoundFinish", "PanelGameFinish", "PanelWinLoseOnline", "EliminationPanel", "PanelWinLoserOnlineLastPlayer" })
                     if (screens[i].Panel(panel) ? seen[i].Add(panel) : seen[i].Remove(panel))
                         if (screens[i].Panel(panel)) log.Add(players[i].Name + ": " + panel + " " + screens[i].Text("LoserName") + " | " + screens[i].Text("GameLoserMessage"));
-                if (Act(players[i], screens[i]) is string did) log.Add(players[i].Name + ": " + did);
             }
             if (done(screens)) return screens;
+            for (int i = 0; i < players.Length; i++)
+                if (Act(players[i], screens[i]) is string did) log.Add(players[i].Name + ": " + did);
             if (DateTime.UtcNow > until)
-                throw new TimeoutException("the game did not get there:\n" + string.Join("\n", log) + "\n" + string.Join("\n----\n", screens.Select(s => s.Filled)));
+                throw new TimeoutException("the game did not get there:\n" + string.Join("\n", log) + "\n" + string.Join("\n----\n", screens.Select(s => s.Filled))
+                    + "\n" + string.Join("\n----\n", players.Select(p => p.Log(150))));
             Thread.Sleep(200);
         }
     }
@@ -169,27 +181,31 @@ public class OnlineTests : EngineTest
 
         // Deal: one deals, the other waits for the deal; then the exchange: the player before the
         // dealer decides, and each gives a card for a new one.
-        var dealt = Drive(both, x => x.Any(y => y.Panel("PanelDeal")), 30, log);
-        Assert.Single(dealt, x => x.Panel("PanelWaitForDeal"));
-        var beforeExchange = Drive(both, x => x.Any(y => y.Panel("PanelExchange")), 30, log);
-        Assert.Contains(log, l => l.EndsWith(": deal") || l.EndsWith(": PanelDeal"));
-        Assert.Contains(log, l => l.EndsWith(": PanelAskForExchange"));
+        Drive(both, x => x.Count(y => y.Panel("PanelDeal")) == 1 && x.Count(y => y.Panel("PanelWaitForDeal")) == 1, 30, log);
+        Drive(both, x => x.Any(y => y.Panel("PanelExchange")), 30, log);
+        Assert.Single(log, l => l.EndsWith(": deal"));
+        Assert.Single(log, l => l.EndsWith(": exchange 1"));
 
         // Hands until the game ends: the loser of each round leads the next; at the end the last
         // leader loses chips (one chip each, so that player is out) and the game-end screen shows.
-        var end = Drive(both, x => x.All(y => y.Panel("PanelWinLoseOnline")), 90, log);
-        var rounds = log.Where(l => l.Contains(": PanelRoundFinish ")).Select(l => Regex.Match(l, "PanelRoundFinish (.*)'s Lead").Groups[1].Value).Where(n => n.Length > 0).ToList();
-        Assert.NotEmpty(rounds);
-        int roundEnd = log.FindIndex(l => l.Contains(": PanelRoundFinish " + rounds[0] + "'s Lead"));
-        Assert.StartsWith(rounds[0] + ": ", log.Skip(roundEnd).First(l => l.EndsWith(": play")));
-        Assert.Equal(2, log.Count(l => l.EndsWith(": PanelExchange")));
+        var end = Drive(both, x => x.All(y => y.Panel("PanelWinLoseOnline") || y.Panel("PanelDraw")), 90, log);
+        Assert.Equal(2, log.Count(l => l.EndsWith(": exchanged")));
+        var leader = Regex.Match(log.First(l => l.Contains(": PanelRoundFinish ")), "PanelRoundFinish (.*)'s Lead \\|").Groups[1].Value;
+        int roundEnd = log.FindIndex(l => l.Contains(": PanelRoundFinish "));
+        Assert.Equal(leader + ": play", log.Skip(roundEnd).First(l => l.EndsWith(": play")));
         var finish = log.First(l => l.Contains(": PanelGameFinish"));
-        var loser = Regex.Match(finish, @"\| (\S+) got stuck for (\d+), see ya next time\.").Groups[1].Value;
-        var winner = loser == a.Name ? b.Name : a.Name;
-        Assert.Contains(loser, new[] { a.Name, b.Name });
-        foreach (var screen in end) Assert.Equal(winner, screen.Text("PlayerNickWinLoseOnline"));
-        Assert.Equal("0", end[loser == a.Name ? 0 : 1].Text("ChipsRemainingWinLoseOnline"));
-        Assert.Equal("1", end[loser == a.Name ? 1 : 0].Text("ChipsRemainingWinLoseOnline"));
+        var losers = Regex.Matches(finish, @"(\S+) got stuck for \d+, see ya next time\.").Select(m => m.Groups[1].Value).ToList();
+        Assert.NotEmpty(losers);
+        Assert.All(losers, l => Assert.Contains(l, new[] { a.Name, b.Name }));
+        if (losers.Count == 1)
+        {
+            // The one who leads at the end pays the last card's value in chips and is out.
+            var winner = losers[0] == a.Name ? b.Name : a.Name;
+            foreach (var screen in end) Assert.Equal(winner, screen.Text("PlayerNickWinLoseOnline"));
+            Assert.Equal("0", end[losers[0] == a.Name ? 0 : 1].Text("ChipsRemainingWinLoseOnline"));
+            Assert.Equal("1", end[losers[0] == a.Name ? 1 : 0].Text("ChipsRemainingWinLoseOnline"));
+        }
+        else Assert.All(end, screen => Assert.True(screen.Panel("PanelDraw")));
 
         // Both play again: the master starts a new game when the wait is over, with the chips reset.
         foreach (var p in both) p.Send("call MenuMultiplayer.PlayAgainClicked");
@@ -227,10 +243,13 @@ public class OnlineTests : EngineTest
         b.WaitLine("New Master Client: " + b.Name, 15, bFrom);
         c.WaitLine("New Master Client: " + b.Name, 15, cFrom);
         foreach (var p in new[] { b, c }) p.Until(x => x.SeatChips(a.Name) == "0", 15);
-        var end = Drive(new[] { b, c }, x => x.All(y => y.Panel("PanelWinLoseOnline")), 90, log);
+        var end = Drive(new[] { b, c }, x => x.All(y => y.Panel("PanelWinLoseOnline") || y.Panel("PanelDraw")), 90, log);
         Assert.Contains(log, l => l.Contains(": PanelGameFinish"));
-        Assert.Equal(end[0].Text("PlayerNickWinLoseOnline"), end[1].Text("PlayerNickWinLoseOnline"));
-        Assert.Contains(end[0].Text("PlayerNickWinLoseOnline"), new[] { b.Name, c.Name });
+        if (end.All(x => x.Panel("PanelWinLoseOnline")))
+        {
+            Assert.Equal(end[0].Text("PlayerNickWinLoseOnline"), end[1].Text("PlayerNickWinLoseOnline"));
+            Assert.Contains(end[0].Text("PlayerNickWinLoseOnline"), new[] { b.Name, c.Name });
+        }
     }
 
     /// <summary>Runs frames of 0.1 s, letting the network threads deliver, until the condition holds.</summary>

@@ -199,8 +199,15 @@ sealed class PlayerStart : Child
     public Screen Until(Func<Screen, bool> condition, double seconds)
     {
         Screen last = null;
-        Built.Until(() => condition(last = Show()), seconds, () => (Name ?? "start") + " did not get there; its screen:\n" + last?.Filled);
+        Built.Until(() => condition(last = Show()), seconds, () => (Name ?? "start") + " did not get there; its screen:\n" + last?.Filled + "\n" + Log(60));
         return last;
+    }
+
+    /// <summary>The game's last log lines (what `show` printed left out), for failure messages.</summary>
+    public string Log(int count)
+    {
+        var shown = new Regex(@"^(scene|panels|hand|table): |^\S+: (text|button|toggle|slider|input)( |$)|^'?$");
+        return Name + "'s log:\n" + string.Join("\n", Lines().Where(l => !shown.IsMatch(l)).TakeLast(count));
     }
 
     public override void Dispose()

@@ -189,13 +189,10 @@ public class SinglePlayerTests : GameTest
     public void LastHandLosersPayChipsBustedSeatsLeaveAndTheLastSeatStandingWins()
     {
         StartGame(3);
-        // Both AIs lose the last hand with a 12; the second had only 5 chips left.
-        Deal(new[] { 0 }, new[] { 10 }, new[] { 23 });
+        // Both AIs lose the last hand with a 12; the second has only 5 chips left.
         var (first, second) = (Seats()[1], Seats()[2]);
         second.chipsCount = 5;
-        UntilPlayersTurn();
-        Do("card 0");
-        Do("call PlayerInputManager.PlayHandInput");
+        PlayOneCardGame(new[] { 0 }, new[] { 10 }, new[] { 23 });
         Until(() => Find("ContinuePanel"));
         Assert.Equal(24, PlayerPrefs.GetInt("chipsCount_" + first.playerName));
         Assert.Equal(-7, PlayerPrefs.GetInt("chipsCount_" + second.playerName));
@@ -207,11 +204,8 @@ public class SinglePlayerTests : GameTest
         Do("call SinglePlayerGameController.ContinueForNextGame");
         Assert.Equal(new[] { "You", first.playerName }, Seats().Select(s => s.playerName));
         Assert.NotNull(Find("DealPanel"));
-        Deal(new[] { 0 }, new[] { 10 });
         first.chipsCount = 1;
-        UntilPlayersTurn();
-        Do("card 0");
-        Do("call PlayerInputManager.PlayHandInput");
+        PlayOneCardGame(new[] { 0 }, new[] { 10 });
         Until(() => Find("WinPanel"));
         Assert.Equal(1, CentralVariables.GAMES_WON_SINGLE);
         Do("call ShowAIProfile.ShowProfile");

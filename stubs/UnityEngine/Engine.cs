@@ -224,7 +224,7 @@ namespace UnityEngine
 
         internal static void Enable(MonoBehaviour mb)
         {
-            if (!mb || !mb.gameObject.activeInHierarchy) return;
+            if (loading > 0 || !mb || !mb.gameObject.activeInHierarchy) return;
             if (!mb.awoken) { mb.awoken = true; Magic(mb, "Awake"); }
             if (mb.enabled && !mb.isEnabledNow && mb && mb.gameObject.activeInHierarchy) { mb.isEnabledNow = true; Magic(mb, "OnEnable"); }
         }
