@@ -14,14 +14,10 @@ public static partial class Scenes
 
     static void BuildConnectionScene()
     {
-        // The roots stay inactive while their scripts are added, so that no script wakes before the
-        // scene is whole (AddComponent on an active object runs Awake at once).
         var canvas = Make<Canvas>("Canvas").transform;
-        canvas.gameObject.SetActive(false);
         new GameObject("NetworkDiscovery").AddComponent<NetworkDiscovery>();
         // CardSelectionMP finds this object by the name "Manager".
         var manager = new GameObject("Manager");
-        manager.SetActive(false);
         manager.AddComponent<PhotonView>();
         var networkView = manager.AddComponent<NetworkView>();
         var game = manager.AddComponent<MultiplayerManager>();
@@ -114,8 +110,6 @@ public static partial class Scenes
         players.playerPrefab = OnlineHandPrefab("PlayerMP", card, false);
         players.dealerPrefab = OnlineHandPrefab("DealerMP", card, true);
 
-        canvas.gameObject.SetActive(true);
-        manager.SetActive(true);
     }
 
     static readonly string[] Smileys = { ":)", ":D", ";)", ":(", ":O", ":P" };

@@ -22,8 +22,6 @@ public class LanTests : EngineTest
     {
         Environment.SetEnvironmentVariable("LAN_IP", HereIp);
         // A fresh start's shared state, which other tests in this process may have changed.
-        CentralVariables.CONNECTION_TYPE = CentralVariables.Connections.None;
-        CentralVariables.CAME_FROM_DEEPLINKING = false;
         CentralVariables.IS_GAME_STARTED = false;
         CentralVariables.H_CARDS.Clear();
         CentralVariables.HIGHEST_CARDS_PLAYED.Clear();
@@ -164,16 +162,13 @@ public class LanTests : EngineTest
     }
 
     [Fact]
-    public void AWholeGameDealExchangeHandsRoundLoserAndGameEnd()
+    public void AWholeGameDealExchangeHandsRoundLoserGameEndAndPlayAgain()
     {
         // Each starts with one chip (the game's debug slider), so the first game's loser is out.
         Do("add DeugPanel");
         Do("call DeugPanel.UpdateChipsSliderText 1");
-        var T0 = DateTime.UtcNow;
         var other = Start(1, chips: 1)[0];
-        File.AppendAllText("/tmp/timing.txt", $"started {(DateTime.UtcNow - T0).TotalSeconds:F1}\n");
         StartGame(other);
-        File.AppendAllText("/tmp/timing.txt", $"game started {(DateTime.UtcNow - T0).TotalSeconds:F1}\n");
 
         // Each event (what a player did, a panel that newly showed with its message) is logged.
         var log = new List<string>();
@@ -222,7 +217,6 @@ public class LanTests : EngineTest
 
         // Both press play again and see the LAN wait counter.
         var ended = DateTime.UtcNow;
-        File.AppendAllText("/tmp/timing.txt", $"game end {(ended - T0).TotalSeconds:F1}\n");
         Assert.False(Find("PanelPlayAgainWaitCounterLAN"));
         Do("call MenuMultiplayer.PlayAgainClicked");
         other.Send("call MenuMultiplayer.PlayAgainClicked");
@@ -247,7 +241,6 @@ public class LanTests : EngineTest
         if (Find("PanelDeal")) Do("call Players.Deal"); else other.Send("call Players.Deal");
         bool Fresh(Screen s) => s.Hand.Count == 7 && s.SeatChips("Ann") == "1" && s.SeatChips(other.Name) == "1";
         Pump(other, s => Fresh(s) && Fresh(new Screen(Screen)), 10);
-        File.AppendAllText("/tmp/timing.txt", $"dealt {(DateTime.UtcNow - T0).TotalSeconds:F1}\n");
         Assert.DoesNotContain(Logs, l => l.Contains("Exception"));
         Assert.DoesNotContain(other.Lines(), l => l.Contains("Exception") && !l.Contains("ExceptionMessage: text"));
     }

@@ -76,8 +76,12 @@ public class OnlineTests : EngineTest
         string room = "room-" + Guid.NewGuid().ToString("N").Substring(0, 8);
         foreach (var p in new[] { a, b })
         {
+            // Nothing on the screen tells that the connection stands (the players-online count may be
+            // left from the main menu's connection); the server's log does, and half a second of the
+            // player's frames lets its answer in.
             p.Send("call MenuMultiplayer.OnlineButtonPressed true");
-            p.Until(x => x.Text("statsText") is string t && t != "Players Online: 0", 20);
+            server.WaitLine("hello: nick '" + p.Name + "'", 20);
+            p.Send("wait 0.5");
         }
 
         a.Send("call MenuMultiplayer.CreatePrivateRoomOption", "call MenuMultiplayer.GetRoomName " + room);
@@ -281,7 +285,7 @@ public class OnlineTests : EngineTest
             var menu = UnityEngine.Object.FindObjectOfType<MenuMultiplayer>();
             Do("call MenuMultiplayer.OnlineButtonPressed true");
             var stats = Find("statsText").GetComponent<UnityEngine.UI.Text>();
-            Pump(() => stats.text == "Players Online: 1", 20);
+            Pump(() => PhotonNetwork.connectedAndReady && stats.text == "Players Online: 1", 20);
             var other = Start(1)[0];
             other.Send("call MenuMultiplayer.OnlineButtonPressed true");
             Pump(() => stats.text == "Players Online: 2", 20);
