@@ -307,13 +307,11 @@ public class LanTests : EngineTest
 
 /// <summary>A start of the game (Host.dll) at its own LAN_IP and data folder, logged in as a guest and
 /// on the multiplayer screen. Photon chat points at a closed port: no Photon server takes part.</summary>
-sealed class LanStart : Child
+sealed class LanStart : GameStart
 {
-    readonly string dataDir;
     public readonly string Ip;
-    public string Name { get; private set; }
 
-    LanStart(string ip, string dataDir) : base(Built.Host, new Dictionary<string, string>
+    LanStart(string ip, string dataDir) : base(dataDir, new Dictionary<string, string>
     {
         ["LAN_IP"] = ip,
         ["UNITY_DATA_DIR"] = dataDir,
@@ -321,7 +319,6 @@ sealed class LanStart : Child
     })
     {
         Ip = ip;
-        this.dataDir = dataDir;
     }
 
     /// <summary>Starts, logs in as a guest (with that many starting chips, set as the debug panel's
@@ -335,42 +332,5 @@ sealed class LanStart : Child
         start.Send("call MainMenu.OpenMultiplayerSceen");
         start.Name = start.Until(s => s.Panel("PanelMultiplayer"), 10).Input("PlayerNickNameField");
         return start;
-    }
-
-    public void Send(params string[] commands)
-    {
-        foreach (var command in commands) process.StandardInput.WriteLine(command);
-        process.StandardInput.Flush();
-    }
-
-    /// <summary>The screen as `show` prints it.</summary>
-    public Screen Show()
-    {
-        int from = LineCount;
-        Send("show");
-        string shown = null;
-        Built.Until(() =>
-        {
-            var lines = Lines(from);
-            int start = lines.FindIndex(l => l.StartsWith("scene: "));
-            int end = start < 0 ? -1 : lines.FindIndex(start, l => l.StartsWith("panels: "));
-            if (end >= 0) shown = string.Join("\n", lines.GetRange(start, end - start + 1));
-            return shown != null;
-        }, 10, () => "no screen from " + Name + (Exited ? " (exited)" : ""));
-        return new Screen(shown);
-    }
-
-    /// <summary>Shows the screen until it meets the condition.</summary>
-    public Screen Until(Func<Screen, bool> condition, double seconds)
-    {
-        Screen last = null;
-        Built.Until(() => condition(last = Show()), seconds, () => (Name ?? "start") + " did not get there; its screen:\n" + last);
-        return last;
-    }
-
-    public override void Dispose()
-    {
-        base.Dispose();
-        try { Directory.Delete(dataDir, true); } catch (IOException) { }
     }
 }

@@ -141,35 +141,15 @@ sealed class WebServer : IDisposable
     public void Dispose() => listener.Close();
 }
 
-/// <summary>A start of the game (Host.dll) logged in as a guest, on the online scene.</summary>
-sealed class PlayerStart : Child
+/// <summary>A start of the game (Host.dll) in its own data folder, driven by typed commands.</summary>
+abstract class GameStart : Child
 {
     readonly string dataDir;
-    public string Name { get; private set; }
+    public string Name { get; protected set; }
 
-    PlayerStart(string dataDir, int photonPort, string wwwBase, IDictionary<string, string> settings) : base(Built.Host, new Dictionary<string, string>(settings ?? new Dictionary<string, string>())
-    {
-        ["UNITY_DATA_DIR"] = dataDir,
-        ["PHOTON_SERVER"] = "127.0.0.1:" + photonPort,
-        ["UNITY_WWW_BASE"] = wwwBase,
-    })
+    protected GameStart(string dataDir, IDictionary<string, string> environment) : base(Built.Host, environment)
     {
         this.dataDir = dataDir;
-    }
-
-    /// <summary>Starts, logs in as a guest (with that many starting chips, set as the debug panel's
-    /// slider does) and opens the online scene. With FB_USER among the further settings it logs in
-    /// with Facebook instead.</summary>
-    public static PlayerStart Run(int photonPort, string wwwBase, int chips = 0, IDictionary<string, string> settings = null)
-    {
-        var start = new PlayerStart(Path.Combine(Path.GetTempPath(), "cardgame-tests", Guid.NewGuid().ToString("N")), photonPort, wwwBase, settings);
-        if (chips > 0) start.Send("add DeugPanel", "call DeugPanel.UpdateChipsSliderText " + chips);
-        start.Send(settings?.ContainsKey("FB_USER") == true ? "call SplashScreen.LoginWithFacebook" : "call SplashScreen.LoginAsGuest");
-        start.Until(s => s.Scene == "MainMenu", 20);
-        start.Send("call MainMenu.OpenMultiplayerSceen");
-        var screen = start.Until(s => s.Scene == "ConnectionScene" && s.Input("PlayerNickNameField").Length > 0, 10);
-        start.Name = screen.Input("PlayerNickNameField");
-        return start;
     }
 
     public void Send(params string[] commands)
@@ -215,6 +195,35 @@ sealed class PlayerStart : Child
         base.Dispose();
         try { Directory.Delete(dataDir, true); } catch (IOException) { }
     }
+}
+
+/// <summary>A start of the game (Host.dll) logged in as a guest, on the online scene.</summary>
+sealed class PlayerStart : GameStart
+{
+    PlayerStart(string dataDir, int photonPort, string wwwBase, IDictionary<string, string> settings) : base(dataDir, new Dictionary<string, string>(settings ?? new Dictionary<string, string>())
+    {
+        ["UNITY_DATA_DIR"] = dataDir,
+        ["PHOTON_SERVER"] = "127.0.0.1:" + photonPort,
+        ["UNITY_WWW_BASE"] = wwwBase,
+    })
+    {
+    }
+
+    /// <summary>Starts, logs in as a guest (with that many starting chips, set as the debug panel's
+    /// slider does) and opens the online scene. With FB_USER among the further settings it logs in
+    /// with Facebook instead.</summary>
+    public static PlayerStart Run(int photonPort, string wwwBase, int chips = 0, IDictionary<string, string> settings = null)
+    {
+        var start = new PlayerStart(Path.Combine(Path.GetTempPath(), "cardgame-tests", Guid.NewGuid().ToString("N")), photonPort, wwwBase, settings);
+        if (chips > 0) start.Send("add DeugPanel", "call DeugPanel.UpdateChipsSliderText " + chips);
+        start.Send(settings?.ContainsKey("FB_USER") == true ? "call SplashScreen.LoginWithFacebook" : "call SplashScreen.LoginAsGuest");
+        start.Until(s => s.Scene == "MainMenu", 20);
+        start.Send("call MainMenu.OpenMultiplayerSceen");
+        var screen = start.Until(s => s.Scene == "ConnectionScene" && s.Input("PlayerNickNameField").Length > 0, 10);
+        start.Name = screen.Input("PlayerNickNameField");
+        return start;
+    }
+
 }
 
 /// <summary>A card as `show` lists it: its card index (what `card N` taps) and its value.</summary>
