@@ -28,17 +28,12 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>A blank picture; keeps the texture and area it was cut from.</summary>
+    /// <summary>A blank picture, named after the texture it was cut from.</summary>
     public class Sprite : Object
     {
-        private Texture2D m_Texture;
-        private Rect m_Rect;
-
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit)
         {
             Sprite s = new Sprite();
-            s.m_Texture = texture;
-            s.m_Rect = rect;
             if (texture != null) s.name = texture.name;
             return s;
         }
@@ -346,7 +341,6 @@ namespace UnityEngine
     {
         [SerializeField] private float m_Alpha = 1f;
         [SerializeField] private bool m_Interactable = true;
-        [SerializeField] private bool m_BlocksRaycasts = true;
 
         /// <summary>0..1, clamped.</summary>
         public float alpha
@@ -359,12 +353,6 @@ namespace UnityEngine
         {
             get { return m_Interactable; }
             set { m_Interactable = value; }
-        }
-
-        public bool blocksRaycasts
-        {
-            get { return m_BlocksRaycasts; }
-            set { m_BlocksRaycasts = value; }
         }
     }
 

@@ -246,7 +246,6 @@ namespace UnityEngine
                 }
             }
         }
-        public bool isActiveAndEnabled => enabled && gameObject.activeInHierarchy;
     }
 
     public class MonoBehaviour : Behaviour
@@ -313,8 +312,6 @@ namespace UnityEngine
 
         public bool IsInvoking() => Engine.Invocations.Any(i => ReferenceEquals(i.owner, this) && !i.cancelled);
         public bool IsInvoking(string methodName) => Engine.Invocations.Any(i => ReferenceEquals(i.owner, this) && !i.cancelled && i.method == methodName);
-
-        public static void print(object message) => Debug.Log(message);
     }
 
     public class Transform : Component, IEnumerable

@@ -74,6 +74,13 @@ namespace UnityEngine
             for (int i = 0; i < ps.Length; i++)
                 call[i] = args != null && i < args.Length ? Convert(args[i], ps[i].ParameterType)
                     : ps[i].HasDefaultValue ? ps[i].DefaultValue : (ps[i].ParameterType.IsValueType ? Activator.CreateInstance(ps[i].ParameterType) : null);
+            for (int i = 0; i < ps.Length; i++)
+                if (call[i] != null && !ps[i].ParameterType.IsInstanceOfType(call[i]))
+                {
+                    // As Unity's messages do: a script whose method takes another type is skipped.
+                    Debug.LogError("Script error: " + method + "\nThis message parameter has to be of type: " + call[i].GetType().Name + "\nThe message will be ignored.");
+                    return false;
+                }
             try
             {
                 var result = m.Invoke(target, call);

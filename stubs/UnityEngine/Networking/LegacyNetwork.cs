@@ -159,7 +159,7 @@ namespace UnityEngine
                     Debug.Log("Network.Connect to " + IP + ":" + remotePort + " failed: " + error.Message);
                     connectAttempt = null;
                     role = Role.None;
-                    Message("OnFailedToConnect", NetworkConnectionError.ConnectionFailed);
+                    Engine.Broadcast("OnFailedToConnect", NetworkConnectionError.ConnectionFailed);
                     return;
                 }
                 serverLink = link;
@@ -193,26 +193,7 @@ namespace UnityEngine
                 serverLink = null;
             }
             if (was == Role.Server || was == Role.Client)
-                Message("OnDisconnectedFromServer", NetworkDisconnection.Disconnected);
-        }
-
-        /// <summary>Sends a network message with its value to every active script by name, as Unity
-        /// does; a script whose method takes another type of value is skipped with Unity's script error.</summary>
-        static void Message(string name, object value)
-        {
-            foreach (MonoBehaviour script in Engine.ActiveBehaviours())
-            {
-                MethodInfo method = Engine.FindMethod(script.GetType(), name, 1);
-                if (method == null || !script || !script.gameObject.activeInHierarchy)
-                    continue;
-                ParameterInfo[] parameters = method.GetParameters();
-                if (parameters.Length == 1 && !parameters[0].ParameterType.IsInstanceOfType(value))
-                {
-                    Debug.LogError("Script error: " + name + "\nThis message parameter has to be of type: " + value.GetType().Name + "\nThe message will be ignored.");
-                    continue;
-                }
-                Engine.Call(script, name, value);
-            }
+                Engine.Broadcast("OnDisconnectedFromServer", NetworkDisconnection.Disconnected);
         }
 
         // ---- server ----
@@ -236,14 +217,14 @@ namespace UnityEngine
             foreach (JObject rpc in buffered)
                 link.Send(rpc);
             link.Start(message => FromClient(peer, message), () => ClientClosed(peer));
-            Message("OnPlayerConnected", peer.player);
+            Engine.Broadcast("OnPlayerConnected", peer.player);
         }
 
         static void ClientClosed(Peer peer)
         {
             if (!peers.Remove(peer))
                 return;
-            Message("OnPlayerDisconnected", peer.player);
+            Engine.Broadcast("OnPlayerDisconnected", peer.player);
         }
 
         static void FromClient(Peer from, JObject message)
@@ -313,7 +294,7 @@ namespace UnityEngine
                     connectAttempt = null;
                     serverLink.Close();
                     serverLink = null;
-                    Message("OnFailedToConnect", NetworkConnectionError.TooManyConnectedPlayers);
+                    Engine.Broadcast("OnFailedToConnect", NetworkConnectionError.TooManyConnectedPlayers);
                     break;
                 case "bye":
                     serverSaidBye = true;
@@ -332,11 +313,11 @@ namespace UnityEngine
             role = Role.None;
             myId = -1;
             if (was == Role.Client)
-                Message("OnDisconnectedFromServer", serverSaidBye ? NetworkDisconnection.Disconnected : NetworkDisconnection.LostConnection);
+                Engine.Broadcast("OnDisconnectedFromServer", serverSaidBye ? NetworkDisconnection.Disconnected : NetworkDisconnection.LostConnection);
             else if (was == Role.Connecting)
             {
                 connectAttempt = null;
-                Message("OnFailedToConnect", NetworkConnectionError.ConnectionFailed);
+                Engine.Broadcast("OnFailedToConnect", NetworkConnectionError.ConnectionFailed);
             }
         }
 
