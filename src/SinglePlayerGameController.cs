@@ -110,6 +110,7 @@ public class SinglePlayerGameController : MonoBehaviour
             numberOfPlayerProfiles = CentralVariables.NUMBER_OF_PLAYERS_SINGLEPLAYER;
         }
         numberOfCardsToExchange = 0;
+        turnsList.Clear();
         if (numberOfPlayers <= 10)
         {
             CentralVariables.IS_GAME_RUNNING = true;

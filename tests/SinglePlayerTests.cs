@@ -147,6 +147,12 @@ public class SinglePlayerTests : GameTest
         Assert.Equal(exchanging ? lowest : given, pile.TakeLast(3));
         Assert.Equal(exchanging ? 3 : 0, before.Except(Cards(ai)).Count());
         Assert.All(ai.currentDeck.Values, card => Assert.False(card.GetComponent<Image>().enabled));
+
+        // After the redeal each seat plays once in the first round: the player leads, the AI answers.
+        UntilPlayersTurn();
+        Do("card " + Cards(Seats()[0]).OrderBy(CardsValue.GetValueOfCard).First());
+        Do("call PlayerInputManager.PlayHandInput");
+        Until(() => Find("HandMessagePanel"));
     }
 
     [Fact]
