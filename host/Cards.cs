@@ -1,4 +1,5 @@
-// The cards on screen, for the start's `card N` and `show`: the local player's hand and the table.
+// The cards on screen, for the start's `card N` and `show`: the local player's hand and the table
+// (and on the GameMaker table, the Dealer's hand).
 // A hand is a view script's card index -> card object map: DeckView and CardSelection single
 // player, DeckViewMP (held by Players) and CardSelectionMP online.
 using System.Collections.Generic;
@@ -30,14 +31,17 @@ public static partial class Scenes
     static bool Selected(GameObject card) => card.GetComponent<CardSelection>() is CardSelection s ? s.isSelected
         : card.GetComponent<CardSelectionMP>() is CardSelectionMP m && m.isSelected;
 
+    static bool FaceDown(GameObject card) => card.GetComponent<Image>().sprite == card.GetComponent<CardModel>().cardBack;
+
     /// <summary>Each card as its index with its value, and whether it is selected or greyed out.</summary>
     public static void ShowCards(StringBuilder sb)
     {
-        foreach (var (title, cards) in new[] { ("hand", LocalHand()), ("table", Hand(false)) })
+        var maker = Object.FindObjectOfType<GameMaker>();
+        foreach (var (title, cards) in new[] { ("hand", LocalHand()), ("table", Hand(false)), ("dealer", maker ? maker.Dealer.GetComponent<DeckView>().currentDeck : null) })
         {
             if (cards == null) continue;
             var list = cards.Values.Where(c => c).Select(c => CardIndex(c) + " (" + CardsValue.GetValueOfCard(CardIndex(c))
-                + (Selected(c) ? ", selected" : "") + (c.GetComponent<Button>().interactable ? "" : ", greyed") + ")");
+                + (Selected(c) ? ", selected" : "") + (c.GetComponent<Button>().interactable ? "" : ", greyed") + (FaceDown(c) ? ", face down" : "") + ")");
             sb.AppendLine(title + ": " + string.Join(", ", list));
         }
     }

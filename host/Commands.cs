@@ -1,4 +1,4 @@
-// The start's typed commands, which stand in for touching the screen: call, card, add, wait, show, quit.
+// The start's typed commands, which stand in for touching the screen: call, card, tap, add, wait, show, quit.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -20,6 +20,7 @@ public static class Commands
             {
                 case "call": Call(rest); break;
                 case "card": Card(int.Parse(rest)); break;
+                case "tap": Tap(rest); break;
                 case "add": Add(rest); break;
                 case "wait": return float.Parse(rest, System.Globalization.CultureInfo.InvariantCulture);
                 case "show": Console.Write(Show()); break;
@@ -68,6 +69,14 @@ public static class Commands
         card.GetComponent<Button>().onClick.Invoke();
     }
 
+    /// <summary>`tap PATH`: presses the active button at that path, as `show` prints it.</summary>
+    public static void Tap(string path)
+    {
+        var button = Engine.AllObjects.Where(g => g && g.activeInHierarchy && Path(g) == path).Select(g => g.GetComponent<Button>())
+            .FirstOrDefault(b => b && b.interactable) ?? throw new ArgumentException("no active button at " + path);
+        button.onClick.Invoke();
+    }
+
     /// <summary>`add Type`: places a script on a new active object in the current scene.</summary>
     public static void Add(string typeName)
     {
@@ -80,6 +89,7 @@ public static class Commands
     {
         var sb = new System.Text.StringBuilder();
         sb.AppendLine("scene: " + Engine.SceneName);
+        var listed = new HashSet<GameObject>();
         foreach (var go in Engine.AllObjects.Where(g => g && g.activeInHierarchy && !g.GetComponent<CardModel>()))
         {
             var state = new List<string>();
@@ -94,15 +104,23 @@ public static class Commands
                     case Slider s: state.Add("slider " + s.value); break;
                     case InputField i: state.Add("input '" + i.text + "'"); break;
                     case TMPro.TMP_InputField i: state.Add("input '" + i.text + "'"); break;
+                    case Image i when i.color.ToString() != Color.white.ToString(): state.Add("image " + ColorName(i.color)); break;
                 }
             }
-            if (state.Count > 0) sb.AppendLine(Path(go) + ": " + string.Join(", ", state));
+            if (state.Count > 0 && listed.Add(go)) sb.AppendLine(Path(go) + ": " + string.Join(", ", state));
         }
         Scenes.ShowCards(sb);
-        var panels = Engine.AllObjects.Where(g => g && g.activeInHierarchy && g.name.Contains("Panel")).Select(Path);
+        // Panels, and what the code turns on through a GameObject field (popups, markers) unless listed above.
+        var turnedOn = Engine.ActiveBehaviours().Where(b => b.GetType().Assembly != typeof(Engine).Assembly)
+            .SelectMany(b => SceneData.Serialized(b.GetType()).Where(f => f.FieldType == typeof(GameObject)).Select(f => f.GetValue(b) as GameObject))
+            .ToHashSet();
+        var panels = Engine.AllObjects.Where(g => g && g.activeInHierarchy && (g.name.Contains("Panel") || turnedOn.Contains(g) && !listed.Contains(g))).Select(Path);
         sb.AppendLine("panels: " + string.Join(", ", panels));
         return sb.ToString();
     }
+
+    static string ColorName(Color c) =>
+        c.ToString() == Color.green.ToString() ? "green" : c.ToString() == Color.red.ToString() ? "red" : c.ToString();
 
     public static string Path(GameObject go) =>
         go.transform.parent == null ? go.name : Path(go.transform.parent.gameObject) + "/" + go.name;

@@ -75,6 +75,7 @@ public static partial class Scenes
             seat.MuteIcon = new GameObject("MuteIcon");
             seat.MuteIcon.transform.SetParent(seat.transform, false);
             seat.MuteIcon.AddComponent<Image>();
+            seat.MuteIcon.AddComponent<Button>().onClick.AddListener(seat.TogglePlayerMute);
             // Chat and emoji bubbles (PlayerUI.OutBurstMessage); a serialized string is "" in Unity, never null.
             seat.playerchatID = string.Empty;
             seat.messagePanel = Panel("MessagePanel", seat.transform);
@@ -101,12 +102,7 @@ public static partial class Scenes
         Make<Image>("PhotonConnectionStatus", canvas).gameObject.AddComponent<PhotonConnectionStatus>();
 
         // Prefabs are kept out of the scene before their scripts are added, so none of them wakes.
-        var card = Engine.MakePrefab(new GameObject("CardMP"));
-        card.AddComponent<Image>();
-        card.AddComponent<Button>();
-        card.AddComponent<CardModel>().cardFaces = Enumerable.Range(0, 54).Select(i => new Sprite { name = "Face" + i }).ToArray();
-        card.AddComponent<CardSelectionMP>();
-        card.AddComponent<CardFlipper>().curve = new AnimationCurve(new Keyframe(0, 1), new Keyframe(1, 1));
+        var card = CardPrefab<CardSelectionMP>("CardMP");
         players.playerPrefab = OnlineHandPrefab("PlayerMP", card, false);
         players.dealerPrefab = OnlineHandPrefab("DealerMP", card, true);
 

@@ -50,27 +50,41 @@ public static partial class Scenes
                 show.ProfileImage = aiImage;
                 show.MyNameText = seat.textName;
                 show.MyProfileImage = seat.profileImage;
+                seat.profilePanel.AddComponent<Button>().onClick.AddListener(show.ShowProfile);
             }
             game.playerDeckPositions[i] = seat.transform;
         }
         game.playerDeckPositions[0].tag = "PlayerDeckPos0";
 
         // Prefabs are kept out of the scene before their scripts are added, so none of them wakes.
-        var card = Engine.MakePrefab(new GameObject("Card"));
-        card.AddComponent<Image>();
-        card.AddComponent<Button>();
-        card.AddComponent<CardModel>().cardFaces = Enumerable.Range(0, 54).Select(i => new Sprite { name = "Face" + i }).ToArray();
-        card.AddComponent<CardSelection>();
-        card.AddComponent<CardFlipper>().curve = new AnimationCurve(new Keyframe(0, 1), new Keyframe(1, 1));
+        var card = CardPrefab<CardSelection>("Card");
         game.playerPrefab = HandPrefab("Player", card, false);
         game.dealerPrefab = HandPrefab("Dealer", card, true);
         game.chipPrefabGreen = Engine.MakePrefab(new GameObject("GreenChip"));
         game.chipPrefabYellow = Engine.MakePrefab(new GameObject("YellowChip"));
     }
 
-    static GameObject HandPrefab(string name, GameObject card, bool dealer)
+    /// <summary>A card, drawn face down until the code shows its face: its sprites, the touch script of
+    /// its mode and the flip (a SpriteRenderer, as CardFlipper draws on one).</summary>
+    public static GameObject CardPrefab<TSelection>(string name) where TSelection : Component
     {
-        var hand = Engine.MakePrefab(new GameObject(name));
+        var card = Engine.MakePrefab(new GameObject(name));
+        var back = new Sprite { name = "CardBack" };
+        card.AddComponent<Image>().sprite = back;
+        card.AddComponent<Button>();
+        card.AddComponent<SpriteRenderer>();
+        var model = card.AddComponent<CardModel>();
+        model.cardFaces = Enumerable.Range(0, 54).Select(i => new Sprite { name = "Face" + i }).ToArray();
+        model.cardBack = back;
+        card.AddComponent<TSelection>();
+        card.AddComponent<CardFlipper>().curve = new AnimationCurve(new Keyframe(0, 1), new Keyframe(1, 1));
+        return card;
+    }
+
+    static GameObject HandPrefab(string name, GameObject card, bool dealer) => Hand(Engine.MakePrefab(new GameObject(name)), card, dealer);
+
+    static GameObject Hand(GameObject hand, GameObject card, bool dealer)
+    {
         hand.AddComponent<DeckView>().cardPrefab = card;
         hand.AddComponent<Deck>().isDealerDeck = dealer;
         return hand;

@@ -15,6 +15,7 @@ public static partial class Scenes
         Engine.SceneBuilders["GameScene"] = BuildGameScene;
         Engine.SceneBuilders["ConnectionScene"] = BuildConnectionScene;
         Engine.SceneBuilders["AcceptingGame"] = BuildAcceptingGame;
+        Engine.SceneBuilders["GameMaker"] = BuildGameMaker;
     }
 
     /// <summary>A new active object carrying the component, under the parent if one is given.</summary>

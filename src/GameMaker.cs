@@ -18,6 +18,9 @@ public class GameMaker : MonoBehaviour{
 
         playerDeckView = Player.GetComponent<DeckView>();
         dealerDeckView = Dealer.GetComponent<DeckView>();
+        CardsValue.MakeCardsValue();
+        playerDeckView.Initialize();
+        dealerDeckView.Initialize();
 
     }//Start();
 

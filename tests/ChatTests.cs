@@ -97,9 +97,8 @@ public class ChatTests : InProcessOnlineTest
         var other = System.Threading.Tasks.Task.Run(() => Start());
         GuestOnTheOnlineScene();
         string me = CentralVariables.PLAYER_DATA.Player_name;
-        var chatLight = Find("PhotonConnectionStatus").GetComponent<Image>();
-        Assert.Equal(Color.red, chatLight.color);
-        Pump(() => chatLight.color.Equals(Color.green), 10);
+        Assert.Contains("PhotonConnectionStatus: image red", Screen);
+        Pump(() => Screen.Contains("PhotonConnectionStatus: image green"), 10);
 
         Do("call MenuMultiplayer.OnlineButtonPressed true");
         Do("call MenuMultiplayer.QuickplayPressed");
@@ -120,24 +119,24 @@ public class ChatTests : InProcessOnlineTest
         var menu = ui.PanelOutburst.GetComponent<OutBustMessagesManager>();
         Assert.True(ui.PanelOutburst.activeSelf);
         Assert.Equal("Nice play", menu.NiceWordsButtons[0].GetComponentInChildren<Text>().text);
-        menu.NiceWordsButtons[0].onClick.Invoke();
+        Do("tap Canvas/PanelOutburst/NiceWord0");
         Assert.False(ui.PanelOutburst.activeSelf);
         Pump(() => b.Show().Text(seat + "/MessagePanel/Message") == "Nice play", 10);
 
         // A smiley (the third): its emoji and caption in the emoji bubble, the word bubble gone.
         Do("call PlayerUI.OpenOutbursts");
-        menu.SmileysButtons[2].onClick.Invoke();
+        Do("tap Canvas/PanelOutburst/Smiley2");
         Screen shown = null;
         Pump(() => (shown = b.Show()).Text(seat + "/EmojiPanel/EmojiMessage") == ";)", 10);
         Assert.True(shown.Panel("EmojiPanel"));
         Assert.False(shown.Panel("MessagePanel"));
 
-        // Muted here, the other player's outburst arrives but shows nowhere; unmuted, it shows.
-        bSeat.TogglePlayerMute();
+        // Muted here (its seat's mute button), the other player's outburst arrives but shows nowhere; unmuted, it shows.
+        Do("tap " + bSeatPath + "/MuteIcon");
         b.Send("call InGameInvitesManaget.SendOutburst Boom!");
         Pump(() => Logs.Contains("Sender: " + b.Name + " message: Boom!"), 10);
         Assert.False(bSeat.messagePanel.activeSelf);
-        bSeat.TogglePlayerMute();
+        Do("tap " + bSeatPath + "/MuteIcon");
         b.Send("call InGameInvitesManaget.SendOutburst Boom!");
         Pump(() => bSeat.messagePanel.activeSelf && bSeat.message.text == "Boom!", 10);
         Assert.DoesNotContain(Logs, l => l.Contains("Exception"));

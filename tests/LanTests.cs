@@ -287,7 +287,7 @@ public class LanTests : EngineTest
         Pump(b, x => Names(new[] { x.Text("PlayerName0"), x.Text("PlayerName1"), x.Text("PlayerName2") }).SequenceEqual(left));
 
         // a comes back; mid-game it leaves again: the host and b show that a player disconnected.
-        Pump(a, x => x.Scene == "ConnectionScene" && x.Panels == "Manager/PanelMultiplayer");
+        Pump(a, x => x.Scene == "ConnectionScene" && x.Panels == "Manager/PanelMultiplayer, Manager/OutburstSprite");
         Join(a);
         Do("call MultiplayerManager.StartGame");
         Pump(() => Players.playerUI.playerPositions_UI_Profiles.Count(p => p.profilePanel.activeSelf) == 3);
@@ -303,29 +303,45 @@ public class LanTests : EngineTest
         Pump(b, x => x.Text("PlayerDisconnected") == "Server Disconnected");
         Assert.True(b.Show().Panel("PanelDisconnection"));
     }
+
+    [Fact]
+    public void AClientInTheLobbyShowsTheServerDisconnectionPopupWhenItsHostsStartEnds()
+    {
+        // Both chat through a Photon server, as a failing chat connection shows the same popup.
+        using var chat = PhotonServerStart.Run();
+        var (host, client) = (LanStart.Run("127.0.0.61", photonPort: chat.Port), LanStart.Run("127.0.0.62", photonPort: chat.Port));
+        starts.AddRange(new[] { host, client });
+        host.Send("call MenuMultiplayer.ConnectionLanButtonPressed");
+        host.WaitLine("no server found", 30);
+        client.Send("call MenuMultiplayer.ConnectionLanButtonPressed");
+        client.WaitLine("Chat Connected");
+        Assert.False(client.Until(s => s.Text("PlayerName1")?.Length > 0, 20).Panel("ServerDisconnectionPopupOnListingLAN"));
+        host.Kill();
+        client.Until(s => s.Panel("ServerDisconnectionPopupOnListingLAN"), 20);
+    }
 }
 
 /// <summary>A start of the game (Host.dll) at its own LAN_IP and data folder, logged in as a guest and
-/// on the multiplayer screen. Photon chat points at a closed port: no Photon server takes part.</summary>
+/// on the multiplayer screen. Photon chat points at a closed port unless a test gives a Photon server's.</summary>
 sealed class LanStart : GameStart
 {
     public readonly string Ip;
 
-    LanStart(string ip, string dataDir) : base(dataDir, new Dictionary<string, string>
+    LanStart(string ip, string dataDir, int photonPort) : base(dataDir, new Dictionary<string, string>
     {
         ["LAN_IP"] = ip,
         ["UNITY_DATA_DIR"] = dataDir,
-        ["PHOTON_SERVER"] = "127.0.0.1:9",
+        ["PHOTON_SERVER"] = "127.0.0.1:" + photonPort,
     })
     {
         Ip = ip;
     }
 
     /// <summary>Starts, logs in as a guest (with that many starting chips, set as the debug panel's
-    /// slider does) and opens the multiplayer screen.</summary>
-    public static LanStart Run(string ip, int chips = 0)
+    /// slider does) and opens the multiplayer screen; its chat reaches a Photon server only at a given port.</summary>
+    public static LanStart Run(string ip, int chips = 0, int photonPort = 9)
     {
-        var start = new LanStart(ip, Path.Combine(Path.GetTempPath(), "cardgame-tests", Guid.NewGuid().ToString("N")));
+        var start = new LanStart(ip, Path.Combine(Path.GetTempPath(), "cardgame-tests", Guid.NewGuid().ToString("N")), photonPort);
         if (chips > 0) start.Send("add DeugPanel", "call DeugPanel.UpdateChipsSliderText " + chips);
         start.Send("call SplashScreen.LoginAsGuest");
         start.Until(s => s.Scene == "MainMenu", 20);

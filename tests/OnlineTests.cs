@@ -229,7 +229,7 @@ public class OnlineTests : EngineTest
         c.Send("call MenuMultiplayer.CancelLeaveRoom");
         Assert.False(c.Show().Panel("PanelLeaveRoomWarning"));
         c.Send("call MenuMultiplayer.ShowLeaveRoomWarning", "call MenuMultiplayer.LeaveRoomNew false");
-        c.Until(x => x.Scene == "ConnectionScene" && x.Panels == "Manager/PanelMultiplayer", 20);
+        c.Until(x => x.Scene == "ConnectionScene" && x.Panels == "Manager/PanelMultiplayer, Manager/OutburstSprite", 20);
         foreach (var p in new[] { a, b }) p.Until(x => Listed(x, new[] { a, b }), 20);
         QuickMatch(new[] { a, b, c }, 2);
 

@@ -46,10 +46,10 @@ public class PlacedScriptsTests : EngineTest
         Frames(2f);
         Assert.Contains("FUCTION Two", Logs);
 
-        Do("add RandomTest");
-        Do("call RandomTest.PribntRandom");
-        Do("call RandomTest.PribntRandom");
-        Do("quit");
+        // Through the start, ended by `quit`: the script hears OnApplicationQuit once, so its file closes cleanly.
+        System.Console.SetIn(new StringReader("add RandomTest\ncall RandomTest.PribntRandom\ncall RandomTest.PribntRandom\nquit\n"));
+        Program.Main(new string[0]);
+        Assert.DoesNotContain(Logs, l => l.Contains("ObjectDisposedException"));
         Assert.Matches(@"^RandomNumbers: \d{6} \d{6}  \r?\n$", File.ReadAllText(Path.Combine(DataDir, "important.txt")));
     }
 }

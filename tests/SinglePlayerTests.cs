@@ -98,6 +98,11 @@ public class SinglePlayerTests : GameTest
         Assert.Equal(3, Regex.Matches(screen, @"ProfilePanel/Chips: text '36'").Count);
         Assert.Matches(@"\nhand: \d+ \(\d+\)(, \d+ \(\d+\)){6}\n", screen);
         Assert.All(Seats(), s => Assert.Equal(7, Cards(s).Count));
+
+        // Tapping the second AI seat opens the AI profile with that seat's name.
+        var seat = Regex.Match(screen, @"^(\S*)/ProfilePanel/Name: text '" + Regex.Escape(names[2]) + "'$", RegexOptions.Multiline).Groups[1].Value;
+        Do("tap " + seat + "/ProfilePanel");
+        Assert.Contains("AIProfilePanel/Name: text '" + names[2] + "'", Screen);
     }
 
     [Fact]
