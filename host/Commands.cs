@@ -40,7 +40,8 @@ public static class Commands
             .Select(a => a.GetType(name)).FirstOrDefault(t => t != null && typeof(Component).IsAssignableFrom(t))
         ?? throw new ArgumentException("no such script: " + name);
 
-    /// <summary>`call Type.Method [args]`: what an inspector-wired control does.</summary>
+    /// <summary>`call Type.Method [args]`: what an inspector-wired control does; a method taking one text
+    /// (a string or an input field) takes the rest of the line.</summary>
     public static void Call(string text)
     {
         var split = text.Split(' ', 2);
@@ -51,14 +52,24 @@ public static class Commands
         var args = split.Length > 1 ? split[1] : null;
         var methods = type.GetMethods(BindingFlags.Public | BindingFlags.Instance).Where(m => m.Name == name).ToList();
         int count = args == null ? 0 : args.Split(' ').Length;
-        var method = methods.FirstOrDefault(m => m.GetParameters().Length == count)
+        var method = methods.FirstOrDefault(m => m.GetParameters().Length == 1 && m.GetParameters()[0].ParameterType == typeof(InputField))
+            ?? methods.FirstOrDefault(m => m.GetParameters().Length == count)
             ?? methods.FirstOrDefault(m => m.GetParameters().Length == 1 && m.GetParameters()[0].ParameterType == typeof(string))
             ?? throw new ArgumentException("no method " + name + " taking " + count + " arguments");
         var ps = method.GetParameters();
         var values = ps.Length == 1 && ps[0].ParameterType == typeof(string) ? new object[] { args ?? string.Empty }
+            : ps.Length == 1 && ps[0].ParameterType == typeof(InputField) ? new object[] { Field(args ?? string.Empty) }
             : args == null ? new object[0]
             : args.Split(' ').Select((a, i) => Engine.Convert(a, ps[i].ParameterType)).ToArray();
         Engine.Call(target, name, values);
+    }
+
+    /// <summary>An input field holding the typed text, as a send button passes the scene's field.</summary>
+    static InputField Field(string text)
+    {
+        var field = Engine.MakePrefab(new GameObject("InputField")).AddComponent<InputField>();
+        field.text = text;
+        return field;
     }
 
     /// <summary>`card N`: taps the local player's card with card index N, as a touch on it does.</summary>

@@ -86,6 +86,8 @@ namespace UnityEngine.Networking
                     return true;
                 Stop();
             }
+            // A new server numbers its connections from 1 again.
+            nextId = 1;
             listener = LanListener.Start(serverPort, Accept, out Exception error);
             if (listener == null)
             {
@@ -188,12 +190,29 @@ namespace UnityEngine.Networking
         }
     }
 
-    /// <summary>The scene's network manager: the first one awake becomes singleton.</summary>
+    /// <summary>The scene's network manager: the first one awake becomes singleton. Its HUD buttons
+    /// start a host (the server on networkPort and this process's own client) or a client.</summary>
     public class NetworkManager : MonoBehaviour
     {
         public static NetworkManager singleton;
 
+        public string networkAddress = "localhost";
+        public int networkPort = 7777;
         public NetworkClient client;
+
+        public void StartHost()
+        {
+            if (!NetworkServer.Listen(networkPort))
+                return;
+            client = new NetworkClient();
+            client.Connect(LanAddress.Local, networkPort);
+        }
+
+        public void StartClient()
+        {
+            client = new NetworkClient();
+            client.Connect(networkAddress, networkPort);
+        }
 
         void Awake()
         {
