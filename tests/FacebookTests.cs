@@ -10,6 +10,8 @@ public class FacebookTests : EngineTest
     {
         Environment.SetEnvironmentVariable("FB_USER", null);
         Environment.SetEnvironmentVariable("FB_PICTURE_URL", null);
+        // Signs the Facebook stand-in out (a login without FB_USER is cancelled).
+        Facebook.Unity.FB.LogInWithReadPermissions();
         base.Dispose();
     }
 
