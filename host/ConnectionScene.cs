@@ -68,18 +68,13 @@ public static partial class Scenes
         ui.playerPositions_UI_Profiles = new UI_Profile[OnlineSeats];
         for (int i = 0; i < OnlineSeats; i++)
         {
-            var seat = Make<UI_Profile>("Seat" + i, canvas);
-            seat.profilePanel = Panel("ProfilePanel", seat.transform);
-            seat.textName = Make<Text>("Name", seat.profilePanel.transform);
-            seat.textChips = Make<Text>("Chips", seat.profilePanel.transform);
+            var seat = Seat(i, canvas);
             seat.MuteIcon = new GameObject("MuteIcon");
             seat.MuteIcon.transform.SetParent(seat.transform, false);
             seat.MuteIcon.AddComponent<Image>();
             seat.MuteIcon.AddComponent<Button>().onClick.AddListener(seat.TogglePlayerMute);
-            // Chat and emoji bubbles (PlayerUI.OutBurstMessage); a serialized string is "" in Unity, never null.
+            // The emoji bubble beside the chat bubble (PlayerUI.OutBurstMessage); a serialized string is "" in Unity, never null.
             seat.playerchatID = string.Empty;
-            seat.messagePanel = Panel("MessagePanel", seat.transform);
-            seat.message = Make<TMPro.TextMeshProUGUI>("Message", seat.messagePanel.transform);
             seat.EmojiPanel = Panel("EmojiPanel", seat.transform);
             seat.Emojimessage = Make<TMPro.TextMeshProUGUI>("EmojiMessage", seat.EmojiPanel.transform);
             foreach (var n in Enumerable.Range(1, Smileys.Length)) Make<Image>("Emogi" + n, seat.EmojiPanel.transform).gameObject.SetActive(false);

@@ -35,13 +35,8 @@ public static partial class Scenes
         // message panel, so only seats in play show them; an AI seat's panel opens its profile.
         for (int i = 0; i < Seats; i++)
         {
-            var seat = Make<UI_Profile>("Seat" + i, canvas);
-            seat.profilePanel = Panel("ProfilePanel", seat.transform);
-            seat.textName = Make<Text>("Name", seat.profilePanel.transform);
-            seat.textChips = Make<Text>("Chips", seat.profilePanel.transform);
+            var seat = Seat(i, canvas);
             seat.profileImage = Make<Image>("ProfileImage", seat.profilePanel.transform);
-            seat.messagePanel = Panel("MessagePanel", seat.transform);
-            seat.message = Make<TMPro.TextMeshProUGUI>("Message", seat.messagePanel.transform);
             if (i > 0)
             {
                 var show = seat.profilePanel.AddComponent<ShowAIProfile>();
@@ -62,6 +57,18 @@ public static partial class Scenes
         game.dealerPrefab = HandPrefab("Dealer", card, true);
         game.chipPrefabGreen = Engine.MakePrefab(new GameObject("GreenChip"));
         game.chipPrefabYellow = Engine.MakePrefab(new GameObject("YellowChip"));
+    }
+
+    /// <summary>A seat: its profile panel with name and chips, and its message bubble.</summary>
+    static UI_Profile Seat(int i, Transform canvas)
+    {
+        var seat = Make<UI_Profile>("Seat" + i, canvas);
+        seat.profilePanel = Panel("ProfilePanel", seat.transform);
+        seat.textName = Make<Text>("Name", seat.profilePanel.transform);
+        seat.textChips = Make<Text>("Chips", seat.profilePanel.transform);
+        seat.messagePanel = Panel("MessagePanel", seat.transform);
+        seat.message = Make<TMPro.TextMeshProUGUI>("Message", seat.messagePanel.transform);
+        return seat;
     }
 
     /// <summary>A card, drawn face down until the code shows its face: its sprites, the touch script of
