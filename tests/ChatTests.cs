@@ -113,6 +113,8 @@ public class ChatTests : InProcessOnlineTest
         string bSeatPath = null;
         Pump(() => (bSeatPath = Seat(new Screen(Screen), b.Name)) != null, 10);
         var bSeat = Find(bSeatPath).GetComponent<UI_Profile>();
+        // A line published before the other start's chat has joined the room's channel does not reach it.
+        b.WaitLine("Subscribed to channel: " + PhotonNetwork.room.Name, 10);
 
         // A word: the outburst menu opens, its button sends, the menu closes; the other player shows it.
         Do("call PlayerUI.OpenOutbursts");

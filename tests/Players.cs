@@ -186,7 +186,7 @@ abstract class GameStart : Child
     /// <summary>The game's last log lines (what `show` printed left out), for failure messages.</summary>
     public string Log(int count)
     {
-        var shown = new Regex(@"^(scene|panels|hand|table): |^\S+: (text|button|toggle|slider|input)( |$)|^'?$");
+        var shown = new Regex(@"^(scene|panels|hand|table): |^\S+: (text|button|toggle|slider|input|image)( |$)|^'?$");
         return Name + "'s log:\n" + string.Join("\n", Lines().Where(l => !shown.IsMatch(l)).TakeLast(count));
     }
 
