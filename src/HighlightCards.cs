@@ -124,8 +124,8 @@ public class HighlightCards : MonoBehaviour
 
                 int size = 0;
                 // The window checked is the hand size minus the table count, but never less than
-                // the table count. For example, a hand of 5 against 2 table cards checks the
-                // lowest 3.
+                // the table count, nor more than the hand. For example, a hand of 5 against 2 table
+                // cards checks the first 3 of the sorted hand.
                 int end = sortedTemp.Count - CentralVariables.HIGHEST_CARDS_PLAYED.Count;
 
                 if (end < CentralVariables.HIGHEST_CARDS_PLAYED.Count)
@@ -133,7 +133,7 @@ public class HighlightCards : MonoBehaviour
                     end = CentralVariables.HIGHEST_CARDS_PLAYED.Count;
                 }
 
-                for (int c = 0; c < end; c++)
+                for (int c = 0; c < end && c < sortedTemp.Count; c++)
                 {
                     if (_player.currentDeck[sortedTemp[c]].GetComponent<CardSelectionMP>().IsCardAvailableToPlay())
                     {
@@ -160,11 +160,10 @@ public class HighlightCards : MonoBehaviour
                     }
                 }
 
-                // The highest table-count cards of the sorted hand are always re-enabled. This
-                // needs at least that many cards in the hand; otherwise the catch below restarts
-                // the round.
+                // The last table-count cards of the sorted hand are always re-enabled, or the
+                // whole hand when it holds fewer cards than the table.
                 int ind = _player.currentDeck.Count - 1;
-                for (int c = 0; c < CentralVariables.HIGHEST_CARDS_PLAYED.Count; c++)
+                for (int c = 0; c < CentralVariables.HIGHEST_CARDS_PLAYED.Count && ind >= 0; c++)
                 {
                     _player.currentDeck[sortedTemp[ind]].GetComponent<CardSelectionMP>().HighlightCards();
                     _player.currentDeck[sortedTemp[ind]].GetComponent<CardSelectionMP>().RemoveGreyOut();

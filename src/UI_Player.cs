@@ -205,10 +205,10 @@ public class UI_Player : MonoBehaviour
 
             int NumberOfCardsCanCurrentlyPlay = 0;
 
-            // Loop bound is the larger of the played count and the cards left over. Example: 3
-            // played from a 5-card hand gives max(3, 2) = 3.
+            // Loop bound is the larger of the played count and the cards left over, but never more
+            // than the hand. Example: 3 played from a 5-card hand gives max(3, 2) = 3.
             for (int lap = 0
-                ; lap < (CentralVariables.CARDS_PLAYED.Count > (cards.Count - CentralVariables.CARDS_PLAYED.Count) ? CentralVariables.CARDS_PLAYED.Count : cards.Count - CentralVariables.CARDS_PLAYED.Count)
+                ; lap < (CentralVariables.CARDS_PLAYED.Count > (cards.Count - CentralVariables.CARDS_PLAYED.Count) ? CentralVariables.CARDS_PLAYED.Count : cards.Count - CentralVariables.CARDS_PLAYED.Count) && lap < cards.Count
                 ; lap++)
             {
                 if(_player.currentDeck[cards[lap]].GetComponent<CardSelection>().IsCardAvailableToPlay())
@@ -241,10 +241,10 @@ public class UI_Player : MonoBehaviour
                     }
                 }
             }
-            // Always highlights the top CARDS_PLAYED.Count entries of the sorted hand. A hand
-            // smaller than the table count would index below zero.
+            // Always highlights the last CARDS_PLAYED.Count entries of the sorted hand, or the
+            // whole hand when it holds fewer cards than the table.
             int highlightIndex = _player.currentDeck.Count - 1;
-            for(int lap = 0; lap<CentralVariables.CARDS_PLAYED.Count; lap++)
+            for(int lap = 0; lap<CentralVariables.CARDS_PLAYED.Count && highlightIndex >= 0; lap++)
             {
                 _player.currentDeck[cards[highlightIndex]].GetComponent<CardSelection>().HighlightCards();
                 _player.currentDeck[cards[highlightIndex]].GetComponent<CardSelection>().RemoveGreyOut();

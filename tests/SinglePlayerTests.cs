@@ -233,4 +233,20 @@ public class SinglePlayerTests : GameTest
         Frames(0.2f);
         Assert.Contains("PlayerWinCount: text '1'", Screen);
     }
+
+    [Fact]
+    public void AHandSmallerThanTheTableKeepsItsCardsPlayable()
+    {
+        StartGame(2);
+        Deal(new[] { 0 }, new[] { 13, 15 });
+        UntilPlayersTurn();
+        // The table as an AI leaves it when it leads its pair of jacks.
+        CentralVariables.CARDS_PLAYED = new List<int> { 9, 22 };
+        CentralVariables.IS_AI_PLAYED_MULTIPLE_CARDS = true;
+        var card = Scenes.LocalHand()[0].transform;
+        float y = card.position.y;
+        Do("card 0");
+        Assert.Contains("\nhand: 0 (2, selected, face down)\n", Screen);
+        Assert.Equal(y + 0.15f, card.position.y, 3);
+    }
 }
