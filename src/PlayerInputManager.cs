@@ -240,10 +240,10 @@ public class PlayerInputManager : MonoBehaviour {
                             {
                                 for (int j = 0; j < CentralVariables.CARDS_PLAYED.Count; j++)
                                 {
-                                    // CARDS_PLAYED is indexed by i, the pick index, so this relies
-                                    // on picks not outnumbering table cards; the inner j loop only
+                                    // CARDS_PLAYED is indexed by i, the pick index; picks beyond the
+                                    // table count meet its highest card. The inner j loop only
                                     // repeats the same test.
-                                    if (CardsValue.GetValueOfCard(CentralVariables.CARDS_PLAYED[i])
+                                    if (CardsValue.GetValueOfCard(CentralVariables.CARDS_PLAYED[System.Math.Min(i, CentralVariables.CARDS_PLAYED.Count - 1)])
                                         <= CardsValue.GetValueOfCard(CentralVariables.SELECTED_CARDS[i])
                                         || IsAllFive() || IsAllThree())
                                     {
@@ -285,12 +285,12 @@ public class PlayerInputManager : MonoBehaviour {
                 }
                 else
                 {
-                    // On an empty table the play is not checked and valueSelectedCards is not
-                    // cleared, unlike the path above.
+                    // On an empty table the play is not checked.
                     SoundManager.Instance.PlayOneShot(SoundManager.SoundState.Play, 1.0f);
                     player.PlayHandPlayer(CentralVariables.SELECTED_CARDS, SP_gameController.GetGameDeck());
                     CentralVariables.SELECTED_CARDS.Clear();
                     CentralVariables.tempCounter = 0;
+                    valueSelectedCards.Clear();
                 }
             }
             else
@@ -699,7 +699,7 @@ public class PlayerInputManager : MonoBehaviour {
         _cardsPlayed = CentralVariables.BubbleSortA(_cardsPlayed);
         _cardsSelected = CentralVariables.BubbleSortA(_cardsSelected);
 
-        for (int i = 0; i < _cardsSelected.Count; i++)
+        for (int i = 0; i < _cardsPlayed.Count; i++)
         {
             if (CardsValue.GetValueOfCard(_cardsSelected[i]) < CardsValue.GetValueOfCard(_cardsPlayed[i]))
             {

@@ -249,4 +249,26 @@ public class SinglePlayerTests : GameTest
         Assert.Contains("\nhand: 0 (2, selected, face down)\n", Screen);
         Assert.Equal(y + 0.15f, card.position.y, 3);
     }
+
+    [Fact]
+    public void ALeadOfSeveralCardsTakesOnlyTheValueOfItsFirstPickNotOfAnEarlierLead()
+    {
+        StartGame(2);
+        // The AI leads its jack and the player's queen loses the round; the player then leads a king
+        // that the AI cannot beat, and leads again.
+        Deal(new[] { 10, 11, 24, 0, 2 }, new[] { 9, 13, 15, 16, 17 });
+        UntilPlayersTurn();
+        Do("card 10");
+        Do("call PlayerInputManager.PlayHandInput");
+        Until(() => Find("HandMessagePanel"));
+        UntilPlayersTurn();
+        Do("card 11");
+        Do("call PlayerInputManager.PlayHandInput");
+        Until(() => Find("HandMessagePanel"));
+        UntilPlayersTurn();
+        Do("card 0");
+        Do("card 24");
+        Assert.Equal("Multiple cards should have the same value !", Message);
+        Assert.Equal(new[] { 0 }, CentralVariables.SELECTED_CARDS);
+    }
 }
