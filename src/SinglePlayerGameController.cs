@@ -853,7 +853,7 @@ public class SinglePlayerGameController : MonoBehaviour
         else
         {
             Debug.Log("LOSER INDEX: " + Loser);
-            // After removals the stored Loser may be past the end of the list. In that case it
+            // After removals the last loser may have left the list (Loser -1). In that case it
             // falls back to seat 0.
             if (CentralVariables.NUMBER_OF_PLAYERS != Players.Count)
             {
@@ -1298,8 +1298,8 @@ public class SinglePlayerGameController : MonoBehaviour
         var isClearLoserIndex = false;
         for (int i = 0; i < multipleLosers.Count; i++)
         {
-            // Stops removing players once a single player is left.
-            if (Players.Count > 1)
+            // Every busted loser leaves, so when all the remaining players bust none is left.
+            if (Players.Count > 0)
             {
                 if (_loserPlayers[i].chipsCount <= 0)
                 {
@@ -1322,6 +1322,9 @@ public class SinglePlayerGameController : MonoBehaviour
                 break;
             }
         }
+        // The removals shift the seats, so the last loser's seat is found again; a busted one gives
+        // -1, which SetDealer turns into seat 0.
+        Loser = Players.IndexOf(_loserPlayers[_loserPlayers.Count - 1]);
 
         // No players left is a draw. One player left is a win only when that player is the human.
         if (Players.Count <= 1)

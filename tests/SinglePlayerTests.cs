@@ -32,9 +32,10 @@ public abstract class GameTest : EngineTest
         Frames(0.2f);
     }
 
-    /// <summary>The hands of the seats still at the table, the player's first.</summary>
+    /// <summary>The hands of the seats still at the table, the player's first. A seat taken over after a
+    /// bust holds the later hand of the two with its name label.</summary>
     protected List<DeckView> Seats() => Game.playerDeckPositions.Select(p => p.GetComponent<UI_Profile>()).Where(p => p.profilePanel.activeSelf)
-        .Select(p => Engine.AllObjects.Select(g => g.GetComponent<DeckView>()).First(v => v && v.text_Name == p.textName)).ToList();
+        .Select(p => Engine.AllObjects.Select(g => g.GetComponent<DeckView>()).Last(v => v && v.text_Name == p.textName)).ToList();
 
     protected static List<int> Cards(DeckView view) => view.GetComponent<Deck>().GetAllCards();
 
@@ -235,22 +236,6 @@ public class SinglePlayerTests : GameTest
     }
 
     [Fact]
-    public void AHandSmallerThanTheTableKeepsItsCardsPlayable()
-    {
-        StartGame(2);
-        Deal(new[] { 0 }, new[] { 13, 15 });
-        UntilPlayersTurn();
-        // The table as an AI leaves it when it leads its pair of jacks.
-        CentralVariables.CARDS_PLAYED = new List<int> { 9, 22 };
-        CentralVariables.IS_AI_PLAYED_MULTIPLE_CARDS = true;
-        var card = Scenes.LocalHand()[0].transform;
-        float y = card.position.y;
-        Do("card 0");
-        Assert.Contains("\nhand: 0 (2, selected, face down)\n", Screen);
-        Assert.Equal(y + 0.15f, card.position.y, 3);
-    }
-
-    [Fact]
     public void ALeadOfSeveralCardsTakesOnlyTheValueOfItsFirstPickNotOfAnEarlierLead()
     {
         StartGame(2);
@@ -270,5 +255,49 @@ public class SinglePlayerTests : GameTest
         Do("card 24");
         Assert.Equal("Multiple cards should have the same value !", Message);
         Assert.Equal(new[] { 0 }, CentralVariables.SELECTED_CARDS);
+    }
+
+    [Fact]
+    public void AHandSmallerThanTheTableKeepsItsCardsPlayable()
+    {
+        StartGame(2);
+        Deal(new[] { 0 }, new[] { 13, 15 });
+        UntilPlayersTurn();
+        // The table as an AI leaves it when it leads its pair of jacks.
+        CentralVariables.CARDS_PLAYED = new List<int> { 9, 22 };
+        CentralVariables.IS_AI_PLAYED_MULTIPLE_CARDS = true;
+        var card = Scenes.LocalHand()[0].transform;
+        float y = card.position.y;
+        Do("card 0");
+        Assert.Contains("\nhand: 0 (2, selected, face down)\n", Screen);
+        Assert.Equal(y + 0.15f, card.position.y, 3);
+    }
+
+    [Fact]
+    public void TheLastLoserStillSeatedDealsTheNextGameAndWhenEveryoneLeftBustsItIsADraw()
+    {
+        StartGame(3);
+        // Both AIs lose the last hand with a 12; the first, who busts, sits before the second.
+        var (first, second) = (Seats()[1], Seats()[2]);
+        first.chipsCount = 5;
+        PlayOneCardGame(new[] { 0 }, new[] { 10 }, new[] { 23 });
+        Until(() => Find("ContinuePanel"));
+        CentralVariables.HAND_LOSER_CARD_VALUE = 1;
+        Do("call SinglePlayerGameController.ContinueForNextGame");
+        Assert.Equal(new[] { "You", second.playerName }, Seats().Select(s => s.playerName));
+        Assert.True(second.isDealer);
+        Assert.Null(Find("DealPanel"));
+
+        // The player and the AI tie with a 12 on the last hand and both bust.
+        Until(() => Find("ExchangePanel"));
+        Hold(false, new[] { 10 }, new[] { 23 });
+        (Seats()[0].chipsCount, second.chipsCount) = (5, 5);
+        int ties = CentralVariables.TOTAL_TIES, lost = CentralVariables.GAMES_LOST_SINGLE;
+        Do("call SinglePlayerGameController.SetNumberOfCardsToExchange 0");
+        UntilPlayersTurn();
+        Do("card 10");
+        Do("call PlayerInputManager.PlayHandInput");
+        Until(() => Find("EliminationPanel"));
+        Assert.Equal((ties + 1, lost), (CentralVariables.TOTAL_TIES, CentralVariables.GAMES_LOST_SINGLE));
     }
 }
