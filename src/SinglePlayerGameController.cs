@@ -266,12 +266,12 @@ public class SinglePlayerGameController : MonoBehaviour
 
     public void GetNumberOfExchange(float val)
     {
-        // When the dealer holds fewer cards than a hand, the slider's limit is the dealer's whole
-        // count, not the per-player share used by the buttons. The int cast drops the fraction.
-        if (Dealer.values.Count < numberOfCardsToDeal)
+        // When the dealer's per-player share is smaller than a hand, the slider's limit is that
+        // share, as for the buttons. The int cast drops the fraction.
+        if (Dealer.values.Count / numberOfPlayers < numberOfCardsToDeal)
         {
             Debug.Log("Game Deck: " + Dealer.values.Count);
-            float valOut = ClampRange.Clamp(0, 1, 0, Dealer.values.Count, val);
+            float valOut = ClampRange.Clamp(0, 1, 0, Dealer.values.Count / numberOfPlayers, val);
             uiPlayer.NumberOfExchange.text = ((int)valOut) + "";
             numberOfCardsToExchange = (int)valOut;
         }
@@ -490,8 +490,8 @@ public class SinglePlayerGameController : MonoBehaviour
     {
         // Counts survivors only, so the next deal and ShowPlayerDeck stay within the list.
         numberOfPlayers = Players.Count;
-        Destroy(Dealer);
-        Destroy(gameDeckPool);
+        Destroy(Dealer.gameObject);
+        Destroy(gameDeckPool.gameObject);
         turnsList.Clear();
         gameDeckPool.ResetDeck();
         gameDeckPool.MakeDeck();
@@ -1042,7 +1042,7 @@ public class SinglePlayerGameController : MonoBehaviour
     {
         for (int i = 0; i < _player.values.Count; i++)
         {
-            Debug.Log(_player.values[i]);
+            Debug.Log(_player.family[i]);
         }
     }
 

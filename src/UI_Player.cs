@@ -344,7 +344,7 @@ public class UI_Player : MonoBehaviour
     }
 
     /// <summary>
-    /// Starts a coroutine that never ends; each call adds another polling loop on the same Image.
+    /// Starts a coroutine that polls the Image until it has a picture.
     /// </summary>
     public void SetProfilePicture(string url, Image _image)
     {
@@ -352,14 +352,14 @@ public class UI_Player : MonoBehaviour
     }
 
     /// <summary>
-    /// Checks every 3 seconds and reloads only while the sprite is empty. An empty url falls back
-    /// to the "ProfilePic" texture in Resources.
+    /// Checks every 3 seconds and loads only while the sprite is empty, so it ends once the sprite
+    /// is set. An empty url falls back to the "ProfilePic" texture in Resources.
     /// </summary>
     IEnumerator LoadImage(string url, Image _image)
     {
         yield return null;
 
-        while (true)
+        while (_image.sprite == null)
         {
             yield return new WaitForSeconds(3);
 
@@ -385,6 +385,7 @@ public class UI_Player : MonoBehaviour
                         yield return null;
                     var rec = new Rect(0, 0, www.texture.width, www.texture.height);
                     var spriteToUse = Sprite.Create(www.texture, rec, new Vector2(0.5f, 0.5f), 100);
+                    www.Dispose();
 
                     _image.sprite = spriteToUse;
                     _image.color = Color.white;
