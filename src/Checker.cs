@@ -26,11 +26,11 @@ public class Checker : MonoBehaviour
     {
         // Sorting puts each player's lowest card at [0] and highest at the end; the comparison
         // below depends on this order.
-        for (int i = 0; i < _players.Count; i++)
+        for (int i = 0; i < _turnList.Count; i++)
             _players[_turnList[i]].lastCardsPlayed.Sort((a, b) => CardsValue.GetValueOfCard(a) - CardsValue.GetValueOfCard(b));
 
         loserIndex = _turnList[0];
-        for (int indx = 1; indx < _players.Count; indx++)
+        for (int indx = 1; indx < _turnList.Count; indx++)
         {
             int tempCVal = CardsValue.GetValueOfCard(_players[_turnList[indx]].lastCardsPlayed[0]);
             int lsrCVal = CardsValue.GetValueOfCard(_players[loserIndex].lastCardsPlayed[0]);
@@ -79,12 +79,11 @@ public class Checker : MonoBehaviour
     {
         List<int> losers = new List<int>();
 
-        for (int i = 0; i < _players.Count; i++)
+        for (int i = 0; i < _turnList.Count; i++)
             _players[_turnList[i]].lastCardsPlayed.Sort((a, b) => CardsValue.GetValueOfCard(a) - CardsValue.GetValueOfCard(b));
 
         loserIndex = _turnList[0];
         losers.Add(loserIndex);
-        // This loop runs over _turnList.Count, while the sort above runs over _players.Count.
         for (int indx = 1; indx < _turnList.Count; indx++)
         {
             int tempCVal = CardsValue.GetValueOfCard(_players[_turnList[indx]].lastCardsPlayed[0]);

@@ -58,6 +58,9 @@ public class RulesTests : GameTest
         seats[2].lastCardsPlayed[1] = 38;
         Assert.Equal(new List<int> { 2 }, checker.GetHandLoser(seats, turns, true));
         Assert.Equal(14, checker.GetLosersCardValue());
+        // Only the seats in the turn list count: seat 2 sits this hand out.
+        Assert.Equal(new List<int> { 1 }, checker.GetHandLoser(seats, new List<int> { 0, 1 }, true));
+        Assert.Equal(1, checker.GetHandLoser(seats, new List<int> { 0, 1 }));
     }
 
     [Fact]
