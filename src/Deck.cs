@@ -99,9 +99,7 @@ public class Deck : MonoBehaviour
 
 	public void Shuffle()
 	{
-		// Seeded from the current millisecond, so only 1000 distinct orders are possible and calls
-		// in the same millisecond repeat one.
-		System.Random rnd = new System.Random(DateTime.Now.Millisecond);
+		System.Random rnd = new System.Random(UnityEngine.Random.Range(int.MinValue, int.MaxValue));
 		Cards = Cards.Select(item => new
 		{
 			item = item,

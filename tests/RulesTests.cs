@@ -24,6 +24,10 @@ public class RulesTests : GameTest
         deck.isDealerDeck = true;
         deck.Initialize();
         Assert.Equal(Enumerable.Range(0, 54), deck.GetAllCards().OrderBy(c => c));
+        // A thousand and one deals in a row come in as many orders.
+        var orders = new HashSet<string>();
+        for (int i = 0; i < 1001; i++) { deck.Initialize(); orders.Add(string.Join(",", deck.GetCards())); }
+        Assert.Equal(1001, orders.Count);
         int top = deck.GetCard(0);
         Assert.Equal(top, deck.PopOut());
         Assert.DoesNotContain(top, deck.GetCards());
