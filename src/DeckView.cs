@@ -477,7 +477,7 @@ public class DeckView : MonoBehaviour
     /// </summary>
     private bool CanPlayMultipleCards(List<int> played, List<int> playing)
     {
-        played.Sort();
+        played.Sort((a, b) => CardsValue.GetValueOfCard(a) - CardsValue.GetValueOfCard(b));
         playing.Sort();
 
         int playedCard =0, playingCard = 0;
@@ -689,7 +689,7 @@ public class DeckView : MonoBehaviour
                 else
                 {
                     //Lowest Card Played
-                    for (int i = 0; i < CentralVariables.CARDS_PLAYED.Count; i++)
+                    for (int i = 0; i < CentralVariables.CARDS_PLAYED.Count && deck.HasCards; i++)
                     {
                         List<int> _tempCards = new List<int>();
 

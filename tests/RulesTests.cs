@@ -68,6 +68,20 @@ public class RulesTests : GameTest
     }
 
     [Fact]
+    public void AnAIAnswersTwoCardsWithTwoAsHighByValueAndWithItsOnlyCardWhenItHoldsOne()
+    {
+        StartGame(4);
+        Deal(new[] { 5, 7, 8 }, new[] { 0 }, new[] { 3, 25, 13 }, new[] { 26 });
+        Until(() => Cards(Seats()[1]).Count == 0);
+        // The table as the player's answer to a pair leaves it: a king (index 12), then a 4 (index 15).
+        CentralVariables.CARDS_PLAYED = new List<int> { 12, 15 };
+        CentralVariables.IS_AI_PLAYED_MULTIPLE_CARDS = true;
+        UntilPlayersTurn();
+        Assert.Equal(new[] { 13 }, Cards(Seats()[2]));
+        Assert.Empty(Cards(Seats()[3]));
+    }
+
+    [Fact]
     public void APairOnTheTableIsAnsweredWithTwoCardsAsHighOrWithThePlayersTwoSmallest()
     {
         StartGame(2);
