@@ -1044,11 +1044,9 @@ public class DeckView : MonoBehaviour
                 List<int> _cards = new List<int>();
                 if (CentralVariables.IS_AI_PLAYED_MULTIPLE_CARDS)
                 {
-                    // Both start as card index 1, not as a value. A card only replaces them if it
-                    // is strictly lower than card 1's value, so card 1 may be played even when it
-                    // is not in the hand.
-                    int firstSmallestValue = 1;
-                    int SecondSmallestValue = 1;
+                    // Both start as the hand's first two cards, so only held cards are played.
+                    int firstSmallestValue = deck.GetCard(0);
+                    int SecondSmallestValue = deck.GetCard(1);
 
                     foreach (int eachCard in deck.GetCards())
                     {
@@ -1057,7 +1055,7 @@ public class DeckView : MonoBehaviour
                             SecondSmallestValue = firstSmallestValue;
                             firstSmallestValue = eachCard;
                         }
-                        else if (CardsValue.GetValueOfCard(eachCard) < SecondSmallestValue &&
+                        else if (CardsValue.GetValueOfCard(eachCard) < CardsValue.GetValueOfCard(SecondSmallestValue) &&
                             CardsValue.GetValueOfCard(eachCard) != CardsValue.GetValueOfCard(firstSmallestValue))
                         {
                             SecondSmallestValue = eachCard;
