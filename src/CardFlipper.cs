@@ -8,6 +8,7 @@ public class CardFlipper : MonoBehaviour
     private CardModel model;
     public AnimationCurve curve;
     public float duration = 0.5f;
+    private Coroutine turning;
     // Start is called before the first frame update
     void Start()
     {
@@ -17,17 +18,16 @@ public class CardFlipper : MonoBehaviour
 
     public void FlipCard(int cardIndex)
     {
-        // A fresh iterator is passed, so this does not stop a flip already running; overlapping
-        // calls animate the same transform together.
-        StopCoroutine(Flip(cardIndex));
-        StartCoroutine(Flip(cardIndex));
+        // Stops a flip or hide still running, so only one turns the card at a time.
+        if (turning != null) StopCoroutine(turning);
+        turning = StartCoroutine(Flip(cardIndex));
         Debug.LogError("Flip Cards Called");
     }
 
     public void HideCard(int cardIndex)
     {
-        StopCoroutine(Hide(cardIndex));
-        StartCoroutine(Hide(cardIndex));
+        if (turning != null) StopCoroutine(turning);
+        turning = StartCoroutine(Hide(cardIndex));
     }
 
     private IEnumerator Flip(int cardIndex)
