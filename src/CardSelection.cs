@@ -10,10 +10,13 @@ public class CardSelection : MonoBehaviour
 
     private void OnEnable()
     {
-        // Registers the listener on every enable, so enabling the object again adds another click
-        // handler.
+        // The listener is removed before it is added, so enabling the object again keeps one
+        // click handler.
         if (gameObject.GetComponent<Button>() != null)
-            gameObject.GetComponent<Button>().onClick.AddListener(() => { OnMouseClick(); });
+        {
+            gameObject.GetComponent<Button>().onClick.RemoveListener(OnMouseClick);
+            gameObject.GetComponent<Button>().onClick.AddListener(OnMouseClick);
+        }
         // Requires a scene object named "InputManager" with a PlayerInputManager.
         inputManager = GameObject.Find("InputManager").GetComponent<PlayerInputManager>();
     }
