@@ -75,7 +75,7 @@ public class TEST : MonoBehaviour
         List<int> HIGHESTVALUES = new List<int>();
 
         checkInt.Add(_values[0]);
-        checkInt.Add(0);
+        HIGHESTVALUES.Add(0);
 
         for(int i = 1; i < _values.Length ; i ++)
         {
