@@ -322,13 +322,14 @@ public class Players : MonoBehaviour
     }
 
     /// <summary>
-    /// Repeats the exchange until the master acknowledges it. Each pass re-runs Exchange, so
-    /// another batch of cards is drawn if the acknowledgement is slow.
+    /// Repeats the callback until the master acknowledges it. The cards are exchanged on the first
+    /// pass only, so a slow acknowledgement draws no further cards.
     /// </summary>
     IEnumerator GetExchangeAcknowledge(bool DidExchange, List<int> _cards1)
     {
         yield return null;
         isExchangeAcknowledged = false;
+        bool exchanged = false;
         while (!isExchangeAcknowledged)
         {
             if (DidExchange)
@@ -341,7 +342,7 @@ public class Players : MonoBehaviour
                 if (CentralVariables.CONNECTION_TYPE == CentralVariables.Connections.Internet)
                 {
                     playerUI.DeactiveExchangePanel();
-                    Exchange(_cards1);
+                    if (!exchanged) Exchange(_cards1);
                     myPhotonView.RPC("RPC_ExchangeCallBack", PhotonTargets.MasterClient);
                     isMyTurn = false;
                     CentralVariables.IS_SELECTION_FOR_EXCHANGE = false;
@@ -354,7 +355,7 @@ public class Players : MonoBehaviour
                 else
                 {
                     playerUI.DeactiveExchangePanel();
-                    Exchange(_cards1);
+                    if (!exchanged) Exchange(_cards1);
                     if (Network.isServer)
                     {
                         MultiplayerManager mm = GetComponent<MultiplayerManager>();
@@ -372,6 +373,7 @@ public class Players : MonoBehaviour
                     myDeck.highlightExchangedCards(ExchangedCards);
                     GetComponent<InputManagerMP>().selectedCard.Clear();
                 }
+                exchanged = true;
             }
             else
             {
@@ -451,7 +453,7 @@ public class Players : MonoBehaviour
             ExchangedCards.Add(Dealer.PopoutCardFromDeck());
             myDeck.PushInCardToDeck(ExchangedCards[i]);
         }
-        SaveCards(ExchangedCards);
+        SaveCards(myDeck.GetAllCards());
         CardsJson cardsJson = new CardsJson { cards = ExchangedCards };
         string selectedCards = UtilsScript.GetJSONFromObject(cardsJson);
         if (CentralVariables.CONNECTION_TYPE == CentralVariables.Connections.Internet)
