@@ -905,12 +905,11 @@ public class Players : MonoBehaviour
         else
         {
             Debug.Log("----->  2");
-            // Clears the LPI history of the previous round before the first leader of this round
-            // is recorded.
-            ReIntializeLeaderIndexesInRoom();
-
             if (iPlayedHand)
             {
+                // Only the first leader of this round clears the LPI history of the previous
+                // round, before it records itself, so no other client's reset can undo the record.
+                ReIntializeLeaderIndexesInRoom();
                 iAmLeading = true;
                 SetLastLeaderPlayerIndexInRoom(myIndex);
             }
