@@ -1806,9 +1806,7 @@ public class Players : MonoBehaviour
                             if (index == -1)
                             {
                                 Debug.LogError("Making The Master The New Leader...");
-                                // This assigns a Photon actor ID, not a player index, to a
-                                // variable that is later compared with myIndex.
-                                newleaderplayerindex = PhotonNetwork.masterClient.ID;
+                                newleaderplayerindex = GetPlayerIndexRelativeToPhoton(PhotonNetwork.masterClient.ID);
                             }
                             else
                             {
@@ -1914,7 +1912,7 @@ public class Players : MonoBehaviour
                         if (index == -1)
                         {
                             Debug.LogError("Making The Master The New Leader...");
-                            newleaderplayerindex = PhotonNetwork.masterClient.ID;
+                            newleaderplayerindex = GetPlayerIndexRelativeToPhoton(PhotonNetwork.masterClient.ID);
                         }
                         else
                         {
@@ -1964,8 +1962,9 @@ public class Players : MonoBehaviour
         return indexForRemove;
     }
     /// <summary>
-    /// Collects, for each Photon player, as many "_cards" properties as there are hands, and
-    /// returns the index of the first player whose cards are not below any of them.
+    /// Collects, for each Photon player, as many "_cards" properties as there are cards in a hand,
+    /// and returns the index of the first player who has them all and whose cards are not below any
+    /// of the hands.
     /// </summary>
     public int CheckIfCardsAreGreaterBelongsToAnyConnectedPlayer(List<CardsPlayedSoFar> _highestCards)
     {
@@ -1975,14 +1974,14 @@ public class Players : MonoBehaviour
         for (int i = 0; i < PhotonNetwork.playerList.Length; i++)
         {
             highestcards.Clear();
-            for (int j = 0; j < _highestCards.Count; j++)
+            for (int j = 0; j < _highestCards[0].cardsPlayed.Count; j++)
             {
                 if (PhotonNetwork.playerList[i].CustomProperties.ContainsKey("_cards" + j))
                 {
                     highestcards.Add((int)PhotonNetwork.playerList[i].CustomProperties["_cards" + j]);
                 }
             }
-            cardsAreGreater = MyCardsAreGreater(highestcards, _highestCards);
+            cardsAreGreater = highestcards.Count == _highestCards[0].cardsPlayed.Count && MyCardsAreGreater(highestcards, _highestCards);
             if (cardsAreGreater)
             {
                 playerIndex = GetPlayerIndexRelativeToPhoton(PhotonNetwork.playerList[i].ID);
