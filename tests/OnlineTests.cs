@@ -9,7 +9,8 @@ using Xunit;
 
 /// <summary>Online play through the Photon stand-in. Each test starts stubs/PhotonServer and a web
 /// server (for the game's internet check) on free ports, and plays starts of the built Host.dll
-/// through their standard input and `show`; the status test plays one player in this process.</summary>
+/// through their standard input and `show`; the status test and the exchange and leader test play
+/// one player in this process.</summary>
 public class OnlineTests : EngineTest
 {
     readonly PhotonServerStart server = PhotonServerStart.Run();
@@ -262,6 +263,72 @@ public class OnlineTests : EngineTest
         {
             if (DateTime.UtcNow > until) throw new TimeoutException("not reached; screen:\n" + new global::Screen(Screen).Filled);
             Engine.Step(0.1f);
+        }
+    }
+
+    [Fact]
+    public void ExchangeDrawsOnceAndTheLeaderRecordAndSearchHoldInTheRoom()
+    {
+        var photon = Environment.GetEnvironmentVariable("PHOTON_SERVER");
+        var www = Environment.GetEnvironmentVariable("UNITY_WWW_BASE");
+        try
+        {
+            Environment.SetEnvironmentVariable("PHOTON_SERVER", "127.0.0.1:" + server.Port);
+            Environment.SetEnvironmentVariable("UNITY_WWW_BASE", web.Base);
+            CentralVariables.CONNECTION_TYPE = CentralVariables.Connections.Internet;
+            Load(Scenes.Opening);
+            Do("call SplashScreen.LoginAsGuest");
+            Frames(0.2f);
+            Do("call MainMenu.OpenMultiplayerSceen");
+            Frames(0.2f);
+            var players = UnityEngine.Object.FindObjectOfType<Players>();
+            int Card(int value) => Enumerable.Range(0, 54).First(c => CardsValue.GetValueOfCard(c) == value);
+            string Json(params int[] values) => UtilsScript.GetJSONFromObject(new CardsJson { cards = values.Select(Card).ToList() });
+
+            // At a table of two, seven cards dealt; one exchanged while no master acknowledges it:
+            // the retries draw no more cards, and a restarted round rebuilds the whole hand.
+            players.playerUI.totalNumberOfPlayers = 2;
+            players.MakeDealerDeck();
+            players.GetCardsForDeck(Json(2, 4, 6, 7, 9, 10, 11));
+            players.Dealer.PopOutCardsFromDeck(players.myDeck.GetAllCards());
+            Frames(0.2f);
+            players.DoExchange(new List<int> { Card(2) });
+            Frames(3.5f);
+            var hand = players.myDeck.GetAllCards().OrderBy(c => c).ToList();
+            Assert.Equal(7, hand.Count);
+            Assert.Equal(54 - 8, players.Dealer.GetAllCards().Count);
+            players.SetPlayerAfterRestartRound(1, new string[0]);
+            players.RemakeDeckAfterRestartingRound();
+            Frames(0.2f);
+            Assert.Equal(hand, players.myDeck.GetAllCards().OrderBy(c => c));
+
+            Do("call MenuMultiplayer.OnlineButtonPressed true");
+            Pump(() => PhotonNetwork.connectedAndReady, 20);
+            Do("call MenuMultiplayer.CreatePrivateRoomOption");
+            Do("call MenuMultiplayer.GetRoomName room-" + Guid.NewGuid().ToString("N").Substring(0, 8));
+            Do("call MenuMultiplayer.CreatePrivateRoom");
+            Pump(() => PhotonNetwork.room != null, 20);
+
+            // The first hand of a round, seen by a player who did not play it after its player
+            // recorded itself as leader: the record stays.
+            players.SetLastLeaderPlayerIndexInRoom(1);
+            players.MakeGameDeckAndCheckForLead(Json(9));
+            Assert.Equal(1, Players.GetCountForLeadersIndexes());
+
+            // The leader search among players' published cards takes a player only with a whole
+            // hand that beats each played hand: none without cards, none with a card below.
+            players.SetAllPlayersInfo(new AllPlayersInfo { count = 1, AllPlayersList = { new PlayerInfo { playerID = PhotonNetwork.player.ID } } });
+            var hands = new[] { new[] { 6, 7, 9 }, new[] { 6, 7, 10 } }.Select(h => new CardsPlayedSoFar { cardsPlayed = h.Select(Card).ToList() }).ToList();
+            Assert.Equal(-1, players.CheckIfCardsAreGreaterBelongsToAnyConnectedPlayer(hands));
+            players.SetCardsInPlayerCustomProperties(new[] { 5, 12, 13 }.Select(Card).ToList());
+            Assert.Equal(-1, players.CheckIfCardsAreGreaterBelongsToAnyConnectedPlayer(hands));
+            players.SetCardsInPlayerCustomProperties(new[] { 10, 12, 13 }.Select(Card).ToList());
+            Assert.Equal(0, players.CheckIfCardsAreGreaterBelongsToAnyConnectedPlayer(hands));
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("PHOTON_SERVER", photon);
+            Environment.SetEnvironmentVariable("UNITY_WWW_BASE", www);
         }
     }
 
