@@ -2111,7 +2111,14 @@ public class Players : MonoBehaviour
         Debug.Log("Remaining Chips: " + remainingChips);
         playerUI.ActiveGameFinishPanel(lossMessage, remainingChips.ToString());
 
-        myPhotonView.RPC("RPC_UpdatePlayerChips", PhotonTargets.MasterClient, PhotonNetwork.player.ID, chipsCount);
+        if (Network.isServer)
+        {
+            GetComponent<MultiplayerManager>().RPC_UpdatePlayerChips(playerId, chipsCount);
+        }
+        else
+        {
+            myNetworkView.RPC("RPC_UpdatePlayerChips", RPCMode.Server, playerId, chipsCount);
+        }
         CentralVariables.IS_LAST_HAND = false;
         CentralVariables.IS_REDEAL_MULTIPLAYER = CentralVariables.IS_REDEAL_MULTIPLAYER_SETTING;
         playerUI.PlayIndicationOFF(allPlayersInfo, myTurn);
