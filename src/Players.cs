@@ -2393,7 +2393,7 @@ public class Players : MonoBehaviour
         // Throws if no GameEndUI countdown has been started, because CountDownCoRoutine is still
         // null.
         StopCoroutine(CountDownCoRoutine);
-        StartCoroutine(CountDown(20));
+        CountDownCoRoutine = StartCoroutine(CountDown(20));
     }
 
     IEnumerator CountDown(int _time)
@@ -3315,6 +3315,11 @@ public class Players : MonoBehaviour
         for (int i = 0; i < _cards.Count; i++)
         {
             props.Add("_cards" + i, _cards[i]);
+        }
+        // A null value removes the higher entries left from an earlier hand of more cards.
+        for (int i = _cards.Count; PhotonNetwork.player.CustomProperties.ContainsKey("_cards" + i); i++)
+        {
+            props.Add("_cards" + i, null);
         }
         PhotonNetwork.player.SetCustomProperties(props);
     }
