@@ -20,10 +20,10 @@ public class PlayerStats
     public string FacebookId;
 
     /// <summary>
-    /// This hides object.ToString rather than overriding it, so a call through an object reference
-    /// gets the default text, not JSON.
+    /// Overrides object.ToString, so a call through an object reference, string formatting or a
+    /// logger also gets the JSON.
     /// </summary>
-    public string ToString()
+    public override string ToString()
     {
         string _json = JsonConvert.SerializeObject(this);
 
