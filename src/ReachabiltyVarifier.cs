@@ -26,7 +26,7 @@ public class ReachabiltyVarifier
 
         try
         {
-            request.GetResponse();
+            request.GetResponse().Close();
         }
         catch(System.Exception)
         {
