@@ -24,5 +24,6 @@ public class InternetConnectivity : MonoBehaviour
         {
             action(true);
         }
+        www.Dispose();
     }
 }

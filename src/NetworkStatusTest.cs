@@ -102,6 +102,7 @@ public class NetworkStatusTest : MonoBehaviour
         {
             callback(true);
         }
+        www.Dispose();
     }	
 	
 	/// <summary>
@@ -130,7 +131,10 @@ public class NetworkStatusTest : MonoBehaviour
 
             Ping ping = new Ping(serverIp);
             yield return new WaitForSeconds(5);
-            while (!ping.isDone)
+            // A host that never answers leaves isDone false; after 5 s more the sample counts as
+            // failed (time -1).
+            float pingWaitStart = Time.time;
+            while (!ping.isDone && Time.time - pingWaitStart < 5)
             {
                 yield return null;
             }

@@ -80,6 +80,13 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>Lets go of what was fetched: the body and its image.</summary>
+        public void Dispose()
+        {
+            m_Bytes = new byte[0];
+            m_Texture = null;
+        }
+
         /// <summary>Escapes text for a URL: UTF-8 percent-escapes, spaces as '+'.</summary>
         public static string EscapeURL(string s)
         {
