@@ -40,6 +40,7 @@ public class UI_Profile : MonoBehaviour
     public int photonID;
     public Image spectatorImage;
     public bool isSpectator;
+    private Coroutine loadImageRoutine;
     #region Unity Functions
     /// <summary>
     /// AI players get their sprite once, by name. Human profiles load when SetProfilePicture is
@@ -94,9 +95,14 @@ public class UI_Profile : MonoBehaviour
         
     }
 
+    /// <summary>
+    /// Replaces the earlier loading loop, and clears the sprite so the new address is loaded.
+    /// </summary>
     public void SetProfilePicture(string url)
     {
-        StartCoroutine(LoadImage(url));
+        if (loadImageRoutine != null) StopCoroutine(loadImageRoutine);
+        profileImage.sprite = null;
+        loadImageRoutine = StartCoroutine(LoadImage(url));
     }
 
     /// <summary>
@@ -164,8 +170,8 @@ public class UI_Profile : MonoBehaviour
         }
         else
         {
-            // Loops for the object's lifetime: every 3 seconds it refills profileImage only if its
-            // sprite has been cleared.
+            // Loops until the object goes or SetProfilePicture replaces it: every 3 seconds it
+            // refills profileImage only if its sprite has been cleared.
             while (true)
             {
                 if (profileImage.sprite == null)
@@ -185,11 +191,18 @@ public class UI_Profile : MonoBehaviour
 
                         while (!www.isDone)
                             yield return null;
-                        var rec = new Rect(0, 0, www.texture.width, www.texture.height);
-                        var spriteToUse = Sprite.Create(www.texture, rec, new Vector2(0.5f, 0.5f), 100);
+                        // A failed download leaves the sprite empty, so the next pass tries again.
+                        if (www.error == null)
+                        {
+                            // Each read of www.texture makes a new texture, so it is read once.
+                            Texture2D tex = www.texture;
+                            var rec = new Rect(0, 0, tex.width, tex.height);
+                            var spriteToUse = Sprite.Create(tex, rec, new Vector2(0.5f, 0.5f), 100);
 
-                        profileImage.sprite = spriteToUse;
-                        profileImage.color = Color.white;
+                            profileImage.sprite = spriteToUse;
+                            profileImage.color = Color.white;
+                        }
+                        www.Dispose();
                     }
                 }
 
