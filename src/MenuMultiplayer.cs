@@ -611,7 +611,7 @@ public class MenuMultiplayer : MonoBehaviour
 
         for (int i = 0; i < UInamesUnet.Count; i++)
         {
-            playerNamesUI[i].text = (i) + ". " + UInamesUnet[i];
+            playerNamesUI[i].text = (i + 1) + ". " + UInamesUnet[i];
         }
     }
 
@@ -921,7 +921,7 @@ public class MenuMultiplayer : MonoBehaviour
                     FB.API("/me?fields=first_name,last_name", HttpMethod.GET, loginresult =>
                     {
                         DebugText(loginresult.RawResult);
-                        if (result.Error == null)
+                        if (loginresult.Error == null)
                         {
                             PlayerStats playerData = new PlayerStats();
                             playerData.Player_name = loginresult.ResultDictionary["first_name"] + " " + loginresult.ResultDictionary["last_name"];
@@ -945,7 +945,7 @@ public class MenuMultiplayer : MonoBehaviour
                         }
                         else
                         {
-                            DebugText(result.Error);
+                            DebugText(loginresult.Error);
                         }
 
                     });
@@ -989,7 +989,7 @@ public class MenuMultiplayer : MonoBehaviour
                         FB.API("/me?fields=first_name,last_name", HttpMethod.GET, loginresult =>
                         {
                             DebugText(loginresult.RawResult);
-                            if (result.Error == null)
+                            if (loginresult.Error == null)
                             {
                                 PlayerStats playerData = new PlayerStats();
                                 playerData.Player_name = loginresult.ResultDictionary["first_name"] + " " + loginresult.ResultDictionary["last_name"];
@@ -1031,7 +1031,7 @@ public class MenuMultiplayer : MonoBehaviour
                             }
                             else
                             {
-                                DebugText(result.Error);
+                                DebugText(loginresult.Error);
                             }
 
                         });
@@ -1100,7 +1100,7 @@ public class MenuMultiplayer : MonoBehaviour
                     FB.API("/me?fields=first_name,last_name", HttpMethod.GET, loginresult =>
                     {
                         DebugText(loginresult.RawResult);
-                        if (result.Error == null)
+                        if (loginresult.Error == null)
                         {
                             PlayerStats playerData = new PlayerStats();
                             playerData.Player_name = loginresult.ResultDictionary["first_name"] + " " + loginresult.ResultDictionary["last_name"];
@@ -1135,7 +1135,7 @@ public class MenuMultiplayer : MonoBehaviour
                         }
                         else
                         {
-                            DebugText(result.Error);
+                            DebugText(loginresult.Error);
                         }
 
                     });
@@ -1175,7 +1175,7 @@ public class MenuMultiplayer : MonoBehaviour
                         FB.API("/me?fields=first_name,last_name", HttpMethod.GET, loginresult =>
                         {
                             DebugText(loginresult.RawResult);
-                            if (result.Error == null)
+                            if (loginresult.Error == null)
                             {
                                 PlayerStats playerData = new PlayerStats();
                                 playerData.Player_name = loginresult.ResultDictionary["first_name"] + " " + loginresult.ResultDictionary["last_name"];
@@ -1210,7 +1210,7 @@ public class MenuMultiplayer : MonoBehaviour
                             }
                             else
                             {
-                                DebugText(result.Error);
+                                DebugText(loginresult.Error);
                             }
 
                         });
@@ -1422,9 +1422,9 @@ public class MenuMultiplayer : MonoBehaviour
     }
 
     /// <summary>
-    /// Waits for the download to finish, then writes the bytes to one fixed file, ProfilePic.jpg,
-    /// in persistentDataPath. It passes a file: URL to that file to the callback, and each download
-    /// overwrites the previous picture.
+    /// Waits for the download to finish, then, if it succeeded, writes the bytes to one fixed file,
+    /// ProfilePic.jpg, in persistentDataPath. It passes a file: URL to that file to the callback,
+    /// and each download overwrites the previous picture.
     /// </summary>
     IEnumerator DownloadImage(string url, Action<string> callback)
     {
@@ -1433,7 +1433,8 @@ public class MenuMultiplayer : MonoBehaviour
         {
             yield return null;
         }
-        System.IO.File.WriteAllBytes(Application.persistentDataPath + "/ProfilePic.jpg", www.bytes);
+        if (www.error == null)
+            System.IO.File.WriteAllBytes(Application.persistentDataPath + "/ProfilePic.jpg", www.bytes);
         string path = "file:" + Application.persistentDataPath + "/ProfilePic.jpg";
         callback(path);
     }
@@ -1446,8 +1447,9 @@ public class MenuMultiplayer : MonoBehaviour
 
     public void GetMaxPlayer(string _numberOfCards)
     {
-        // int.Parse throws a FormatException on empty or non-numeric text.
-        CentralVariables.MAX_PLAYERS = int.Parse(_numberOfCards);
+        int parsedNumber;
+        // Text that does not parse becomes 0, which CreatePrivateRoom reports as "Invalid Input".
+        CentralVariables.MAX_PLAYERS = int.TryParse(_numberOfCards, out parsedNumber) ? parsedNumber : 0;
     }
 
     /// <summary>

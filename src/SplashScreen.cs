@@ -172,7 +172,7 @@ public class SplashScreen : MonoBehaviour
     }
 
     /// <summary>
-    /// Polls the request once per frame until it finishes, then writes the bytes whether or not the
+    /// Polls the request once per frame until it finishes, then writes the bytes only if the
     /// download succeeded.
     /// </summary>
     IEnumerator DownloadImage(string url, System.Action<string> callback)
@@ -183,7 +183,8 @@ public class SplashScreen : MonoBehaviour
             yield return null;
         }
         //ADD THE DOWNLOADED IMAGE TO THE SAVE PATH
-        System.IO.File.WriteAllBytes(Application.persistentDataPath + "/ProfilePic.jpg", www.bytes);
+        if (www.error == null)
+            System.IO.File.WriteAllBytes(Application.persistentDataPath + "/ProfilePic.jpg", www.bytes);
         // The "file:" prefix turns the saved path into a URL that can be loaded like a web
         // address; every download overwrites the same ProfilePic.jpg.
         string path = "file:" + Application.persistentDataPath + "/ProfilePic.jpg";
