@@ -28,5 +28,12 @@ public class RandomTest : MonoBehaviour
         writer.WriteLine(" ");
         
         writer.Close();
+        writer = null;
+    }
+
+    private void OnDestroy()
+    {
+        // Destroyed before quitting (e.g. on a scene load): the file is closed here instead.
+        if (writer != null) OnApplicationQuit();
     }
 }

@@ -153,7 +153,7 @@ public class SoundManager : SingeltonBase<SoundManager>
     {
       vol += step * Time.deltaTime;
       gameObject.GetComponent<AudioSource>().volume = Mathf.Lerp(start, end, vol);
-      yield return new WaitForSeconds(step * Time.deltaTime);
+      yield return null;
     }
   }
 
