@@ -1424,7 +1424,7 @@ public class MenuMultiplayer : MonoBehaviour
     /// <summary>
     /// Waits for the download to finish, then, if it succeeded, writes the bytes to one fixed file,
     /// ProfilePic.jpg, in persistentDataPath. It passes a file: URL to that file to the callback,
-    /// and each download overwrites the previous picture.
+    /// and each successful download overwrites the previous picture.
     /// </summary>
     IEnumerator DownloadImage(string url, Action<string> callback)
     {
