@@ -40,12 +40,6 @@ namespace UnityEngine
             get { return m_Done; }
         }
 
-        /// <summary>Lets go of the fetched body; a texture already taken from it stays.</summary>
-        public void Dispose()
-        {
-            m_Bytes = new byte[0];
-        }
-
         /// <summary>Null when the fetch worked; else what went wrong (for HTTP, e.g. "404 Not Found").</summary>
         public string error
         {
