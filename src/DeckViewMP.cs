@@ -483,19 +483,18 @@ public class DeckViewMP : MonoBehaviour
 
             if (CentralVariables.IS_AI_PLAYED_MULTIPLE_CARDS)
             {
-                // Both seeds start as card id 1, so the result depends on how the deck's cards
-                // compare with card 1's value.
+                // Both start unset (-1), so only cards of the hand are picked, compared by value.
                 int smallest1, smallest2;
-                smallest1 = smallest2 = 1;
+                smallest1 = smallest2 = -1;
                 foreach (int card in deck.GetCards())
                 {
 
-                    if (CardsValue.GetValueOfCard(card) < CardsValue.GetValueOfCard(smallest1))
+                    if (smallest1 == -1 || CardsValue.GetValueOfCard(card) < CardsValue.GetValueOfCard(smallest1))
                     {
                         smallest2 = smallest1;
                         smallest1 = card;
                     }
-                    else if (CardsValue.GetValueOfCard(card) < smallest2 && CardsValue.GetValueOfCard(card) != CardsValue.GetValueOfCard(smallest1))
+                    else if (smallest2 == -1 || CardsValue.GetValueOfCard(card) < CardsValue.GetValueOfCard(smallest2) && CardsValue.GetValueOfCard(card) != CardsValue.GetValueOfCard(smallest1))
                     {
                         smallest2 = card;
                     }
