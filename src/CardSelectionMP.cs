@@ -16,9 +16,9 @@ public class CardSelectionMP : MonoBehaviour
     {
         if (gameObject.GetComponent<Button>() != null)
         {
-            // The listener is added on every enable, so enabling the card more than once makes one
-            // click run OnMouseClick more than once.
-            gameObject.GetComponent<Button>().onClick.AddListener(() => OnMouseClick());
+            // Removed first, so enabling the card again leaves one listener.
+            gameObject.GetComponent<Button>().onClick.RemoveListener(OnMouseClick);
+            gameObject.GetComponent<Button>().onClick.AddListener(OnMouseClick);
         }
 
         // The input manager is looked up by the object name "Manager" each time the card is

@@ -79,6 +79,7 @@ public class InputManagerMP : MonoBehaviour
             }
             else
             {
+                _cardSelection.success = false;
                 playerUI.ShowErrorMessage("Not Your Turn");
             } 
             // This runs even when it is not the player's turn, so the exchange button state is
