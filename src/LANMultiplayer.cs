@@ -50,13 +50,12 @@ public class LANMultiplayer : MultiplayerAPI
                 // Port 25000 is fixed here regardless of the port passed to Connect.
                 NetworkConnectionError error = Network.Connect(ipAdd, 25000);
 
-                // All received broadcasts are tried in one pass, so more than one host can be
-                // connected to within a single tick.
+                // The received broadcasts are tried in turn until one host is connected to.
                 if (error == NetworkConnectionError.NoError)
                 {
                     isConnectedToLanHost = true;
                     InGameInvitesManaget.Instance.gameObject.GetComponent<LanChatClient>().ConnectToServer(ipAdd);
-
+                    break;
                 }
             }
         }

@@ -246,6 +246,25 @@ public class LanTests : EngineTest
     }
 
     [Fact]
+    public void AStartThatHearsTwoHostsInOnePollJoinsOnlyOne()
+    {
+        var hosts = Start(2);
+        foreach (var host in hosts) host.Send("call MultiplayerManager.HostLANServer");
+        foreach (var host in hosts) host.WaitLine(">>>>> StartWaiting");
+        Load(Scenes.Opening);
+        Load("MainMenu");
+        Frames(0.2f);
+        Do("call MainMenu.OpenMultiplayerSceen");
+        Frames(0.2f);
+        // Frames here run slower than real time, so the first poll (one second) hears both hosts.
+        Do("call MenuMultiplayer.ConnectionLanButtonPressed");
+        for (int i = 0; i < 15; i++, Thread.Sleep(150)) Engine.Step(0.1f);
+        Assert.Contains(Logs, l => l.StartsWith("Found server"));
+        Pump(() => Network.isClient);
+        Assert.DoesNotContain(Logs, l => l.Contains("already connected"));
+    }
+
+    [Fact]
     public void OutburstsGoThroughTheLanChatAndShowOnTheSendersSeatAtTheOthers()
     {
         var other = Start(1)[0];
