@@ -54,7 +54,7 @@ public class GlobalExceptionCatcher : MonoBehaviour
         }
         else if (type == LogType.Exception)
         {
-            ExceptionOccured("from: Excption");
+            ExceptionOccured(logString);
         }
 
     }

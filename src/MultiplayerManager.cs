@@ -1907,7 +1907,7 @@ public class MultiplayerManager : MonoBehaviour
         if (allPlayersInfo.AllPlayersList.Count >= PhotonNetwork.room.PlayerCount)
         {
             Debug.Log("AllPlayersList Count is greater remove this noww");
-            allPlayersInfo.AllPlayersList.Clear();
+            FlushAllPlayersInfo();
             if (!isGetPlayersDataAgainCallSent)
             {
                 isGetPlayersDataAgainCallSent = true;

@@ -342,6 +342,7 @@ public class OnlineTests : EngineTest
             Environment.SetEnvironmentVariable("PHOTON_SERVER", "127.0.0.1:" + server.Port);
             Environment.SetEnvironmentVariable("UNITY_WWW_BASE", web.Base);
             CentralVariables.CONNECTION_TYPE = CentralVariables.Connections.None;
+            CentralVariables.NUMBER_OF_PLAYERS_SINGLEPLAYER = 0;
             CentralVariables.PING_LIMIT = 350;
             Load(Scenes.Opening);
             Do("call SplashScreen.LoginAsGuest");
@@ -369,6 +370,25 @@ public class OnlineTests : EngineTest
             Assert.Equal("-10", menu.pingLbl.text);
             Pump(() => menu.PanelNoOrSlowInternet.activeSelf, 30);
             Assert.Contains(Logs, l => Regex.IsMatch(l, @"^Slow or No connection, ping: \d+$"));
+
+            // Alone in a room: a second player-state reply finds the list full and empties it with
+            // its count, so a loop over the count stays in the list.
+            Do("call MenuMultiplayer.QuickplayPressed");
+            Pump(() => PhotonNetwork.room != null, 20);
+            var view = PhotonView.Get(UnityEngine.Object.FindObjectOfType<MultiplayerManager>());
+            for (int i = 0; i < 2; i++) view.RPC("GetPlayer", PhotonTargets.All);
+            view.RPC("RPC_UpdatePlayerChips", PhotonTargets.All, PhotonNetwork.player.ID, 5);
+            Assert.DoesNotContain(Logs, l => l.Contains("OutOfRange"));
+
+            // A socket error that the engine logs as an exception leaves to the main menu, as a round
+            // cannot restart without the connection.
+            Debug.LogException(new System.Net.Sockets.SocketException((int)System.Net.Sockets.SocketError.TimedOut));
+            Frames(0.2f);
+            Assert.Contains("GlobalExcptionCatcher : ExcptionOccured : Leaving Game", Logs);
+            Assert.Equal("MainMenu", Engine.SceneName);
+            Do("call MainMenu.OpenMultiplayerSceen");
+            Frames(0.2f);
+            menu = UnityEngine.Object.FindObjectOfType<MenuMultiplayer>();
 
             // Without a web server the internet check fails: no connection, the no-internet panel.
             Environment.SetEnvironmentVariable("UNITY_WWW_BASE", "http://127.0.0.1:" + Built.FreePort());
