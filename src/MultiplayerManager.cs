@@ -1432,6 +1432,8 @@ public class MultiplayerManager : MonoBehaviour
                 {
                     isExchanging = false;
                     handCount++;
+                    if (handCount == networkPlayers.Count)
+                        isExchangDone = true;
                 }
             }
             yield return null;
@@ -1467,9 +1469,10 @@ public class MultiplayerManager : MonoBehaviour
             }
             if (!_isInGame)
             {
-                if (handCount == PhotonNetwork.playerList.Length - 1)
+                if (handCount == networkPlayers.Count - 1)
                 {
                     handCount = 0;
+                    isExchangDone = true;
                 }
                 else
                 {
@@ -3139,7 +3142,7 @@ public class MultiplayerManager : MonoBehaviour
                             {
                                 case GAME_STATE.NOT_STARTED:
                                     bool isSpecatatorOrNotConnectedToGame = false;
-                                    isSpecatatorOrNotConnectedToGame = player.photonID == dealerIndex + 1;
+                                    isSpecatatorOrNotConnectedToGame = player.PlayerIndex == dealerIndex;
                                     if (isSpecatatorOrNotConnectedToGame)
                                         PlayerDealingCardsDisconnected();
                                     else
