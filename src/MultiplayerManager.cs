@@ -233,6 +233,7 @@ public class MultiplayerManager : MonoBehaviour
         {
             Debug.Log(">>>>> StartWaiting 2");
             menuMultiplayer.PanelWaiting.SetActive(true);
+            CancelInvoke("HideWaitingPanel");
             Invoke("HideWaitingPanel", 30f);
         }
     }
@@ -498,15 +499,13 @@ public class MultiplayerManager : MonoBehaviour
                 if (networkPlayers[i].ipAddress == Network.player.ipAddress)
                 {
                     Players netPlayer = GetComponent<Players>();
-                    string tempNoPlayerIndex = networkPlayers[i].ipAddress.Replace(".", string.Empty);
-                    tempNoPlayerIndex = tempNoPlayerIndex.Substring(tempNoPlayerIndex.Length - 3, 3);
+                    string tempNoPlayerIndex = BitConverter.ToInt32(System.Net.IPAddress.Parse(networkPlayers[i].ipAddress).GetAddressBytes(), 0).ToString();
                     Debug.Log(tempNoPlayerIndex);
                     netPlayer.SetIndexUNET(i, int.Parse(tempNoPlayerIndex));
                 }
                 else
                 {
-                    string tempNoPlayerIndex = networkPlayers[i].ipAddress.Replace(".", string.Empty);
-                    tempNoPlayerIndex = tempNoPlayerIndex.Substring(tempNoPlayerIndex.Length - 3, 3);
+                    string tempNoPlayerIndex = BitConverter.ToInt32(System.Net.IPAddress.Parse(networkPlayers[i].ipAddress).GetAddressBytes(), 0).ToString();
                     myNetworkView.RPC("SetIndexUNET", networkPlayers[i], i, int.Parse(tempNoPlayerIndex));
                 }
             }
@@ -784,8 +783,7 @@ public class MultiplayerManager : MonoBehaviour
                 _isInGame = false;
                 for (int i = 0; i < allPlayersInfo.count; i++)
                 {
-                    string tempPlayerIndex = networkPlayer.ipAddress.Replace(".", string.Empty);
-                    tempPlayerIndex = tempPlayerIndex.Substring(tempPlayerIndex.Length - 3, 3);
+                    string tempPlayerIndex = BitConverter.ToInt32(System.Net.IPAddress.Parse(networkPlayer.ipAddress).GetAddressBytes(), 0).ToString();
                     if (allPlayersInfo.AllPlayersList[i].playerID == int.Parse(tempPlayerIndex))
                     {
                         _isInGame = allPlayersInfo.AllPlayersList[i].isInGame;
@@ -2708,7 +2706,8 @@ public class MultiplayerManager : MonoBehaviour
     void OnMeDisconnected()
     {
         InGameInvitesManaget.Instance.UnSubscribeAllChannels();
-        StopCoroutine(SetPlayButton());
+        if (SetPlayButtonCoroutine != null)
+            StopCoroutine(SetPlayButtonCoroutine);
         FinishWaiting();
         if (CentralVariables.IS_GAME_STARTED)
         {
@@ -3288,7 +3287,7 @@ public class MultiplayerManager : MonoBehaviour
         {
             var elapsedTicks = DateTime.Now.Ticks - CentralVariables.PlayAgainPressedTime.Ticks;
             var elapsedSpan = new TimeSpan(elapsedTicks);
-            int timeToWaitMore = 22 - elapsedSpan.Seconds;
+            int timeToWaitMore = 22 - (int)elapsedSpan.TotalSeconds;
             if(timeToWaitMore > 0)
                 yield return new WaitForSeconds(timeToWaitMore);
             StartnewGame();
