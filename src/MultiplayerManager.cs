@@ -2147,6 +2147,7 @@ public class MultiplayerManager : MonoBehaviour
     }
 
     [PunRPC]
+    [RPC]
     public void RPC_UpdatePlayerChips(int playerId, int newChips)
     {
         for (int i = 0; i < allPlayersInfo.count; i++)
