@@ -383,12 +383,18 @@ public class UI_Player : MonoBehaviour
                     // sprite centred at its middle, at 100 pixels per unit.
                     while (!www.isDone)
                         yield return null;
-                    var rec = new Rect(0, 0, www.texture.width, www.texture.height);
-                    var spriteToUse = Sprite.Create(www.texture, rec, new Vector2(0.5f, 0.5f), 100);
-                    www.Dispose();
+                    // A failed download leaves the sprite empty, so the next pass tries again.
+                    if (www.error == null)
+                    {
+                        // Each read of www.texture makes a new texture, so it is read once.
+                        Texture2D tex = www.texture;
+                        var rec = new Rect(0, 0, tex.width, tex.height);
+                        var spriteToUse = Sprite.Create(tex, rec, new Vector2(0.5f, 0.5f), 100);
 
-                    _image.sprite = spriteToUse;
-                    _image.color = Color.white;
+                        _image.sprite = spriteToUse;
+                        _image.color = Color.white;
+                    }
+                    www.Dispose();
                 }
             }
         }
