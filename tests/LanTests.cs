@@ -63,7 +63,8 @@ public class LanTests : EngineTest
     static Screen Pump(LanStart other, Func<Screen, bool> condition, double seconds = 20)
     {
         Screen last = null;
-        Pump(() => condition(last = other.Show()), seconds);
+        try { Pump(() => condition(last = other.Show()), seconds); }
+        catch (TimeoutException e) { throw new TimeoutException(e.Message + "\nthe other's screen:\n" + last?.All); }
         return last;
     }
 
@@ -305,8 +306,9 @@ public class LanTests : EngineTest
         Pump(() => Names().SequenceEqual(left) && Network.connections.Length == 1);
         Pump(b, x => Names(new[] { x.Text("PlayerName0"), x.Text("PlayerName1"), x.Text("PlayerName2") }).SequenceEqual(left));
 
-        // a comes back; mid-game it leaves again: the host and b show that a player disconnected.
-        Pump(a, x => x.Scene == "ConnectionScene" && x.Panels == "Manager/PanelMultiplayer, Manager/OutburstSprite");
+        // a comes back (its chat, with no Photon server here, may show the server popup over the
+        // multiplayer screen); mid-game it leaves again: the host and b show that a player disconnected.
+        Pump(a, x => x.Scene == "ConnectionScene" && x.Panel("PanelMultiplayer") && !x.Panel("PanelOnline"));
         Join(a);
         Do("call MultiplayerManager.StartGame");
         Pump(() => Players.playerUI.playerPositions_UI_Profiles.Count(p => p.profilePanel.activeSelf) == 3);
