@@ -71,13 +71,19 @@ public class LanTests : EngineTest
     /// <summary>This player presses LAN on the multiplayer screen; finding no server in its tries, it hosts.</summary>
     void Host()
     {
+        PressLan();
+        Pump(() => Network.isServer);
+    }
+
+    /// <summary>This player opens the multiplayer screen and presses LAN.</summary>
+    void PressLan()
+    {
         Load(Scenes.Opening);
         Load("MainMenu");
         Frames(0.2f);
         Do("call MainMenu.OpenMultiplayerSceen");
         Frames(0.2f);
         Do("call MenuMultiplayer.ConnectionLanButtonPressed");
-        Pump(() => Network.isServer);
     }
 
     /// <summary>The names in a lobby list ("1. Ann"), in name order.</summary>
@@ -252,13 +258,8 @@ public class LanTests : EngineTest
         var hosts = Start(2);
         foreach (var host in hosts) host.Send("call MultiplayerManager.HostLANServer");
         foreach (var host in hosts) host.WaitLine(">>>>> StartWaiting");
-        Load(Scenes.Opening);
-        Load("MainMenu");
-        Frames(0.2f);
-        Do("call MainMenu.OpenMultiplayerSceen");
-        Frames(0.2f);
         // Frames here run slower than real time, so the first poll (one second) hears both hosts.
-        Do("call MenuMultiplayer.ConnectionLanButtonPressed");
+        PressLan();
         for (int i = 0; i < 15; i++, Thread.Sleep(150)) Engine.Step(0.1f);
         Assert.Contains(Logs, l => l.StartsWith("Found server"));
         Pump(() => Network.isClient);

@@ -21,6 +21,7 @@ public class OnlineTests : EngineTest
     {
         foreach (var start in starts) start.Dispose();
         PhotonNetwork.Disconnect();
+        CentralVariables.PING_LIMIT = 350;
         base.Dispose();
         web.Dispose();
         server.Dispose();
@@ -256,6 +257,24 @@ public class OnlineTests : EngineTest
             Assert.Equal(end[0].Text("PlayerNickWinLoseOnline"), end[1].Text("PlayerNickWinLoseOnline"));
     }
 
+    /// <summary>Plays in this process against the test's Photon and web servers; their settings are put back after.</summary>
+    void HereOnline(Action play)
+    {
+        var photon = Environment.GetEnvironmentVariable("PHOTON_SERVER");
+        var www = Environment.GetEnvironmentVariable("UNITY_WWW_BASE");
+        try
+        {
+            Environment.SetEnvironmentVariable("PHOTON_SERVER", "127.0.0.1:" + server.Port);
+            Environment.SetEnvironmentVariable("UNITY_WWW_BASE", web.Base);
+            play();
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("PHOTON_SERVER", photon);
+            Environment.SetEnvironmentVariable("UNITY_WWW_BASE", www);
+        }
+    }
+
     /// <summary>Runs frames of 0.1 s, letting the network threads deliver, until the condition holds.</summary>
     static void Pump(Func<bool> done, double seconds)
     {
@@ -269,12 +288,8 @@ public class OnlineTests : EngineTest
     [Fact]
     public void ExchangeDrawsOnceAndTheLeaderRecordAndSearchHoldInTheRoom()
     {
-        var photon = Environment.GetEnvironmentVariable("PHOTON_SERVER");
-        var www = Environment.GetEnvironmentVariable("UNITY_WWW_BASE");
-        try
+        HereOnline(() =>
         {
-            Environment.SetEnvironmentVariable("PHOTON_SERVER", "127.0.0.1:" + server.Port);
-            Environment.SetEnvironmentVariable("UNITY_WWW_BASE", web.Base);
             CentralVariables.CONNECTION_TYPE = CentralVariables.Connections.Internet;
             Load(Scenes.Opening);
             Do("call SplashScreen.LoginAsGuest");
@@ -324,23 +339,14 @@ public class OnlineTests : EngineTest
             Assert.Equal(-1, players.CheckIfCardsAreGreaterBelongsToAnyConnectedPlayer(hands));
             players.SetCardsInPlayerCustomProperties(new[] { 10, 12, 13 }.Select(Card).ToList());
             Assert.Equal(0, players.CheckIfCardsAreGreaterBelongsToAnyConnectedPlayer(hands));
-        }
-        finally
-        {
-            Environment.SetEnvironmentVariable("PHOTON_SERVER", photon);
-            Environment.SetEnvironmentVariable("UNITY_WWW_BASE", www);
-        }
+        });
     }
 
     [Fact]
     public void StatusShowsPlayersOnlineAndSlowPingAndNoInternet()
     {
-        var photon = Environment.GetEnvironmentVariable("PHOTON_SERVER");
-        var www = Environment.GetEnvironmentVariable("UNITY_WWW_BASE");
-        try
+        HereOnline(() =>
         {
-            Environment.SetEnvironmentVariable("PHOTON_SERVER", "127.0.0.1:" + server.Port);
-            Environment.SetEnvironmentVariable("UNITY_WWW_BASE", web.Base);
             CentralVariables.CONNECTION_TYPE = CentralVariables.Connections.None;
             CentralVariables.NUMBER_OF_PLAYERS_SINGLEPLAYER = 0;
             CentralVariables.PING_LIMIT = 350;
@@ -395,12 +401,6 @@ public class OnlineTests : EngineTest
             Do("call MenuMultiplayer.OnlineButtonPressed true");
             Pump(() => menu.PanelNoInternet.activeSelf, 20);
             Assert.False(PhotonNetwork.connected);
-        }
-        finally
-        {
-            Environment.SetEnvironmentVariable("PHOTON_SERVER", photon);
-            Environment.SetEnvironmentVariable("UNITY_WWW_BASE", www);
-            CentralVariables.PING_LIMIT = 350;
-        }
+        });
     }
 }
