@@ -30,14 +30,14 @@ public class LANMultiplayer : MultiplayerAPI
     private IEnumerator pollHosts(NetworkDiscovery networkDiscovery)
     {
         bool isConnectedToLanHost = false;
-        int triestoFindServer = 10;
+        int triesToFindServer = 10;
 
-        while (!isConnectedToLanHost && triestoFindServer > 0)
+        while (!isConnectedToLanHost && triesToFindServer > 0)
         {
             yield return new WaitForSeconds(1f);
-            triestoFindServer--;
+            triesToFindServer--;
 
-            Debug.Log("trying to find server :" + triestoFindServer);
+            Debug.Log("trying to find server :" + triesToFindServer);
 
             Dictionary<string, NetworkBroadcastResult> broadcasts = networkDiscovery.broadcastsReceived;
             foreach (string item in broadcasts.Keys)
@@ -60,7 +60,7 @@ public class LANMultiplayer : MultiplayerAPI
             }
         }
         // Reports failure only after every try is used with no host connected.
-        if (triestoFindServer <= 0 && !isConnectedToLanHost)
+        if (triesToFindServer <= 0 && !isConnectedToLanHost)
         {
             Debug.Log("no server found");
             networkDiscovery.StopBroadcast();
