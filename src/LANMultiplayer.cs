@@ -22,7 +22,7 @@ public class LANMultiplayer : MultiplayerAPI
         }
     }
 
-    #region PRiVATE_METHODS
+    #region PRIVATE_METHODS
     /// <summary>
     /// Polls discovery broadcasts once per second for up to 10 seconds and connects to the first
     /// host that answers.
