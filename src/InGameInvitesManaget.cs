@@ -312,9 +312,9 @@ public class InGameInvitesManaget : MonoBehaviour ,IChatClientListener
                 
                     // The message body must be JSON for PhotonInvite; malformed text throws here
                     // after the popup has already been created.
-                    PhotonInvite recievedData = JsonConvert.DeserializeObject<PhotonInvite>(message.ToString());
-                    invitePopup.GetComponent<InvitePopup>().roomName = recievedData.roomID;
-                    invitePopup.GetComponent<InvitePopup>().invitationText.text =  recievedData.inviteMessage;
+                    PhotonInvite receivedData = JsonConvert.DeserializeObject<PhotonInvite>(message.ToString());
+                    invitePopup.GetComponent<InvitePopup>().roomName = receivedData.roomID;
+                    invitePopup.GetComponent<InvitePopup>().invitationText.text =  receivedData.inviteMessage;
             }
             InviteSentByMe = false;
     }
