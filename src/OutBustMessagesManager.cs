@@ -77,9 +77,9 @@ public class OutBustMessagesManager : MonoBehaviour
         else
         {
             int index = 0;
-            foreach (Button niceWoerdButton in NiceWordsButtons)
+            foreach (Button niceWordButton in NiceWordsButtons)
             {
-                niceWoerdButton.onClick.AddListener(
+                niceWordButton.onClick.AddListener(
                     () =>
                     {
 
@@ -91,7 +91,7 @@ public class OutBustMessagesManager : MonoBehaviour
                             // even while it is already showing.
                             MessageBubble.SetActive(false);
                             MessageBubble.SetActive(true);
-                            MessageText.text = NICE_WORDS[NiceWordsButtons.IndexOf(niceWoerdButton)];
+                            MessageText.text = NICE_WORDS[NiceWordsButtons.IndexOf(niceWordButton)];
                         }
                         else
                         {
@@ -99,24 +99,24 @@ public class OutBustMessagesManager : MonoBehaviour
                             // it is sent as a chat message.
                             if(PhotonNetwork.room != null)
                             {
-                                InGameInvitesManaget.Instance.SendOutburst(NICE_WORDS[NiceWordsButtons.IndexOf(niceWoerdButton)]);
+                                InGameInvitesManaget.Instance.SendOutburst(NICE_WORDS[NiceWordsButtons.IndexOf(niceWordButton)]);
                             }
                             else
                             {
-                                InGameInvitesManaget.Instance.SendChatMessage(NICE_WORDS[NiceWordsButtons.IndexOf(niceWoerdButton)]);
+                                InGameInvitesManaget.Instance.SendChatMessage(NICE_WORDS[NiceWordsButtons.IndexOf(niceWordButton)]);
                             }
                         }
                         // Any pick closes this menu.
                         gameObject.SetActive(false);
                     });
-                niceWoerdButton.GetComponentInChildren<Text>().text = NICE_WORDS[index];
+                niceWordButton.GetComponentInChildren<Text>().text = NICE_WORDS[index];
                 index++;
             }
 
             index = 0;
-            foreach (Button notNiceWoerdButton in NotNiceWordsButtons)
+            foreach (Button notNiceWordButton in NotNiceWordsButtons)
             {
-                notNiceWoerdButton.onClick.AddListener(
+                notNiceWordButton.onClick.AddListener(
                     () =>
                     {
 
@@ -124,22 +124,22 @@ public class OutBustMessagesManager : MonoBehaviour
                         {
                             MessageBubble.SetActive(false);
                             MessageBubble.SetActive(true);
-                            MessageText.text = NOT_NICE_WORDS[NotNiceWordsButtons.IndexOf(notNiceWoerdButton)];
+                            MessageText.text = NOT_NICE_WORDS[NotNiceWordsButtons.IndexOf(notNiceWordButton)];
                         }
                         else
                         {
                             if (PhotonNetwork.room != null)
                             {
-                                InGameInvitesManaget.Instance.SendOutburst(NOT_NICE_WORDS[NotNiceWordsButtons.IndexOf(notNiceWoerdButton)]);
+                                InGameInvitesManaget.Instance.SendOutburst(NOT_NICE_WORDS[NotNiceWordsButtons.IndexOf(notNiceWordButton)]);
                             }
                             else
                             {
-                                InGameInvitesManaget.Instance.SendChatMessage(NOT_NICE_WORDS[NotNiceWordsButtons.IndexOf(notNiceWoerdButton)]);
+                                InGameInvitesManaget.Instance.SendChatMessage(NOT_NICE_WORDS[NotNiceWordsButtons.IndexOf(notNiceWordButton)]);
                             }
                         }
                         gameObject.SetActive(false);
                     });
-                notNiceWoerdButton.GetComponentInChildren<Text>().text = NOT_NICE_WORDS[index];
+                notNiceWordButton.GetComponentInChildren<Text>().text = NOT_NICE_WORDS[index];
                 index++;
             }
 
