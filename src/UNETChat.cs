@@ -25,8 +25,7 @@ public class UNETChat : Chat
     void ReceiveMessage(NetworkMessage message)
     {
         /// Display any messages incoming
-        string input = message.ReadMessage<StringMessage>().value;
-        AddMessage(input);
+        AddMessage(message.ReadMessage<StringMessage>().value);
     }
 
     /// <summary>
