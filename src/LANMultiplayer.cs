@@ -39,8 +39,7 @@ public class LANMultiplayer : MultiplayerAPI
 
             Debug.Log("trying to find server :" + triesToFindServer);
 
-            Dictionary<string, NetworkBroadcastResult> broadcasts = networkDiscovery.broadcastsReceived;
-            foreach (string item in broadcasts.Keys)
+            foreach (string item in networkDiscovery.broadcastsReceived.Keys)
             {
                 Debug.Log("Found server : " + item);
 
