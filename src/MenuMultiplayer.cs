@@ -401,7 +401,7 @@ public class MenuMultiplayer : MonoBehaviour
             PanelWaiting.SetActive(true);
             // Even with a wait of 0, the coroutine yields at least one frame, so PanelWaiting is
             // drawn before the disconnect and the scene load.
-            StartCoroutine(LeaveRoomeWithDelay(0, toMainMenu));
+            StartCoroutine(LeaveRoomWithDelay(0, toMainMenu));
         }
         else
         {
@@ -433,7 +433,7 @@ public class MenuMultiplayer : MonoBehaviour
             HideDisconnectionPopup();
             Time.timeScale = 1;
             PanelWaiting.SetActive(true);
-            StartCoroutine(LeaveRoomeWithDelay(0, false));
+            StartCoroutine(LeaveRoomWithDelay(0, false));
         }
         else
         {
@@ -448,7 +448,7 @@ public class MenuMultiplayer : MonoBehaviour
         }
     }
 
-    IEnumerator LeaveRoomeWithDelay(float wait, bool toMainMenu)
+    IEnumerator LeaveRoomWithDelay(float wait, bool toMainMenu)
     {
         yield return new WaitForSeconds(wait);
         PhotonNetwork.Disconnect();
@@ -940,7 +940,7 @@ public class MenuMultiplayer : MonoBehaviour
                                 PhotonNetwork.AuthValues.AuthType = CustomAuthenticationType.Facebook;
                                 PhotonNetwork.AuthValues.UserId = aToken.UserId;
                                 PhotonNetwork.AuthValues.AddAuthParameter("token", aToken.TokenString);
-                                StartCoroutine(WaitForPhotonLoginUsingFcaebook());
+                                StartCoroutine(WaitForPhotonLoginUsingFacebook());
                             }));
                         }
                         else
@@ -970,7 +970,7 @@ public class MenuMultiplayer : MonoBehaviour
                 PhotonNetwork.AuthValues.AuthType = CustomAuthenticationType.Facebook;
                 PhotonNetwork.AuthValues.UserId = aToken.UserId;
                 PhotonNetwork.AuthValues.AddAuthParameter("token", aToken.TokenString);
-                StartCoroutine(WaitForPhotonLoginUsingFcaebook());
+                StartCoroutine(WaitForPhotonLoginUsingFacebook());
             }
             else
             {
@@ -1020,7 +1020,7 @@ public class MenuMultiplayer : MonoBehaviour
                                                    PhotonNetwork.AuthValues.AuthType = CustomAuthenticationType.Facebook;
                                                    PhotonNetwork.AuthValues.UserId = aToken.UserId;
                                                    PhotonNetwork.AuthValues.AddAuthParameter("token", aToken.TokenString);
-                                                   StartCoroutine(WaitForPhotonLoginUsingFcaebook());
+                                                   StartCoroutine(WaitForPhotonLoginUsingFacebook());
                                                }));
                                            }
                                            else
@@ -1273,7 +1273,7 @@ public class MenuMultiplayer : MonoBehaviour
     /// Connects, creates the Facebook private room, and waits until PhotonNetwork.room exists
     /// before reading its name for the share box.
     /// </summary>
-    IEnumerator WaitForPhotonLoginUsingFcaebook()
+    IEnumerator WaitForPhotonLoginUsingFacebook()
     {
         manager.ConnectToServer();
         yield return new WaitUntil(() => { return PhotonNetwork.connectedAndReady == true; });
