@@ -1007,8 +1007,8 @@ public class MenuMultiplayer : MonoBehaviour
                                                // The picture request returns JSON whose
                                                // picture.data.url holds the image address. A
                                                // missing key along that path throws here.
-                                               var PictureURL = (Json.Deserialize(FacebookPicURLResult.RawResult) as Dictionary<string, object>);
-                                               string FacebookImageURL = ((PictureURL["picture"] as Dictionary<string, object>)["data"] as Dictionary<string, object>)["url"] as string;
+                                               var pictureResponse = (Json.Deserialize(FacebookPicURLResult.RawResult) as Dictionary<string, object>);
+                                               string FacebookImageURL = ((pictureResponse["picture"] as Dictionary<string, object>)["data"] as Dictionary<string, object>)["url"] as string;
                                                StartCoroutine(DownloadImage(FacebookImageURL, (downloadedPath) =>
                                                {
                                                    playerData.Player_imageURL = FacebookImageURL;
@@ -1115,8 +1115,8 @@ public class MenuMultiplayer : MonoBehaviour
                                    {
                                        if (FacebookPicURLResult.Error == null)
                                        {
-                                           var PictureURL = (Json.Deserialize(FacebookPicURLResult.RawResult) as Dictionary<string, object>);
-                                           string FacebookImageURL = ((PictureURL["picture"] as Dictionary<string, object>)["data"] as Dictionary<string, object>)["url"] as string;
+                                           var pictureResponse = (Json.Deserialize(FacebookPicURLResult.RawResult) as Dictionary<string, object>);
+                                           string FacebookImageURL = ((pictureResponse["picture"] as Dictionary<string, object>)["data"] as Dictionary<string, object>)["url"] as string;
                                            StartCoroutine(DownloadImage(FacebookImageURL, (downloadedPath) =>
                                            {
                                                playerData.Player_imageURL = FacebookImageURL;
@@ -1190,8 +1190,8 @@ public class MenuMultiplayer : MonoBehaviour
                                        {
                                            if (FacebookPicURLResult.Error == null)
                                            {
-                                               var PictureURL = (Json.Deserialize(FacebookPicURLResult.RawResult) as Dictionary<string, object>);
-                                               string FacebookImageURL = ((PictureURL["picture"] as Dictionary<string, object>)["data"] as Dictionary<string, object>)["url"] as string;
+                                               var pictureResponse = (Json.Deserialize(FacebookPicURLResult.RawResult) as Dictionary<string, object>);
+                                               string FacebookImageURL = ((pictureResponse["picture"] as Dictionary<string, object>)["data"] as Dictionary<string, object>)["url"] as string;
                                                StartCoroutine(DownloadImage(FacebookImageURL, (downloadedPath) =>
                                                {
                                                    playerData.Player_imageURL = FacebookImageURL;
@@ -1445,11 +1445,11 @@ public class MenuMultiplayer : MonoBehaviour
         CentralVariables.ROOM_NAME = _name;
     }
 
-    public void GetMaxPlayer(string _numberOfCards)
+    public void GetMaxPlayer(string _maxPlayers)
     {
         int parsedNumber;
         // Text that does not parse becomes 0, which CreatePrivateRoom reports as "Invalid Input".
-        CentralVariables.MAX_PLAYERS = int.TryParse(_numberOfCards, out parsedNumber) ? parsedNumber : 0;
+        CentralVariables.MAX_PLAYERS = int.TryParse(_maxPlayers, out parsedNumber) ? parsedNumber : 0;
     }
 
     /// <summary>
