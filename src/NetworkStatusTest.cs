@@ -76,12 +76,12 @@ public class NetworkStatusTest : MonoBehaviour
 		if ( cantPing)
         {
             Debug.LogError("Slow or No connection, no Internet");
-            LeaveRoomMulitplayer();
+            LeaveRoomMultiplayer();
         }
 		else if ( averagePing > CentralVariables.PING_LIMIT)
 		{
 			Debug.LogError("Slow or No connection, ping: " + averagePing);
-			LeaveRoomMulitplayer();        	
+			LeaveRoomMultiplayer();        	
 		}
 		else
 		{
@@ -144,7 +144,7 @@ public class NetworkStatusTest : MonoBehaviour
 	}
 
 	
-    private void LeaveRoomMulitplayer()
+    private void LeaveRoomMultiplayer()
     {
 		// Assumes a MenuMultiplayer was found in PingCallback; otherwise this throws.
 		menuMultiplayer.PanelNoOrSlowInternet.SetActive(true);
