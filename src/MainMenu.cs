@@ -405,9 +405,9 @@ public class MainMenu : MonoBehaviour
     void EmptyStack()
     {
         // The count is read before the loop because each Pop shrinks the stack.
-        int lenght = UIstack.Count;
+        int length = UIstack.Count;
 
-        for (int i = 0; i < lenght; i++)
+        for (int i = 0; i < length; i++)
         {
             UIstack.Peek().SetActive(false);
             UIstack.Pop();
@@ -458,7 +458,7 @@ public class MainMenu : MonoBehaviour
         }
     }
 
-    private void OnHideUnity(bool isTrue)
+    private void OnHideUnity(bool isUnityShown)
     {
         Debug.Log("On Hide Unity");
     }
