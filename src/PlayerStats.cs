@@ -25,8 +25,6 @@ public class PlayerStats
     /// </summary>
     public override string ToString()
     {
-        string _json = JsonConvert.SerializeObject(this);
-
-        return _json;
+        return JsonConvert.SerializeObject(this);
     }
 }
