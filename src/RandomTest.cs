@@ -4,12 +4,12 @@ using UnityEngine;
 
 public class RandomTest : MonoBehaviour
 {
-    private System.Random r;
+    private System.Random random;
     private StreamWriter writer;
 
     private void Start()
     {
-        r = new System.Random();
+        random = new System.Random();
         // Appends to the file under Application.dataPath, keeping earlier runs.
         writer = new StreamWriter(Application.dataPath + "/important.txt", true);
         writer.Write("RandomNumbers: ");
@@ -18,7 +18,7 @@ public class RandomTest : MonoBehaviour
     public void PribntRandom()
     {
         // The upper bound is exclusive, so values run from 100000 to 999998.
-        int num = r.Next(100000, 999999);
+        int num = random.Next(100000, 999999);
         writer.Write(num + " ");
         Debug.Log(num);
     }
