@@ -9,7 +9,7 @@ public class PlayPopAnimationOnEnable : MonoBehaviour
     public LeanTweenType Ease;
     private RectTransform rectTransform;
     public Vector2 FullSize;
-    LTDescr tweenID;
+    LTDescr tween;
     public bool autoclose = false;
 
     private void Start()
@@ -25,12 +25,12 @@ public class PlayPopAnimationOnEnable : MonoBehaviour
         rectTransform.sizeDelta = Vector2.zero;
 
         // A previous tween and pending Hide are cancelled so that re-enabling restarts cleanly.
-        if(tweenID != null)
+        if(tween != null)
         {
-            LeanTween.cancel(tweenID.id);
+            LeanTween.cancel(tween.id);
         }
         CancelInvoke("Hide");
-        tweenID = LeanTween.value(gameObject, size => { rectTransform.sizeDelta = size; }
+        tween = LeanTween.value(gameObject, size => { rectTransform.sizeDelta = size; }
         , Vector2.zero, FullSize, .5f).setEase(Ease).
             setOnComplete(delegate
             {
