@@ -16,7 +16,7 @@ public class PickleFBManagerMP : MonoBehaviour
          multiplayerManager = GetComponent<MultiplayerManager>();   
 	}
 
-    #endregion Unit_Methods
+    #endregion Unity_Methods
 
     /// <summary>
     /// The connection type is set and the multiplayer events are registered before sign-in starts,
