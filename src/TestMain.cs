@@ -245,7 +245,7 @@ public class TestMain : MonoBehaviour
     public void BubbleSortA()
     {
         int temp = 0;
-        string temp2 = string.Empty;
+        string tempName = string.Empty;
         int p; int len = 0;
         bool swapped = false;
         len = pInfo.turnlist.Count;
@@ -259,9 +259,9 @@ public class TestMain : MonoBehaviour
                     pInfo.turnlist[p + 1] = pInfo.turnlist[p];
                     pInfo.turnlist[p] = temp;
 
-                    temp2 = pInfo.name[p + 1];
+                    tempName = pInfo.name[p + 1];
                     pInfo.name[p + 1] = pInfo.name[p];
-                    pInfo.name[p] = temp2;
+                    pInfo.name[p] = tempName;
                 }
             }
         }
