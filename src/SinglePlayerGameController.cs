@@ -52,7 +52,7 @@ public class SinglePlayerGameController : MonoBehaviour
 
 
 
-    private bool isEcxhanging;
+    private bool isExchanging;
     private int handCount;
 
     [HideInInspector]
@@ -350,12 +350,12 @@ public class SinglePlayerGameController : MonoBehaviour
     {
         while (counter < Players.Count)
         {
-            if (!isEcxhanging)
+            if (!isExchanging)
             {
                 if (Players[turnsList[counter]].isPlayer)
                 {
                     CentralVariables.IS_PLAYERS_TURN = true;
-                    isEcxhanging = true;
+                    isExchanging = true;
                     uiPlayer.SelectCardForExchangePanel.SetActive(true);
                     uiPlayer.ExchangeButton.interactable = false;
 
@@ -363,7 +363,7 @@ public class SinglePlayerGameController : MonoBehaviour
                     Players[turnsList[counter]].messagePanel.SetActive(true);
                     // The callback runs later, so counter is a captured local shared by the loop
                     // and the lambda. Incrementing it inside the callback is what moves the loop
-                    // to the next seat. isEcxhanging stops a second seat from starting while one
+                    // to the next seat. isExchanging stops a second seat from starting while one
                     // is still waiting.
                     Players[turnsList[counter]].WaitForPlayerToExchange((success) =>
                     {
@@ -371,7 +371,7 @@ public class SinglePlayerGameController : MonoBehaviour
                         {
                             CentralVariables.IS_PLAYERS_TURN = false;
                             Players[turnsList[counter]].messagePanel.SetActive(false);
-                            isEcxhanging = false;
+                            isExchanging = false;
                             uiPlayer.SelectCardForExchangePanel.SetActive(false);
 
                             counter++;
@@ -381,7 +381,7 @@ public class SinglePlayerGameController : MonoBehaviour
                 }
                 else
                 {
-                    isEcxhanging = true;
+                    isExchanging = true;
                     // Values run from 0 to 4. Anything under 3 shows "Exchanging", so that happens
                     // three times in five.
                     CentralVariables.PROBABILITY_FOR_EXCHANGE = UnityEngine.Random.Range(0, 5);
@@ -401,7 +401,7 @@ public class SinglePlayerGameController : MonoBehaviour
                         if (success)
                         {
                             Players[turnsList[counter]].messagePanel.SetActive(false);
-                            isEcxhanging = false;
+                            isExchanging = false;
                             Players[turnsList[counter]].message.text = "";
                             Players[turnsList[counter]].messagePanel.SetActive(false);
                             counter++;
@@ -622,8 +622,7 @@ public class SinglePlayerGameController : MonoBehaviour
             Players[i].SmallestCardImage = playerDeckPositions[index1].GetComponent<UI_Profile>().smallestCardImage;
             Players[i].messagePanel = playerDeckPositions[index1].GetComponent<UI_Profile>().messagePanel;
             Players[i].message = playerDeckPositions[index1].GetComponent<UI_Profile>().message;
-            var chipsCount = gameData.GetPlayerChipsCountFromPrefs(Players[i].playerName);
-            Players[i].chipsCount = chipsCount;
+            Players[i].chipsCount = gameData.GetPlayerChipsCountFromPrefs(Players[i].playerName);
             RemakeChips(Players[i], playerDeckPositions[index1].GetComponent<UI_Profile>().greenPos, playerDeckPositions[index1].GetComponent<UI_Profile>().yellowPos);
             DisplayPlayersProfile(Players[i]);
             SetPlayersProfile(Players[i]);
@@ -690,8 +689,7 @@ public class SinglePlayerGameController : MonoBehaviour
                 }
                 // Every player of a new game is written back to 36 chips before the count is read.
                 gameData.SetPlayerChipsCountToPrefs(Players[i].playerName, 36);
-                var chips = gameData.GetPlayerChipsCountFromPrefs(Players[i].playerName);
-                Players[i].chipsCount = chips;
+                Players[i].chipsCount = gameData.GetPlayerChipsCountFromPrefs(Players[i].playerName);
 
                 MakeChips(Players[i], playerDeckPositions[index].GetComponent<UI_Profile>().greenPos, playerDeckPositions[index].GetComponent<UI_Profile>().yellowPos);
                 DisplayPlayersProfile(Players[i]);
