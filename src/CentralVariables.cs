@@ -53,7 +53,7 @@ public class CentralVariables
     public static bool IS_AI_EXCHANGING = false;
     public static bool IS_PLAYERS_TURN = false;
     public static bool MULTIPLE_SMALLEST = false;
-    public static bool IS_IS_FIRST_TURN = true;
+    public static bool IS_FIRST_TURN = true;
     public static bool IS_PLAYER_LOSER = false;
     public static bool CAN_ADD_MULTIPLE = true;
     public static bool IS_FORCE_QUIT = true;

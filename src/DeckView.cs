@@ -553,7 +553,7 @@ public class DeckView : MonoBehaviour
             // When a round opens, there is no card to beat. The AI plays either a pair above 6,
             // with a 2 in 5 chance and only if it holds more than two cards, or its single highest
             // card.
-            if (CentralVariables.IS_IS_FIRST_TURN)
+            if (CentralVariables.IS_FIRST_TURN)
             {
 
                 if (values.Count > 2)
@@ -881,7 +881,7 @@ public class DeckView : MonoBehaviour
         {
             if (_card.Count > 0)
             {
-                if (CentralVariables.IS_IS_FIRST_TURN)
+                if (CentralVariables.IS_FIRST_TURN)
                 {
                     if (isPairsOfFive(_card))
                     {

@@ -329,7 +329,7 @@ public class DeckViewMP : MonoBehaviour
             {
                 // CARDS_PLAYED is only added to on the first turn. Later turns record their cards
                 // only in lastCardsPlayed.
-                if (CentralVariables.IS_IS_FIRST_TURN)
+                if (CentralVariables.IS_FIRST_TURN)
                 {
                     if (isPairsOfFive(_card))
                     {

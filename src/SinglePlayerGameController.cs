@@ -1108,9 +1108,9 @@ public class SinglePlayerGameController : MonoBehaviour
                                 gameDeckPool.ShowCard();
                                 handCount++;
                                 isPlayersTurn = false;
-                                if (CentralVariables.IS_IS_FIRST_TURN)
+                                if (CentralVariables.IS_FIRST_TURN)
                                 {
-                                    CentralVariables.IS_IS_FIRST_TURN = false;
+                                    CentralVariables.IS_FIRST_TURN = false;
                                 }
                                 if (handCount == turnsList.Count)
                                 {
@@ -1142,9 +1142,9 @@ public class SinglePlayerGameController : MonoBehaviour
                             {
 
                                 Players[turnsList[handCount]].messagePanel.SetActive(false);
-                                if (CentralVariables.IS_IS_FIRST_TURN)
+                                if (CentralVariables.IS_FIRST_TURN)
                                 {
-                                    CentralVariables.IS_IS_FIRST_TURN = false;
+                                    CentralVariables.IS_FIRST_TURN = false;
                                 }
                                 gameDeckPool.MakeDeck();
                                 gameDeckPool.ShowCard();
@@ -1200,7 +1200,7 @@ public class SinglePlayerGameController : MonoBehaviour
                     InitializeNextRound();
                 }
 
-                CentralVariables.IS_IS_FIRST_TURN = true;
+                CentralVariables.IS_FIRST_TURN = true;
                 CentralVariables.H_CARDS.Clear();
                 FlushLastCardPlayed();
             }
@@ -1426,7 +1426,7 @@ public class SinglePlayerGameController : MonoBehaviour
 
     public void ResetAllVariables()
     {
-        CentralVariables.IS_IS_FIRST_TURN = true;
+        CentralVariables.IS_FIRST_TURN = true;
         CentralVariables.CARDS_PLAYED.Clear();
         CentralVariables.CAN_ADD_MULTIPLE = true;
         CentralVariables.IS_FIRST_GAME = true;
