@@ -57,7 +57,7 @@ public class CentralVariables
     public static bool IS_PLAYER_LOSER = false;
     public static bool CAN_ADD_MULTIPLE = true;
     public static bool IS_FORCE_QUIT = true;
-    public static int tempCounter = 0;
+    public static int selectedCardsCounter = 0;
     public static int PREV_HIGHEST_CARD = 0;
     public static int NEW_HIGHEST_CARD = -1;
     //FACEBOOK DEEPLINKING

@@ -80,7 +80,7 @@ public class PlayerInputManager : MonoBehaviour {
                         CentralVariables.SELECTED_CARDS.Add(_card);
                         _cardSelection.success = true;
                         _cardSelection.isSelected = true;
-                        CentralVariables.tempCounter++;
+                        CentralVariables.selectedCardsCounter++;
                     }
                 }
                 else
@@ -89,7 +89,7 @@ public class PlayerInputManager : MonoBehaviour {
                     SoundManager.Instance.PlayOneShot(SoundManager.SoundState.Select, 1.0f);
                     CentralVariables.SELECTED_CARDS.Remove(_card);
                     _cardSelection.isSelected = false;
-                    CentralVariables.tempCounter--;
+                    CentralVariables.selectedCardsCounter--;
                 }
                 // The exchange button is enabled only when exactly the required number of cards is
                 // picked.
@@ -126,20 +126,20 @@ public class PlayerInputManager : MonoBehaviour {
                         {
                             SoundManager.Instance.PlayOneShot(SoundManager.SoundState.Select, 1.0f);
 
-                            if (CentralVariables.tempCounter <= 0)
+                            if (CentralVariables.selectedCardsCounter <= 0)
                             {
                                 GetPlayer();
                                 CentralVariables.SELECTED_CARDS.Add(_card);
                                 _cardSelection.success = true;
                                 _cardSelection.isSelected = true;
-                                CentralVariables.tempCounter++;
+                                CentralVariables.selectedCardsCounter++;
                             }
                             else
                             {
                                 CentralVariables.SELECTED_CARDS.Add(_card);
                                 _cardSelection.success = true;
                                 _cardSelection.isSelected = true;
-                                CentralVariables.tempCounter++;
+                                CentralVariables.selectedCardsCounter++;
                             }
                         }
                         else
@@ -165,7 +165,7 @@ public class PlayerInputManager : MonoBehaviour {
                                     valueSelectedCards.Add(CardsValue.GetValueOfCard(_card));
                                     _cardSelection.success = true;
                                     _cardSelection.isSelected = true;
-                                    CentralVariables.tempCounter++;
+                                    CentralVariables.selectedCardsCounter++;
                                 }
                                 else
                                 {
@@ -201,7 +201,7 @@ public class PlayerInputManager : MonoBehaviour {
                     // with the remaining picks.
                     valueSelectedCards.Remove(CardsValue.GetValueOfCard(_card));
                     _cardSelection.isSelected = false;
-                    CentralVariables.tempCounter--;
+                    CentralVariables.selectedCardsCounter--;
                 }
                 // This uses the cached player, which is null if GetPlayer has never run.
                 SP_gameController.uiPlayer.ShowCardsPlayerCanPlay(player);
@@ -274,7 +274,7 @@ public class PlayerInputManager : MonoBehaviour {
                         }
                         player.PlayHandPlayer(CentralVariables.SELECTED_CARDS, SP_gameController.GetGameDeck());
                         CentralVariables.SELECTED_CARDS.Clear();
-                        CentralVariables.tempCounter = 0;
+                        CentralVariables.selectedCardsCounter = 0;
                         valueSelectedCards.Clear();
                         SP_gameController.uiPlayer.PlayHandButton.SetActive(false);
                     }
@@ -289,7 +289,7 @@ public class PlayerInputManager : MonoBehaviour {
                     SoundManager.Instance.PlayOneShot(SoundManager.SoundState.Play, 1.0f);
                     player.PlayHandPlayer(CentralVariables.SELECTED_CARDS, SP_gameController.GetGameDeck());
                     CentralVariables.SELECTED_CARDS.Clear();
-                    CentralVariables.tempCounter = 0;
+                    CentralVariables.selectedCardsCounter = 0;
                     valueSelectedCards.Clear();
                 }
             }
@@ -388,7 +388,7 @@ public class PlayerInputManager : MonoBehaviour {
                     valueSelectedCards.Add(CardsValue.GetValueOfCard(_card));
                     _cardSelection.success = true;
                     _cardSelection.isSelected = true;
-                    CentralVariables.tempCounter++;
+                    CentralVariables.selectedCardsCounter++;
                 }
                 else
                 {
@@ -413,7 +413,7 @@ public class PlayerInputManager : MonoBehaviour {
                         valueSelectedCards.Add(CardsValue.GetValueOfCard(_card));
                         _cardSelection.success = true;
                         _cardSelection.isSelected = true;
-                        CentralVariables.tempCounter++;
+                        CentralVariables.selectedCardsCounter++;
                     }
                     else
                     {
@@ -428,7 +428,7 @@ public class PlayerInputManager : MonoBehaviour {
                 valueSelectedCards.Add(CardsValue.GetValueOfCard(_card));
                 _cardSelection.success = true;
                 _cardSelection.isSelected = true;
-                CentralVariables.tempCounter++;
+                CentralVariables.selectedCardsCounter++;
             }
         }
     }
@@ -522,7 +522,7 @@ public class PlayerInputManager : MonoBehaviour {
                 player.ExchangeCardsPlayer(SP_gameController.GetDealerDeck(), CentralVariables.SELECTED_CARDS);
                 player.highlightExchangedCards();
                 CentralVariables.SELECTED_CARDS.Clear();
-                CentralVariables.tempCounter = 0;
+                CentralVariables.selectedCardsCounter = 0;
             }
         }
     }
@@ -535,7 +535,7 @@ public class PlayerInputManager : MonoBehaviour {
         CentralVariables.SELECTED_CARDS.Clear();
         GetPlayer();
         player.ExchangeCardsPlayer(SP_gameController.GetDealerDeck(), CentralVariables.SELECTED_CARDS);
-        CentralVariables.tempCounter = 0;
+        CentralVariables.selectedCardsCounter = 0;
     }
 
     /// <summary>

@@ -1440,7 +1440,7 @@ public class SinglePlayerGameController : MonoBehaviour
         CentralVariables.H_CARDS.Clear();
         CentralVariables.SELECTED_CARDS.Clear();
         CentralVariables.IS_AI_PLAYED_MULTIPLE_CARDS = false;
-        CentralVariables.tempCounter = 0;
+        CentralVariables.selectedCardsCounter = 0;
         isAIsTurn = false;
         isPlayersTurn = false;
     }
