@@ -115,7 +115,7 @@ public class PlayerInputManager : MonoBehaviour {
                 {
                     // GetPlayer() is called here without a null check, unlike the GetPlayer method
                     // above.
-                    int _playerCount = SP_gameController.GetPlayer().values.Count;
+                    int _playerCardsCount = SP_gameController.GetPlayer().values.Count;
 
                     // When the computer played several cards, the player may pick up to that many,
                     // with no value check at pick time; PlayHandInput checks the play.
@@ -156,7 +156,7 @@ public class PlayerInputManager : MonoBehaviour {
                             // Extra cards may be added only when CAN_ADD_MULTIPLE is set and the
                             // player holds more than 2 cards. Each extra card must match a picked
                             // value or complete a 5/17 or 3/18 mixed set.
-                            if (CentralVariables.CAN_ADD_MULTIPLE && _playerCount > 2)
+                            if (CentralVariables.CAN_ADD_MULTIPLE && _playerCardsCount > 2)
                             {
                                 if (valueSelectedCards.Contains(CardsValue.GetValueOfCard(_card)) || isPairOfFive(_card) || isPairOfThree(_card))
                                 {
@@ -630,9 +630,9 @@ public class PlayerInputManager : MonoBehaviour {
     bool IsAllThree()
     {
         bool _isThreeCardSelected = false;
-        foreach (int _cardValue in CentralVariables.SELECTED_CARDS)
+        foreach (int _card in CentralVariables.SELECTED_CARDS)
         {
-            if (CardsValue.GetValueOfCard(_cardValue) == 18)
+            if (CardsValue.GetValueOfCard(_card) == 18)
             {
                 _isThreeCardSelected = true;
             }   
@@ -660,9 +660,9 @@ public class PlayerInputManager : MonoBehaviour {
     bool IsAllFive()
     {
         bool isFiveSelected = false;
-        foreach (int _cardValue in CentralVariables.SELECTED_CARDS)
+        foreach (int _card in CentralVariables.SELECTED_CARDS)
         {
-            if (CardsValue.GetValueOfCard(_cardValue) == 17)
+            if (CardsValue.GetValueOfCard(_card) == 17)
             {
                 isFiveSelected = true;
             }
@@ -695,7 +695,7 @@ public class PlayerInputManager : MonoBehaviour {
         if (IsAllFive() || IsAllThree() && _cardsSelected.Count > 1)
             return false;
 
-        List<int> _playerCards = new List<int>();
+        List<int> _playerValues = new List<int>();
         _cardsPlayed = CentralVariables.BubbleSortA(_cardsPlayed);
         _cardsSelected = CentralVariables.BubbleSortA(_cardsSelected);
 
@@ -712,14 +712,13 @@ public class PlayerInputManager : MonoBehaviour {
         if (!_canPlay)
         {
             _canPlay = true;
-            DeckView _player = SP_gameController.GetPlayer();
             // This uses the player's own values list, so Sort reorders the player's list and not a
             // copy.
-            _playerCards = _player.values;
-            _playerCards.Sort();
+            _playerValues = SP_gameController.GetPlayer().values;
+            _playerValues.Sort();
             for (int i = 0; i < _cardsPlayed.Count; i++)
             {
-                if (CardsValue.GetValueOfCard(_cardsSelected[i]) != _playerCards[i])
+                if (CardsValue.GetValueOfCard(_cardsSelected[i]) != _playerValues[i])
                 {
                     _canPlay = false;
                     break;
