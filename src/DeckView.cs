@@ -173,12 +173,12 @@ public class DeckView : MonoBehaviour
     /// </summary>
     public int GetGreaterCard(int _cardPlayed)
     {
-        int visithingFirstCard = CardsValue.GetValueOfCard(_cardPlayed);
+        int playedCardValue = CardsValue.GetValueOfCard(_cardPlayed);
         int index = deck.GetCard(0);
 
         for (int i = 0; i < values.Count; i++)
         {
-            if (visithingFirstCard <= values[i])
+            if (playedCardValue <= values[i])
             {
                 index = deck.GetCard(i);
                 break;
@@ -192,14 +192,14 @@ public class DeckView : MonoBehaviour
     /// </summary>
     public int GetSmallestCard()
     {
-        int vistinClubCard = CardsValue.GetValueOfCard(deck.GetCard(0));
+        int smallestValue = CardsValue.GetValueOfCard(deck.GetCard(0));
         int index = deck.GetCard(0);
 
         for (int i = 0; i < values.Count; i++)
         {
-            if (vistinClubCard >= CardsValue.GetValueOfCard(deck.GetCard(i)))
+            if (smallestValue >= CardsValue.GetValueOfCard(deck.GetCard(i)))
             {
-                vistinClubCard = CardsValue.GetValueOfCard(deck.GetCard(i));
+                smallestValue = CardsValue.GetValueOfCard(deck.GetCard(i));
                 index = deck.GetCard(i);
             }
         }
@@ -338,15 +338,15 @@ public class DeckView : MonoBehaviour
     /// Picks the first card in deck order whose value is strictly higher than the played card. If
     /// none is higher, it plays the smallest card and sets MULTIPLE_SMALLEST.
     /// </summary>
-    private int MakeStratedyAI(int _cardPlayed)
+    private int MakeStrategyAI(int _cardPlayed)
     {
-        int visithingFirstCard = CardsValue.GetValueOfCard(_cardPlayed);
+        int playedCardValue = CardsValue.GetValueOfCard(_cardPlayed);
         int index = -1;
         for (int i = 0; i < values.Count; i++)
         {
-            if (visithingFirstCard < values[i])
+            if (playedCardValue < values[i])
             {
-                visithingFirstCard = values[i];
+                playedCardValue = values[i];
                 index = deck.GetCard(i);
                 break;
             }
@@ -354,10 +354,10 @@ public class DeckView : MonoBehaviour
 
         if (index == -1)
         {
-            int indexx = GetSmallestCard();
-            Debug.Log("Card Played By Other: "+CardsValue.GetValueOfCard(_cardPlayed) +" Card Played: "+CardsValue.GetValueOfCard(indexx));
+            int smallestCard = GetSmallestCard();
+            Debug.Log("Card Played By Other: "+CardsValue.GetValueOfCard(_cardPlayed) +" Card Played: "+CardsValue.GetValueOfCard(smallestCard));
             CentralVariables.MULTIPLE_SMALLEST = true;
-            return indexx;
+            return smallestCard;
         }
         Debug.Log("Card Played By Other: " + CardsValue.GetValueOfCard(_cardPlayed) + " Card Played: " + CardsValue.GetValueOfCard(index));
         return index;
@@ -480,23 +480,23 @@ public class DeckView : MonoBehaviour
         played.Sort((a, b) => CardsValue.GetValueOfCard(a) - CardsValue.GetValueOfCard(b));
         playing.Sort();
 
-        int playedCard =0, playingCard = 0;
+        int playingCard =0, playedCard = 0;
 
         int loops = 0;
 
-        while (playedCard < playing.Count)
+        while (playingCard < playing.Count)
         {
-            if (playing[playedCard] >= CardsValue.GetValueOfCard(played[playingCard]))
+            if (playing[playingCard] >= CardsValue.GetValueOfCard(played[playedCard]))
             {
                 loops++;
-                playedCard++;
                 playingCard++;
+                playedCard++;
             }
             else
             {
-                playedCard++;
+                playingCard++;
             }
-            if (playingCard >= played.Count)
+            if (playedCard >= played.Count)
                 break;
         }
 
@@ -512,14 +512,14 @@ public class DeckView : MonoBehaviour
     /// </summary>
     private int PlayFirstHandAI()
     {
-        int clubValue = values[0];
+        int highestValue = values[0];
         int index = deck.GetCard(0);
 
         for (int i = 1; i < values.Count; i++)
         {
-            if (clubValue < values[i])
+            if (highestValue < values[i])
             {
-                clubValue = values[i];
+                highestValue = values[i];
                 index = deck.GetCard(i);
             }
         }
@@ -570,13 +570,13 @@ public class DeckView : MonoBehaviour
                 if (CheckForPairs() && _chance < 2 && !CentralVariables.IS_SECONDLAST_CARD_AI)
                 {
                     CentralVariables.IS_AI_PLAYED_MULTIPLE_CARDS = true; 
-                    List<int> _seletedPairs =   GetPairsOfCard();
+                    List<int> _selectedPairs =   GetPairsOfCard();
 
                     // Cards move one at a time, so CARDS_PLAYING stays 1 and TOTAL_CARDS_DEALT
                     // drops by one per card.
-                    for(int counter = 0; counter < _seletedPairs.Count; counter++)
+                    for(int counter = 0; counter < _selectedPairs.Count; counter++)
                     {
-                        _index.Add(_seletedPairs[counter]);
+                        _index.Add(_selectedPairs[counter]);
 
                         PopOutCardsFromDeck(_index);
 
@@ -584,12 +584,12 @@ public class DeckView : MonoBehaviour
 
                         MakeDeck();
 
-                        CentralVariables.CARDS_PLAYED.Add(_seletedPairs[counter]);
+                        CentralVariables.CARDS_PLAYED.Add(_selectedPairs[counter]);
 
                         CentralVariables.CARDS_PLAYING = _index.Count;
                         CentralVariables.TOTAL_CARDS_DEALT -= CentralVariables.CARDS_PLAYING;
 
-                        lastCardsPlayed.Add(_seletedPairs[counter]);
+                        lastCardsPlayed.Add(_selectedPairs[counter]);
                         _index.Clear();
                     }
                        
@@ -811,18 +811,18 @@ public class DeckView : MonoBehaviour
     /// </summary>
     private bool isPairsOfThree(List<int> _card)
     {
-        bool _has5 = false;
+        bool _has3 = false;
 
         for (int i = 0; i < _card.Count; i++)
         {
             if (CardsValue.GetValueOfCard(_card[i]) == 18)
             {
-                _has5 = true;
+                _has3 = true;
             }
         }
 
 
-        if (_has5)
+        if (_has3)
         {
             for (int i = 0; i < _card.Count; i++)
             {
@@ -1070,17 +1070,17 @@ public class DeckView : MonoBehaviour
                 }
                 else
                 {
-                    int minimumypValue = deck.GetCard(0);
+                    int smallestCard = deck.GetCard(0);
 
                     foreach (int eachCard in deck.GetCards())
                     {
-                        if (CardsValue.GetValueOfCard(minimumypValue) > CardsValue.GetValueOfCard(eachCard))
+                        if (CardsValue.GetValueOfCard(smallestCard) > CardsValue.GetValueOfCard(eachCard))
                         {
-                            minimumypValue = eachCard;
+                            smallestCard = eachCard;
                         }
                     }
                     List<int> gameCards = new List<int>();
-                    gameCards.Add(minimumypValue);
+                    gameCards.Add(smallestCard);
                     PlayHandPlayer(gameCards, _gameDeck);
                     CentralVariables.SELECTED_CARDS.Clear();
                 }
@@ -1129,8 +1129,7 @@ public class DeckView : MonoBehaviour
                     if(!isGameDeck && !deck.isDealerDeck)
                         card.GetComponent<Image>().enabled = false;
                 }
-                    var holder = card;
-                currentDeck.Add(index, holder);
+                currentDeck.Add(index, card);
                 values.Add(CardsValue.GetValueOfCard(index));
                 family.Add(CardsValue.GetFamilyOfCard(index));
                 // Each card sits slightly in front of the one before, so later cards draw on top.
