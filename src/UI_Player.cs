@@ -100,27 +100,24 @@ public class UI_Player : MonoBehaviour
             CentralVariables.CARDS_PLAYED = CentralVariables.BubbleSort(CentralVariables.CARDS_PLAYED);
 
 
-            int cardValue01 = 0;
-            int cardValue02 = 0;
-
             Stack<int> playedcards = new Stack<int>();
             Stack<int> playerCards = new Stack<int>();
             List<int> highlight = new List<int>();
 
             // Pushing from the end makes element 0 of the sorted list the top of the stack.
-            for (int dik = CentralVariables.CARDS_PLAYED.Count - 1; dik >= 0; dik--)
+            for (int i = CentralVariables.CARDS_PLAYED.Count - 1; i >= 0; i--)
             {
-                playedcards.Push(CentralVariables.CARDS_PLAYED[dik]);
+                playedcards.Push(CentralVariables.CARDS_PLAYED[i]);
             }
 
             // Uses the key order of currentDeck, which is not sorted here, so the order depends on
             // how the deck was filled.
-            for (int dik = _player.currentDeck.Count - 1; dik >= 0; dik--)
+            for (int i = _player.currentDeck.Count - 1; i >= 0; i--)
             {
-                playerCards.Push(_player.currentDeck.ElementAt(dik).Key);
+                playerCards.Push(_player.currentDeck.ElementAt(i).Key);
             }
 
-            for (int example = 0; example < _player.currentDeck.Count; example++)
+            for (int i = 0; i < _player.currentDeck.Count; i++)
             {
 
                 // A player card that beats the top table card is taken and the table card stays to
@@ -168,10 +165,10 @@ public class UI_Player : MonoBehaviour
 
             if (highlight.Count > 0)
             {
-                for (int ex = 0; ex < highlight.Count; ex++)
+                for (int i = 0; i < highlight.Count; i++)
                 {
-                    _player.currentDeck[highlight[ex]].GetComponent<CardSelection>().HighlightCards();
-                    _player.currentDeck[highlight[ex]].GetComponent<CardSelection>().RemoveGreyOut();
+                    _player.currentDeck[highlight[i]].GetComponent<CardSelection>().HighlightCards();
+                    _player.currentDeck[highlight[i]].GetComponent<CardSelection>().RemoveGreyOut();
                 }
             }
 
@@ -280,7 +277,7 @@ public class UI_Player : MonoBehaviour
     /// Recursive helper that passes CARDS_PLAYED as HIGHCARDS and stops once the index reaches that
     /// list's length.
     /// </summary>
-    void CheckForHilighting(DeckView _player, int highCardIndex, List<int> HIGHCARDS)
+    void CheckForHighlighting(DeckView _player, int highCardIndex, List<int> HIGHCARDS)
     {
         if(highCardIndex == HIGHCARDS.Count)
         {
@@ -298,7 +295,7 @@ public class UI_Player : MonoBehaviour
                 if (highCardIndex < CentralVariables.CARDS_PLAYED.Count - 1)
                 {
                     highCardIndex++;
-                    CheckForHilighting(_player, highCardIndex, CentralVariables.CARDS_PLAYED);
+                    CheckForHighlighting(_player, highCardIndex, CentralVariables.CARDS_PLAYED);
                 }
             }
         }
@@ -371,8 +368,7 @@ public class UI_Player : MonoBehaviour
                     Texture2D tex = Resources.Load("ProfilePic", typeof(Texture2D)) as Texture2D;
 
                     var rec = new Rect(0, 0, tex.width, tex.height);
-                    var spriteToUse = Sprite.Create(tex, rec, new Vector2(0.5f, 0.5f), 100);
-                    _image.sprite = spriteToUse;
+                    _image.sprite = Sprite.Create(tex, rec, new Vector2(0.5f, 0.5f), 100);
                     _image.color = Color.white;
                 }
                 else
@@ -389,9 +385,7 @@ public class UI_Player : MonoBehaviour
                         // Each read of www.texture makes a new texture, so it is read once.
                         Texture2D tex = www.texture;
                         var rec = new Rect(0, 0, tex.width, tex.height);
-                        var spriteToUse = Sprite.Create(tex, rec, new Vector2(0.5f, 0.5f), 100);
-
-                        _image.sprite = spriteToUse;
+                        _image.sprite = Sprite.Create(tex, rec, new Vector2(0.5f, 0.5f), 100);
                         _image.color = Color.white;
                     }
                     www.Dispose();
@@ -444,17 +438,17 @@ public class UI_Player : MonoBehaviour
     /// </summary>
     bool AllFiveOfClubs()
     {
-        bool hasThree = false;
+        bool hasFive = false;
         foreach (int card in CentralVariables.CARDS_PLAYED)
         {
             if (CardsValue.GetValueOfCard(card) == 17)
             {
-                hasThree = true;
+                hasFive = true;
                 break;
             }
         }
 
-        if (hasThree)
+        if (hasFive)
         {
 
             foreach (int card in CentralVariables.CARDS_PLAYED)
