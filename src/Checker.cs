@@ -32,9 +32,9 @@ public class Checker : MonoBehaviour
         loserIndex = _turnList[0];
         for (int indx = 1; indx < _turnList.Count; indx++)
         {
-            int tempCVal = CardsValue.GetValueOfCard(_players[_turnList[indx]].lastCardsPlayed[0]);
-            int lsrCVal = CardsValue.GetValueOfCard(_players[loserIndex].lastCardsPlayed[0]);
-            if(tempCVal >= lsrCVal)
+            int playerValue = CardsValue.GetValueOfCard(_players[_turnList[indx]].lastCardsPlayed[0]);
+            int loserValue = CardsValue.GetValueOfCard(_players[loserIndex].lastCardsPlayed[0]);
+            if(playerValue >= loserValue)
                 loserIndex = _turnList[indx];
         }
         int count = _players[loserIndex].lastCardsPlayed.Count;
@@ -50,19 +50,19 @@ public class Checker : MonoBehaviour
     /// position by position; assumes both hands are sorted and the first loser holds at least as
     /// many cards.
     /// </summary>
-    private bool hasValue(List<DeckView> _players, List<int> losers, int newLoser)
+    private bool hasSameValues(List<DeckView> _players, List<int> losers, int newLoser)
     {
         bool hasV = true;
 
         
         int loserHandCount = _players[newLoser].lastCardsPlayed.Count;
-        List<int> turnPlayerLossHand = _players[newLoser].lastCardsPlayed;
-        List<int> privPlayerLossHand = _players[losers[0]].lastCardsPlayed;
+        List<int> newLoserHand = _players[newLoser].lastCardsPlayed;
+        List<int> firstLoserHand = _players[losers[0]].lastCardsPlayed;
         for (int i = 0; i < loserHandCount; i++)
         {
-            int tempCVal = CardsValue.GetValueOfCard(turnPlayerLossHand[i]);
-            int lsrCVal = CardsValue.GetValueOfCard(privPlayerLossHand[i]);
-            if (tempCVal != lsrCVal)
+            int newLoserValue = CardsValue.GetValueOfCard(newLoserHand[i]);
+            int firstLoserValue = CardsValue.GetValueOfCard(firstLoserHand[i]);
+            if (newLoserValue != firstLoserValue)
             {
                 hasV = false;
                 break;
@@ -86,13 +86,13 @@ public class Checker : MonoBehaviour
         losers.Add(loserIndex);
         for (int indx = 1; indx < _turnList.Count; indx++)
         {
-            int tempCVal = CardsValue.GetValueOfCard(_players[_turnList[indx]].lastCardsPlayed[0]);
-            int lsrCVal = CardsValue.GetValueOfCard(_players[loserIndex].lastCardsPlayed[0]);
-            if (tempCVal >= lsrCVal)
+            int playerValue = CardsValue.GetValueOfCard(_players[_turnList[indx]].lastCardsPlayed[0]);
+            int loserValue = CardsValue.GetValueOfCard(_players[loserIndex].lastCardsPlayed[0]);
+            if (playerValue >= loserValue)
             {
                 loserIndex = _turnList[indx];
 
-                if (hasValue(_players, losers, loserIndex))
+                if (hasSameValues(_players, losers, loserIndex))
                     losers.Add(loserIndex);
                 else
                 {
