@@ -73,9 +73,9 @@ public class CardModel : MonoBehaviour
             GetComponent<Button>().interactable = true;
         }
     }
-    void GreenOut(bool _greyOut)
+    void GreenOut(bool _greenOut)
     {
-        if (_greyOut)
+        if (_greenOut)
         {
             greenOutImage.SetActive(true);
         }
