@@ -14,8 +14,8 @@ public class TEST : MonoBehaviour
     // Start is called before the first frame update
     void Start()
     {
-        StartCoroutine(Delay(Fucntion,2));
-        StartCoroutine(Delay(FucntionTwo,4));
+        StartCoroutine(Delay(Function,2));
+        StartCoroutine(Delay(FunctionTwo,4));
     }
 
     /// <summary>
@@ -71,40 +71,40 @@ public class TEST : MonoBehaviour
     {
         int temp = 0;
 
-        List<int> checkInt = new List<int>();
-        List<int> HIGHESTVALUES = new List<int>();
+        List<int> maxValues = new List<int>();
+        List<int> highestIndices = new List<int>();
 
-        checkInt.Add(_values[0]);
-        HIGHESTVALUES.Add(0);
+        maxValues.Add(_values[0]);
+        highestIndices.Add(0);
 
         for(int i = 1; i < _values.Length ; i ++)
         {
-            if(checkInt[checkInt.Count - 1] <= _values[i])
+            if(maxValues[maxValues.Count - 1] <= _values[i])
             {
                 temp = _values[i];
-                if(!checkInt.Contains(temp))
+                if(!maxValues.Contains(temp))
                 {
-                    HIGHESTVALUES.Clear();
-                    HIGHESTVALUES.Add(i);
+                    highestIndices.Clear();
+                    highestIndices.Add(i);
                 }
                 else
                 {
-                    HIGHESTVALUES.Add(i);
+                    highestIndices.Add(i);
                 }
-                checkInt.Add(_values[i]);
+                maxValues.Add(_values[i]);
             }
         }
 
-        return HIGHESTVALUES;
+        return highestIndices;
 
     }
 
-    void Fucntion()
+    void Function()
     {
         Debug.Log("FUCTION ONE");
     }
 
-    void FucntionTwo()
+    void FunctionTwo()
     {
         Debug.Log("FUCTION Two");
     }
