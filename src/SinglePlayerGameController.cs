@@ -160,18 +160,8 @@ public class SinglePlayerGameController : MonoBehaviour
     private IEnumerator DealAnimation()
     {
         Dealer.ShuffleDeck();
-        List<int> _loserIndex = new List<int>();
-        _loserIndex.AddRange(loserIndex);
 
         var jumpFactor = playerDeckPositions.Length / numberOfPlayerProfiles;
-        int posIndex = 0;
-
-        bool isAnimating = false;
-
-        int i = 0;
-        int lIndex = 0;
-
-        var _scale = new Vector3(0.5f, 0.5f, 0.5f);
 
         yield return new WaitForSeconds(0.1f);
 
@@ -592,9 +582,6 @@ public class SinglePlayerGameController : MonoBehaviour
 
     public void ResetPlayers(int _numberOfPlayers)
     {
-        List<int> lIndex = new List<int>();
-        lIndex.AddRange(loserIndex);
-        var index = 0;
         var index1 = 0;
         // Uses the starting player count, not the current one, so the step matches the one used
         // when the seats were created.
