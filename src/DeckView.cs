@@ -264,7 +264,6 @@ public class DeckView : MonoBehaviour
     /// </summary>
     public IEnumerator ExchangeCardsAI(DeckView _gameDeck, int _numberOfCards)
     {
-        float delay = 0;
         TurnIndication.SetActive(true);
         if (CentralVariables.PROBABILITY_FOR_EXCHANGE < 3)
         {
@@ -457,15 +456,15 @@ public class DeckView : MonoBehaviour
     {
         playing = CentralVariables.BubbleSortA(playing);
         int _count = playing.Count - 1;
-        List<int> _indexsToPlay = new List<int>();
+        List<int> _indexesToPlay = new List<int>();
 
         for (int i = 0; i < _cardsPlayed.Count; i++)
         {
-            _indexsToPlay.Add(playing[_count]);
+            _indexesToPlay.Add(playing[_count]);
             _count--;
         }
 
-        return _indexsToPlay;
+        return _indexesToPlay;
     }
 
     /// <summary>
