@@ -1,6 +1,5 @@
 using ExitGames.Client.Photon;
 using Photon;
-using SimpleJSON;
 using UnityEngine;
 
 /// <summary>
