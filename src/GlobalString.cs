@@ -11,10 +11,10 @@
         public static string CURRENT_HAND_COUNT = "CURRENT_HAND_COUNT";
 
         /// <summary>
-        /// The misspelling is part of the key itself and must stay as it is to match what other
+        /// The misspelled value is the key itself and must stay as it is to match what other
         /// clients send.
         /// </summary>
-        public static string CURRENT_EXCHANE_CATDS_COUNT = "CURRENT_EXCHANE_CATDS_COUNT";
+        public static string CURRENT_EXCHANGE_CARDS_COUNT = "CURRENT_EXCHANE_CATDS_COUNT";
 
         public static string DEALER_INDEX = "DEALER_INDEX";
 
@@ -31,14 +31,14 @@
 
     /// <summary>
     /// Phase names stored under CURRENT_GAME_STATE; they compare as strings, so the spelling of
-    /// DECIDING_EXCHNGE has to match exactly.
+    /// DECIDING_EXCHANGE's value has to match exactly.
     /// </summary>
     public class GAME_STATE
     {
         public const string NOT_STARTED = "NOT_STARTED";
         public const string STARTED = "STARTED";
 
-        public const string DECIDING_EXCHNGE = "DECIDING_EXCHNGE";
+        public const string DECIDING_EXCHANGE = "DECIDING_EXCHNGE";
         public const string EXCHANGING = "EXCHANGING";
         public const string PLAYING_HAND = "PLAYING_HAND";
         public const string ENDED = "ENDED";

@@ -323,7 +323,7 @@ public class MultiplayerManager : MonoBehaviour
             SetGameStateInRoomProperties(GAME_STATE.EXCHANGING);
             _numberOfCardsToExchange = Dealer.currentDeck.Count / (PhotonNetwork.playerList.Length - eliminatedPlayerCount);
             ExitGames.Client.Photon.Hashtable roomProps = new ExitGames.Client.Photon.Hashtable();
-            roomProps.Add(ROOM_PROPERTIES_STRING.CURRENT_EXCHANE_CATDS_COUNT, _numberOfCards);
+            roomProps.Add(ROOM_PROPERTIES_STRING.CURRENT_EXCHANGE_CARDS_COUNT, _numberOfCards);
             PhotonNetwork.room.SetCustomProperties(roomProps);
             Exchange(_numberOfCards);
         }
@@ -352,7 +352,7 @@ public class MultiplayerManager : MonoBehaviour
         roomProps.Add(ROOM_PROPERTIES_STRING.CURRENT_HAND_COUNT, HANDCOUNT);
         Debug.Log("CustomProperty SetCustomProperties RPC_ExchangeCallBack");
         PhotonNetwork.room.SetCustomProperties(roomProps);
-        Exchange((int)PhotonNetwork.room.CustomProperties[ROOM_PROPERTIES_STRING.CURRENT_EXCHANE_CATDS_COUNT]);
+        Exchange((int)PhotonNetwork.room.CustomProperties[ROOM_PROPERTIES_STRING.CURRENT_EXCHANGE_CARDS_COUNT]);
     }
 
     #endregion
@@ -818,7 +818,7 @@ public class MultiplayerManager : MonoBehaviour
         {
             if ((54 - (numberOfCardsToDeal * GetConnectedNonSpectatorPlayers().Count)) >= GetConnectedNonSpectatorPlayers().Count)
             {
-                SetGameStateInRoomProperties(GAME_STATE.DECIDING_EXCHNGE);
+                SetGameStateInRoomProperties(GAME_STATE.DECIDING_EXCHANGE);
                 int tempIndex = dealerIndex - 1;
                 while (!_isInGame)
                 {
@@ -844,7 +844,7 @@ public class MultiplayerManager : MonoBehaviour
                 _numberOfCardsToExchange = Dealer.currentDeck.Count / (PhotonNetwork.playerList.Length - eliminatedPlayerCount);
 
                 ExitGames.Client.Photon.Hashtable roomProps = new ExitGames.Client.Photon.Hashtable();
-                roomProps.Add(ROOM_PROPERTIES_STRING.CURRENT_EXCHANE_CATDS_COUNT, _numberOfCardsToExchange);
+                roomProps.Add(ROOM_PROPERTIES_STRING.CURRENT_EXCHANGE_CARDS_COUNT, _numberOfCardsToExchange);
                 PhotonNetwork.room.SetCustomProperties(roomProps);
                 myPhotonView.RPC("AskForExchange", gamePlayers[tempIndex].photonPlayer, _numberOfCardsToExchange, numberOfCardsToDeal);
 
@@ -2819,7 +2819,7 @@ public class MultiplayerManager : MonoBehaviour
     void PlayerWhoWasExchangingDisconnects()
     {
         Debug.Log("Player who was exchanging disconnected");
-        Exchange((int)PhotonNetwork.room.CustomProperties[ROOM_PROPERTIES_STRING.CURRENT_EXCHANE_CATDS_COUNT]);
+        Exchange((int)PhotonNetwork.room.CustomProperties[ROOM_PROPERTIES_STRING.CURRENT_EXCHANGE_CARDS_COUNT]);
     }
 
     void PlayerWhoHaveExchangedDisconnects()
@@ -3152,7 +3152,7 @@ public class MultiplayerManager : MonoBehaviour
                                 case GAME_STATE.STARTED:
                                     break;
 
-                                case GAME_STATE.DECIDING_EXCHNGE:
+                                case GAME_STATE.DECIDING_EXCHANGE:
                                     if (_isSpectator)
                                         break;
                                     PlayerDecidingExchangeDisconnects();
