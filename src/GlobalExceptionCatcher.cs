@@ -49,16 +49,16 @@ public class GlobalExceptionCatcher : MonoBehaviour
             if (logString.Contains("null") || logString.Contains("Null") ||
                 logString.Contains("exception") || logString.Contains("Exception"))
             {
-                ExceptionOccured(logString);
+                ExceptionOccurred(logString);
             }
         }
         else if (type == LogType.Exception)
         {
-            ExceptionOccured(logString);
+            ExceptionOccurred(logString);
         }
 
     }
-    private void ExceptionOccured(string log)
+    private void ExceptionOccurred(string log)
     {
 
         // Single player never triggers recovery.
@@ -86,7 +86,7 @@ public class GlobalExceptionCatcher : MonoBehaviour
                 else
                 {
                     Debug.Log("GlobalExcptionCatcher : ExcptionOccured : Leaving Game");
-                    LeaveRoomMulitplayer();
+                    LeaveRoomMultiplayer();
                 }
             }
         }
@@ -100,7 +100,7 @@ public class GlobalExceptionCatcher : MonoBehaviour
             else
             {
                 Debug.Log("GlobalExcptionCatcher : ExcptionOccured : Leaving Game");
-                LeaveRoomMulitplayer();
+                LeaveRoomMultiplayer();
             }
         }
     }
@@ -116,7 +116,7 @@ public class GlobalExceptionCatcher : MonoBehaviour
     /// Resets shared state and disconnects the stack in use. Time.timeScale is reset in case the
     /// game was left paused.
     /// </summary>
-    private void LeaveRoomMulitplayer()
+    private void LeaveRoomMultiplayer()
     {
         if (CentralVariables.CONNECTION_TYPE == CentralVariables.Connections.Internet)
         {
