@@ -6,7 +6,7 @@ using UnityEngine.UI;
 public class PleaseWaitResolver : MonoBehaviour
 {
     public Text pleaseWaitCounter;
-    bool isStartted;
+    bool isStarted;
 
 
     private void OnEnable()
@@ -28,7 +28,7 @@ public class PleaseWaitResolver : MonoBehaviour
     {
         while (_time >= 0)
         {
-            isStartted = true;
+            isStarted = true;
             PrintTimer(_time);
             yield return new WaitForSeconds(1);
             _time--;
