@@ -263,16 +263,16 @@ public class DeckViewMP : MonoBehaviour
     /// </summary>
     private bool isPairsOfThree(List<int> _card)
     {
-        bool hasThreee = false;
+        bool hasThree = false;
         for (int c = 0; c < _card.Count; c++)
         {
             if (CardsValue.GetValueOfCard(_card[c]) == 18)
             {
-                hasThreee = true;
+                hasThree = true;
             }
         }
 
-        if (hasThreee)
+        if (hasThree)
         {
             for (int d = 0; d < _card.Count; d++)
             {

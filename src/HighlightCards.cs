@@ -194,7 +194,7 @@ public class HighlightCards : MonoBehaviour
     /// <param name="_player">Player.</param>
     /// <param name="highCardIndex">High card index.</param>
     /// <param name="HIGHCARDS">Highcards.</param>
-    private void CheckForHilighting(DeckViewMP _player, int highCardIndex, List<int> HIGHCARDS)
+    private void CheckForHighlighting(DeckViewMP _player, int highCardIndex, List<int> HIGHCARDS)
     {
         // Recursion stops when the index reaches the length of the given list. Each lower card
         // moves on to the next played card.
@@ -214,7 +214,7 @@ public class HighlightCards : MonoBehaviour
                 if (highCardIndex < CentralVariables.CARDS_PLAYED.Count - 1)
                 {
                     highCardIndex++;
-                    CheckForHilighting(_player, highCardIndex, CentralVariables.CARDS_PLAYED);
+                    CheckForHighlighting(_player, highCardIndex, CentralVariables.CARDS_PLAYED);
                 }
             }
         }
@@ -262,17 +262,17 @@ public class HighlightCards : MonoBehaviour
     /// <returns><c>true</c>, if the cards played has five of club<c>false</c> otherwise.</returns>
     private bool AllFiveOfClubs()
     {
-        bool hasThree = false;
+        bool hasFive = false;
         foreach (int x in CentralVariables.HIGHEST_CARDS_PLAYED)
         {
             if (CardsValue.GetValueOfCard(x) == 17)
             {
-                hasThree = true;
+                hasFive = true;
                 break;
             }
         }
 
-        if (hasThree)
+        if (hasFive)
         {
             foreach (int ca in CentralVariables.HIGHEST_CARDS_PLAYED)
             {
