@@ -1289,8 +1289,7 @@ public class PlayerUI : MonoBehaviour
 
     public void UpdateGameLoserText(string loserString, string _chips)
     {
-        string winString = loserString;
-        menuMultiplayer.GameLoserMessage.text = winString;
+        menuMultiplayer.GameLoserMessage.text = loserString;
     }
 
     /// <summary>
