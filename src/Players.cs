@@ -1113,13 +1113,13 @@ public class Players : MonoBehaviour
         Debug.Log("Now Deal");
         StopAutoDeal();
         playerUI.DeactiveDealPanel();
-        StartCoroutine(GetAcknowlegementOfDealFromMaser());
+        StartCoroutine(GetAcknowledgementOfDealFromMaster());
     }
     /// <summary>
     /// Sends the deal request to the master until an exchange prompt, DealDone or GameStarted sets
     /// isDealAcknowledged.
     /// </summary>
-    IEnumerator GetAcknowlegementOfDealFromMaser()
+    IEnumerator GetAcknowledgementOfDealFromMaster()
     {
         yield return null;
         isDealAcknowledged = false;
@@ -3383,13 +3383,13 @@ public class Players : MonoBehaviour
         SetCardsInPlayerCustomProperties(_cards);
         iPlayedHand = true;
         isMyTurn = false;
-        StartCoroutine(AskForAcknowledgementFromMasterAsyc(_cards));
+        StartCoroutine(AskForAcknowledgementFromMasterAsync(_cards));
     }
     /// <summary>
     /// Resends the played cards to the master every few seconds until MakeGameDeckAndCheckForLead
     /// or MakeGameDeckUnet sets isTurnAcknowledged, so one lost RPC cannot stall the hand.
     /// </summary>
-    IEnumerator AskForAcknowledgementFromMasterAsyc(List<int> _cards)
+    IEnumerator AskForAcknowledgementFromMasterAsync(List<int> _cards)
     {
         isTurnAcknowledged = false;
         SelectedCardJson selectedCardsJson = new SelectedCardJson();
@@ -3411,14 +3411,14 @@ public class Players : MonoBehaviour
                 {
                     AddedCardsCountToPlayerProperties = true;
                     ExitGames.Client.Photon.Hashtable properties = new ExitGames.Client.Photon.Hashtable();
-                    int countofCardsplayerd = 0;
+                    int countOfCardsPlayed = 0;
                     if (PhotonNetwork.player.CustomProperties.ContainsKey("NUMBER_OFCARDS_PLAYED"))
                     {
-                        countofCardsplayerd = (int)PhotonNetwork.player.CustomProperties["NUMBER_OFCARDS_PLAYED"];
+                        countOfCardsPlayed = (int)PhotonNetwork.player.CustomProperties["NUMBER_OFCARDS_PLAYED"];
                     }
                     // Example: a stored count of 4 plus a two-card play gives 6.
-                    countofCardsplayerd += _cards.Count;
-                    properties.Add("NUMBER_OFCARDS_PLAYED", countofCardsplayerd);
+                    countOfCardsPlayed += _cards.Count;
+                    properties.Add("NUMBER_OFCARDS_PLAYED", countOfCardsPlayed);
                     PhotonNetwork.player.SetCustomProperties(properties);
                     if (isTurnAcknowledged)
                     {
