@@ -358,8 +358,7 @@ public class Players : MonoBehaviour
                     if (!exchanged) Exchange(_cards1);
                     if (Network.isServer)
                     {
-                        MultiplayerManager mm = GetComponent<MultiplayerManager>();
-                        mm.RPC_ExchangeCallBackUnet();
+                        GetComponent<MultiplayerManager>().RPC_ExchangeCallBackUnet();
                     }
                     else
                     {
@@ -395,8 +394,7 @@ public class Players : MonoBehaviour
                     playerUI.DeactiveExchangePanel();
                     if (Network.isServer)
                     {
-                        MultiplayerManager mm = GetComponent<MultiplayerManager>();
-                        mm.RPC_ExchangeCallBackUnet();
+                        GetComponent<MultiplayerManager>().RPC_ExchangeCallBackUnet();
                     }
                     else
                     {
@@ -567,8 +565,7 @@ public class Players : MonoBehaviour
             {
                 if (Network.isServer)
                 {
-                    MultiplayerManager mm = GetComponent<MultiplayerManager>();
-                    mm.RPC_AskForExchangeCallBackUnet(playerUI.numberOfCardsToExchange);
+                    GetComponent<MultiplayerManager>().RPC_AskForExchangeCallBackUnet(playerUI.numberOfCardsToExchange);
                     ShowNumberOfCardsToExchangeUnet(playerUI.numberOfCardsToExchange);
                 }
                 else
@@ -640,8 +637,7 @@ public class Players : MonoBehaviour
             }
             else
             {
-                MultiplayerManager mm = GetComponent<MultiplayerManager>();
-                mm.RPC_AskForExchangeCallBackUnet(0);
+                GetComponent<MultiplayerManager>().RPC_AskForExchangeCallBackUnet(0);
             }
         }
     }
@@ -1139,8 +1135,7 @@ public class Players : MonoBehaviour
                 }
                 else
                 {
-                    MultiplayerManager mm = GetComponent<MultiplayerManager>();
-                    mm.RPC_DealCallBackUnet();
+                    GetComponent<MultiplayerManager>().RPC_DealCallBackUnet();
                 }
             }
             if (!isDealAcknowledged)
@@ -1364,8 +1359,7 @@ public class Players : MonoBehaviour
         string playerInfoJson = UtilsScript.GetJSONFromObject(playerInfo);
         if (Network.isServer)
         {
-            MultiplayerManager mm = GetComponent<MultiplayerManager>();
-            mm.RPC_GetPlayersStateCallBackUnet(playerInfoJson);
+            GetComponent<MultiplayerManager>().RPC_GetPlayersStateCallBackUnet(playerInfoJson);
         }
         else
         {
@@ -2198,8 +2192,7 @@ public class Players : MonoBehaviour
                 {
                     if (Network.isServer)
                     {
-                        MultiplayerManager mm = GetComponent<MultiplayerManager>();
-                        mm.RPC_StartNextGameCallBackUnet(idx, true, _chipsDeducted);
+                        GetComponent<MultiplayerManager>().RPC_StartNextGameCallBackUnet(idx, true, _chipsDeducted);
                     }
                     else
                     {
@@ -2215,8 +2208,7 @@ public class Players : MonoBehaviour
                 {
                     if (Network.isServer)
                     {
-                        MultiplayerManager mm = GetComponent<MultiplayerManager>();
-                        mm.RPC_StartNextGameCallBackUnet(myIndex, false, _chipsDeducted);
+                        GetComponent<MultiplayerManager>().RPC_StartNextGameCallBackUnet(myIndex, false, _chipsDeducted);
                     }
                     else
                     {
@@ -2234,8 +2226,7 @@ public class Players : MonoBehaviour
             {
                 if (Network.isServer)
                 {
-                    MultiplayerManager mm = GetComponent<MultiplayerManager>();
-                    mm.RPC_StartNextGameCallBackUnet(-1, false, _chipsDeducted);
+                    GetComponent<MultiplayerManager>().RPC_StartNextGameCallBackUnet(-1, false, _chipsDeducted);
                 }
                 else
                 {
@@ -2330,8 +2321,7 @@ public class Players : MonoBehaviour
             {
                 if (Network.isServer)
                 {
-                    MultiplayerManager mm = GetComponent<MultiplayerManager>();
-                    mm.RPC_StartNextRoundCallBackUnet(myIndex);
+                    GetComponent<MultiplayerManager>().RPC_StartNextRoundCallBackUnet(myIndex);
                 }
                 else
                 {
