@@ -43,7 +43,7 @@ public class MultiplayerManager : MonoBehaviour
     [SerializeField]
     List<int> turnList = new List<int>();
 
-    int eliminatedPlayerCount, _dealerInddex;
+    int eliminatedPlayerCount, _dealerIndex;
     DeckViewMP Dealer;
     int replyCounter, callBackCount = 0;
     bool isPlayersCreated, isGameEnd, isPlaying, isExchanging, isExchangDone;
@@ -61,7 +61,7 @@ public class MultiplayerManager : MonoBehaviour
     int ping;
     bool canPlay;
     bool isGetPlayersDataAgainCallSent;
-    int noOfDuplicateCalss;
+    int noOfDuplicateCalls;
 
     int dealerIndex
     {
@@ -71,7 +71,7 @@ public class MultiplayerManager : MonoBehaviour
                 return (int)PhotonNetwork.room.CustomProperties[ROOM_PROPERTIES_STRING.NEW_DEALER];
             else
             {
-                return _dealerInddex;
+                return _dealerIndex;
             }
         }
         set
@@ -84,7 +84,7 @@ public class MultiplayerManager : MonoBehaviour
             }
             else
             {
-                _dealerInddex = value;
+                _dealerIndex = value;
             }
         }
     }
@@ -1951,11 +1951,11 @@ public class MultiplayerManager : MonoBehaviour
         if (previousCardsJson.Equals(_cardJson))
         {
             Debug.Log("Duplicate Call identified at RPC_PlayHandCallBack, ignoring");
-            noOfDuplicateCalss++;
-            if(noOfDuplicateCalss < 5)
+            noOfDuplicateCalls++;
+            if(noOfDuplicateCalls < 5)
                 return;
         }
-        noOfDuplicateCalss = 0;
+        noOfDuplicateCalls = 0;
         
         previousCardsJson = _cardJson;
         if (turn == (int) PhotonNetwork.room.CustomProperties[ROOM_PROPERTIES_STRING.CURRENT_TURN])
@@ -2892,7 +2892,7 @@ public class MultiplayerManager : MonoBehaviour
         Debug.Log("Player Who Has Yet To Play Cards Disconnected");
     }
 
-    void MasterClientDisconnectedBeforeInitiatingNexHandOrRound()
+    void MasterClientDisconnectedBeforeInitiatingNextHandOrRound()
     {
         CheckForGameLoser();
     }
@@ -3298,11 +3298,11 @@ public class MultiplayerManager : MonoBehaviour
     IEnumerator SetPlayButton()
     {
         menuMultiplayer.ButtonStartGame.SetActive(false);
-        float waitDealy = 0;
+        float waitDelay = 0;
         Debug.Log("CentralVariables.IS_GAME_STARTED: " + CentralVariables.IS_GAME_STARTED);
         while (!CentralVariables.IS_GAME_STARTED)
         {
-            yield return new WaitForSeconds(waitDealy);
+            yield return new WaitForSeconds(waitDelay);
             if (PhotonNetwork.isMasterClient)
             {
                 menuMultiplayer.ButtonStartGame.SetActive(true);
