@@ -389,8 +389,7 @@ public class MultiplayerManager : MonoBehaviour
             if (CentralVariables.CONNECTION_TYPE == CentralVariables.Connections.P2P)
             {
                 MakeNetworkPlayers();
-                NetworkView myNetwokView = GetComponent<NetworkView>();
-                myNetwokView.RPC("GetPlayersUnet", RPCMode.AllBuffered, networkPlayers.Count);
+                GetComponent<NetworkView>().RPC("GetPlayersUnet", RPCMode.AllBuffered, networkPlayers.Count);
             }
             else
             {
@@ -614,8 +613,7 @@ public class MultiplayerManager : MonoBehaviour
             {
                 if (networkPlayers[turnList[j]].ipAddress == Network.player.ipAddress)
                 {
-                    Players netPlayer = GetComponent<Players>();
-                    netPlayer.SetTurnUnet(j, CentralVariables.IS_REDEAL_MULTIPLAYER, CentralVariables.ALLOW_OUTBURST);
+                    GetComponent<Players>().SetTurnUnet(j, CentralVariables.IS_REDEAL_MULTIPLAYER, CentralVariables.ALLOW_OUTBURST);
                 }
                 else
                 {
@@ -664,8 +662,7 @@ public class MultiplayerManager : MonoBehaviour
         {
             if (networkPlayers[dealerIndex].ipAddress == Network.player.ipAddress)
             {
-                Players netPlayers = GetComponent<Players>();
-                netPlayers.SetDealerUnet();
+                GetComponent<Players>().SetDealerUnet();
             }
             else
             {
@@ -677,8 +674,7 @@ public class MultiplayerManager : MonoBehaviour
 
     void GetDealer()
     {
-        Players attributes = GetComponent<Players>();
-        Dealer = attributes.Dealer;
+        Dealer = GetComponent<Players>().Dealer;
     }
 
     /// <summary>
@@ -797,8 +793,7 @@ public class MultiplayerManager : MonoBehaviour
                     }
                     if (networkPlayer.ipAddress == Network.player.ipAddress)
                     {
-                        Players netPlayer = GetComponent<Players>();
-                        netPlayer.GetCardsForDeckUnet(UtilsScript.GetJSONFromObject(cards));
+                        GetComponent<Players>().GetCardsForDeckUnet(UtilsScript.GetJSONFromObject(cards));
                     }
                     else
                     {
@@ -1539,8 +1534,7 @@ public class MultiplayerManager : MonoBehaviour
     void SetTurnForAllPlayers(NetworkView _networkView)
     {
         int i = 0;
-        Players netPlayer = GetComponent<Players>();
-        netPlayer.SetTurnUnet(turnList[i], CentralVariables.IS_REDEAL_MULTIPLAYER, CentralVariables.ALLOW_OUTBURST);
+        GetComponent<Players>().SetTurnUnet(turnList[i], CentralVariables.IS_REDEAL_MULTIPLAYER, CentralVariables.ALLOW_OUTBURST);
         i++;
         foreach (NetworkPlayer player in Network.connections)
         {
@@ -2059,7 +2053,6 @@ public class MultiplayerManager : MonoBehaviour
     [RPC]
     public void RPC_DealCallBackUnet()
     {
-        NetworkView myNetwokView = GetComponent<NetworkView>();
         DealCards();
         AskForExchange();
     }
@@ -3141,9 +3134,7 @@ public class MultiplayerManager : MonoBehaviour
                             switch (gameState)
                             {
                                 case GAME_STATE.NOT_STARTED:
-                                    bool isSpecatatorOrNotConnectedToGame = false;
-                                    isSpecatatorOrNotConnectedToGame = player.PlayerIndex == dealerIndex;
-                                    if (isSpecatatorOrNotConnectedToGame)
+                                    if (player.PlayerIndex == dealerIndex)
                                         PlayerDealingCardsDisconnected();
                                     else
                                         PlayerWaitingForDealDisconnects();
