@@ -46,7 +46,7 @@ public class MultiplayerManager : MonoBehaviour
     int eliminatedPlayerCount, _dealerIndex;
     DeckViewMP Dealer;
     int replyCounter, callBackCount = 0;
-    bool isPlayersCreated, isGameEnd, isPlaying, isExchanging, isExchangDone;
+    bool isPlayersCreated, isGameEnd, isPlaying, isExchanging, isExchangeDone;
     int handCount = 0;
     int CardPlayed;
     int indexOfDisconnectedPlayer;
@@ -345,7 +345,7 @@ public class MultiplayerManager : MonoBehaviour
         isExchanging = false;
         if (HANDCOUNT >= GetConnectedNonSpectatorPlayers().Count)
         {
-            isExchangDone = true;
+            isExchangeDone = true;
             HANDCOUNT = 0;
         }
         Debug.Log("Exchange hand count set to room properties: " + HANDCOUNT);
@@ -903,7 +903,7 @@ public class MultiplayerManager : MonoBehaviour
     {
         GetComponent<Players>().DidRedeal = true;
         ExitGames.Client.Photon.Hashtable roomProps = new ExitGames.Client.Photon.Hashtable();
-        if (!isExchangDone)
+        if (!isExchangeDone)
         {
             Debug.Log("Game is not ended yet");
             int nextTurn = (int)PhotonNetwork.room.CustomProperties[ROOM_PROPERTIES_STRING.CURRENT_TURN];
@@ -963,7 +963,7 @@ public class MultiplayerManager : MonoBehaviour
         else
         {
             ContinueGame();
-            isExchangDone = false;
+            isExchangeDone = false;
         }
     }
     #endregion
@@ -1058,7 +1058,7 @@ public class MultiplayerManager : MonoBehaviour
         callBackCount++;
         if (callBackCount >= PhotonNetwork.playerList.Length)
         {
-            isExchangDone = false;
+            isExchangeDone = false;
             isExchanging = false;
             ExitGames.Client.Photon.Hashtable roomProps = new ExitGames.Client.Photon.Hashtable();
             cardsCount = 0;
@@ -1088,7 +1088,7 @@ public class MultiplayerManager : MonoBehaviour
         callBackCount++;
         if (callBackCount >= networkPlayers.Count)
         {
-            isExchangDone = false;
+            isExchangeDone = false;
             isExchanging = false;
             cardsCount = 0;
             callBackCount = 0;
@@ -1140,7 +1140,7 @@ public class MultiplayerManager : MonoBehaviour
         callBackCount++;
         if (callBackCount >= networkPlayers.Count)
         {
-            isExchangDone = false;
+            isExchangeDone = false;
             isExchanging = false;
             cardsCount = 0;
             callBackCount = 0;
@@ -1168,7 +1168,7 @@ public class MultiplayerManager : MonoBehaviour
         {
             yield return null;
         }
-        isExchangDone = false;
+        isExchangeDone = false;
         isExchanging = false;
         callBackCount = 0;
         myPhotonView.RPC("HideRestartingPopup", PhotonTargets.All);
@@ -1404,7 +1404,7 @@ public class MultiplayerManager : MonoBehaviour
     {
         bool _isInGame = true;
         handCount = 0;
-        while (!isExchangDone)
+        while (!isExchangeDone)
         {
             if (!isExchanging)
             {
@@ -1426,14 +1426,14 @@ public class MultiplayerManager : MonoBehaviour
                     isExchanging = false;
                     handCount++;
                     if (handCount == networkPlayers.Count)
-                        isExchangDone = true;
+                        isExchangeDone = true;
                 }
             }
             yield return null;
         }
         myNetworkView.RPC("HideStatusMessageUnet", RPCMode.All);
         ContinueGame();
-        isExchangDone = false;
+        isExchangeDone = false;
     }
 
     /// <summary>
@@ -1447,7 +1447,7 @@ public class MultiplayerManager : MonoBehaviour
         isExchanging = false;
         if (handCount == networkPlayers.Count)
         {
-            isExchangDone = true;
+            isExchangeDone = true;
         }
         else
         {
@@ -1465,7 +1465,7 @@ public class MultiplayerManager : MonoBehaviour
                 if (handCount == networkPlayers.Count - 1)
                 {
                     handCount = 0;
-                    isExchangDone = true;
+                    isExchangeDone = true;
                 }
                 else
                 {
