@@ -515,7 +515,6 @@ public class MultiplayerManager : MonoBehaviour
     /// </summary>
     void MakeDealer()
     {
-        bool canBeDelaer = false;
         if (CentralVariables.CONNECTION_TYPE == CentralVariables.Connections.Internet)
         {
             if (isFirstGame)
@@ -550,7 +549,6 @@ public class MultiplayerManager : MonoBehaviour
     /// </summary>
     void MakeTurnList()
     {
-        bool canBeDelaer = false;
         if (CentralVariables.CONNECTION_TYPE == CentralVariables.Connections.Internet)
         {
             int tempDealerIndex = dealerIndex + 1;
@@ -594,7 +592,6 @@ public class MultiplayerManager : MonoBehaviour
     void SetTurnForAllPlayers()
     {
         Debug.Log("SetTurnForAllPlayers");
-        int i = 0;
         if (CentralVariables.CONNECTION_TYPE == CentralVariables.Connections.Internet)
         {
             if (PlayerTurns != null)
@@ -1235,7 +1232,6 @@ public class MultiplayerManager : MonoBehaviour
     void GetIndexOfDisconnectedPlayer()
     {
         bool isplayerInGame = false;
-        bool isDealer = false;
         for (int i = 0; i < allPlayersInfo.count; i++)
         {
             if (allPlayersInfo.AllPlayersList[i].isDealer)
@@ -1265,7 +1261,6 @@ public class MultiplayerManager : MonoBehaviour
 
     void SetDealerIndexForRestartingRound()
     {
-        bool isplayerInGame = false;
         if (indexOfDisconnectedPlayer <= dealerIndex)
         {
             dealerIndex--;
@@ -2205,8 +2200,6 @@ public class MultiplayerManager : MonoBehaviour
     int GetDealerIndexForGameLosers()
     {
         int returnValueForDealer = 0;
-        int chipsOfDealer = 0;
-        int chipsOfDealer2 = 0;
         List<PlayerInfo> pList = allPlayersInfo.AllPlayersList;
         pList.Sort((x, y) => x.playerTurn - y.playerTurn);//Got Sorted Array
         for (int i = pList.Count - 1; i >= 0; i--)

@@ -437,7 +437,6 @@ public class SinglePlayerGameController : MonoBehaviour
     /// </summary>
     void CheckForReDeal()
     {
-        bool canReDeal = false;
         DeckView player = Players[turnsList[0]];
         int counter = 0;
         if (CentralVariables.ALLOW_REDEAL)

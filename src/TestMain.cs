@@ -247,7 +247,6 @@ public class TestMain : MonoBehaviour
         int temp = 0;
         string tempName = string.Empty;
         int p; int len = 0;
-        bool swapped = false;
         len = pInfo.turnlist.Count;
         for (int i = 0; i < len; i++)
         {
