@@ -591,7 +591,7 @@ public class DeckViewMP : MonoBehaviour
                     Debug.LogError("Card added with same key inthe current deck : Key :> "+ card + " and Value :> "+c);     
                
                     FindObjectOfType<MultiplayerManager>().RestartRoundOnError();
-                    GlobalExceptionCatcher.instance.ExceptionOccuredAllreadyAdded();
+                    GlobalExceptionCatcher.instance.ExceptionOccurredAlreadyAdded();
                     return;
                 }
 

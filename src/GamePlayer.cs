@@ -53,7 +53,7 @@ public class GamePlayer
 
     #endregion
 
-    #region PUBLIC_PROPEERTIES
+    #region PUBLIC_PROPERTIES
 
     public int photonID
     {

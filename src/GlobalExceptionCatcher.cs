@@ -104,7 +104,7 @@ public class GlobalExceptionCatcher : MonoBehaviour
             }
         }
     }
-    public void ExceptionOccuredAllreadyAdded()
+    public void ExceptionOccurredAlreadyAdded()
     {
         Debug.Log("GlobalExcptionCatcher : ExcptionOccuredAllreadyAdded");
     }
