@@ -54,7 +54,6 @@ public class NetworkStatusTest : MonoBehaviour
 	/// </summary>
 	void PingCallback()
 	{
-		int total = 0;
         bool cantPing = false;
         if (_pingTime[0] < 0 && _pingTime[_pingTime.Count - 1] < 0 && _pingTime[_pingTime.Count / 2] < 0)
         {
@@ -62,11 +61,10 @@ public class NetworkStatusTest : MonoBehaviour
         }
         foreach (int i in _pingTime)
 		{
-			total += i;
 			totalPing += i;
 			pingEvents++;
 		}
-		averagePing = (totalPing / pingEvents);
+		averagePing = totalPing / pingEvents;
 
 		if (menuMultiplayer == null)
 		{
