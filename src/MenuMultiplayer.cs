@@ -1369,9 +1369,8 @@ public class MenuMultiplayer : MonoBehaviour
     {
         CentralVariables.I_WAS_MASTER = true;
         CentralVariables.QUICKMATCH = false;
-        string msg = "I challenge you in Pickle Cards";
         FB.AppRequest(
-            msg,
+            "I challenge you in Pickle Cards",
             filters: new List<object>() { "app_users" },
             maxRecipients: CentralVariables.MAX_PLAYERS,
             data: CentralVariables.ROOM_NAME,
@@ -1435,8 +1434,7 @@ public class MenuMultiplayer : MonoBehaviour
         }
         if (www.error == null)
             System.IO.File.WriteAllBytes(Application.persistentDataPath + "/ProfilePic.jpg", www.bytes);
-        string path = "file:" + Application.persistentDataPath + "/ProfilePic.jpg";
-        callback(path);
+        callback("file:" + Application.persistentDataPath + "/ProfilePic.jpg");
     }
 
 
@@ -1827,15 +1825,13 @@ public class MenuMultiplayer : MonoBehaviour
             }
             Rect rec = new Rect(0, 0, www.texture.width, www.texture.height);
             // The pivot is centred and the sprite uses 100 pixels per unit.
-            Sprite spriteToUse = Sprite.Create(www.texture, rec, new Vector2(0.5f, 0.5f), 100);
-            callback(spriteToUse);
+            callback(Sprite.Create(www.texture, rec, new Vector2(0.5f, 0.5f), 100));
         }
         else
         {
             Texture2D tex = Resources.Load(CentralVariables.PLAYER_DATA.Player_imageName, typeof(Texture2D)) as Texture2D;
             Rect rec = new Rect(0, 0, tex.width, tex.height);
-            Sprite spriteToUse = Sprite.Create(tex, rec, new Vector2(0.5f, 0.5f), 100);
-            callback(spriteToUse);
+            callback(Sprite.Create(tex, rec, new Vector2(0.5f, 0.5f), 100));
         }
     }
 
