@@ -187,9 +187,7 @@ public class SplashScreen : MonoBehaviour
             System.IO.File.WriteAllBytes(Application.persistentDataPath + "/ProfilePic.jpg", www.bytes);
         // The "file:" prefix turns the saved path into a URL that can be loaded like a web
         // address; every successful download overwrites the same ProfilePic.jpg.
-        string path = "file:" + Application.persistentDataPath + "/ProfilePic.jpg";
-
-        callback(path);
+        callback("file:" + Application.persistentDataPath + "/ProfilePic.jpg");
 
     }
 
