@@ -181,8 +181,7 @@ public class UI_Profile : MonoBehaviour
                         Texture2D tex = Resources.Load("ProfilePic", typeof(Texture2D)) as Texture2D;
 
                         var rec = new Rect(0, 0, tex.width, tex.height);
-                        var spriteToUse = Sprite.Create(tex, rec, new Vector2(0.5f, 0.5f), 100);
-                        profileImage.sprite = spriteToUse;
+                        profileImage.sprite = Sprite.Create(tex, rec, new Vector2(0.5f, 0.5f), 100);
                         profileImage.color = Color.white;
                     }
                     else
@@ -197,9 +196,7 @@ public class UI_Profile : MonoBehaviour
                             // Each read of www.texture makes a new texture, so it is read once.
                             Texture2D tex = www.texture;
                             var rec = new Rect(0, 0, tex.width, tex.height);
-                            var spriteToUse = Sprite.Create(tex, rec, new Vector2(0.5f, 0.5f), 100);
-
-                            profileImage.sprite = spriteToUse;
+                            profileImage.sprite = Sprite.Create(tex, rec, new Vector2(0.5f, 0.5f), 100);
                             profileImage.color = Color.white;
                         }
                         www.Dispose();
