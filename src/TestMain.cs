@@ -104,21 +104,21 @@ public class TestMain : MonoBehaviour
     /// </summary>
     bool CanPlayMultipleCards()
     {
-        int indexP = 0; int indexB = 0; int count = 0;
+        int playingIndex = 0; int playedIndex = 0; int count = 0;
 
-        while (indexP < playing.Count)
+        while (playingIndex < playing.Count)
         {
-            if (playing[indexP] >= played[indexB])
+            if (playing[playingIndex] >= played[playedIndex])
             {
                 count++;
-                indexP++;
-                indexB++;
+                playingIndex++;
+                playedIndex++;
             }
             else
             {
-                indexP++;
+                playingIndex++;
             }
-            if (indexB >= played.Count)
+            if (playedIndex >= played.Count)
             {
                 break;
             }
@@ -138,7 +138,7 @@ public class TestMain : MonoBehaviour
     /// </summary>
     bool CheckForMultipleCards(List<int> _card)
     {
-        bool duplicate = false;
+        bool coversEveryCard = false;
         int countMultiple = 0;
 
         for (int i = 0; i < values.Count; i++)
@@ -147,15 +147,15 @@ public class TestMain : MonoBehaviour
             {
                 if (values[i] >= _card[j])
                 {
-                    duplicate = true;
+                    coversEveryCard = true;
                 }
                 else
                 {
-                    duplicate = false;
+                    coversEveryCard = false;
                     break;
                 }
             }
-            if (duplicate)
+            if (coversEveryCard)
             {
                 countMultiple++;
             }
