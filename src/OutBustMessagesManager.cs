@@ -219,8 +219,7 @@ public class OutBustMessagesManager : MonoBehaviour
             else
             {
                 // The stored list may hold player edits and can have any length.
-                MessageWords = JsonConvert.DeserializeObject<List<string>>(Messages);
-                return MessageWords;
+                return JsonConvert.DeserializeObject<List<string>>(Messages);
             }
         }
         else
@@ -248,8 +247,7 @@ public class OutBustMessagesManager : MonoBehaviour
             }
             else
             {
-                MessageWords = JsonConvert.DeserializeObject<List<string>>(Messages);
-                return MessageWords;
+                return JsonConvert.DeserializeObject<List<string>>(Messages);
             }
         }
     }
