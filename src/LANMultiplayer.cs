@@ -44,16 +44,16 @@ public class LANMultiplayer : MultiplayerAPI
                 Debug.Log("Found server : " + item);
 
                 string[] serverItem = item.Split(':');
-                string ipAdd = serverItem[serverItem.Length - 1];
-                Debug.Log("ServerIPAddress: " + ipAdd);
+                string ipAddress = serverItem[serverItem.Length - 1];
+                Debug.Log("ServerIPAddress: " + ipAddress);
                 // Port 25000 is fixed here regardless of the port passed to Connect.
-                NetworkConnectionError error = Network.Connect(ipAdd, 25000);
+                NetworkConnectionError error = Network.Connect(ipAddress, 25000);
 
                 // The received broadcasts are tried in turn until one host is connected to.
                 if (error == NetworkConnectionError.NoError)
                 {
                     isConnectedToLanHost = true;
-                    InGameInvitesManaget.Instance.gameObject.GetComponent<LanChatClient>().ConnectToServer(ipAdd);
+                    InGameInvitesManaget.Instance.gameObject.GetComponent<LanChatClient>().ConnectToServer(ipAddress);
                     break;
                 }
             }
