@@ -15,9 +15,9 @@ public class SingeltonBase<T> : MonoBehaviour where T : Component
                 _instance = (T)FindObjectOfType(typeof(T));
 
                 if (_instance == null){
-                    GameObject tmp = new GameObject();
-                    tmp.hideFlags = HideFlags.HideAndDontSave;
-                    _instance = tmp.AddComponent(typeof(T)) as T;
+                    GameObject singletonObject = new GameObject();
+                    singletonObject.hideFlags = HideFlags.HideAndDontSave;
+                    _instance = singletonObject.AddComponent(typeof(T)) as T;
                 }
             }
             return _instance;
