@@ -174,18 +174,18 @@ public class TestMain : MonoBehaviour
     public int GetSmallestCard()
     {
         int smallestCard = values[0];
-        int index = values[0];
+        int smallestValue = values[0];
 
         for (int i = 0; i < values.Count; i++)
         {
             if (smallestCard >= values[i])
             {
                 smallestCard = values[i];
-                index = values[i];
+                smallestValue = values[i];
             }
         }
 
-        return index;
+        return smallestValue;
     }
 
     /// <summary>
