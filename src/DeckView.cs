@@ -345,7 +345,6 @@ public class DeckView : MonoBehaviour
         {
             if (playedCardValue < values[i])
             {
-                playedCardValue = values[i];
                 index = deck.GetCard(i);
                 break;
             }
@@ -1102,7 +1101,6 @@ public class DeckView : MonoBehaviour
         int currentCardsCounter = 0;
         int currentCardsCounterForGameDeck = 0;
         float zValue = 0;
-        int count = 0;
         if (deck.HasCards)
         {
             if (isPlayer)
@@ -1133,7 +1131,6 @@ public class DeckView : MonoBehaviour
                 family.Add(CardsValue.GetFamilyOfCard(index));
                 // Each card sits slightly in front of the one before, so later cards draw on top.
                 zValue -= 0.01f;
-                count++;
                 card.transform.SetParent(initPos);
                 if (!isPlayer)
                 {
