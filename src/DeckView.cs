@@ -1043,26 +1043,26 @@ public class DeckView : MonoBehaviour
                 if (CentralVariables.IS_AI_PLAYED_MULTIPLE_CARDS)
                 {
                     // Both start as the hand's first two cards, so only held cards are played.
-                    int firstSmallestValue = deck.GetCard(0);
-                    int SecondSmallestValue = deck.GetCard(1);
+                    int firstSmallestCard = deck.GetCard(0);
+                    int secondSmallestCard = deck.GetCard(1);
 
                     foreach (int eachCard in deck.GetCards())
                     {
-                        if (CardsValue.GetValueOfCard(eachCard) < CardsValue.GetValueOfCard(firstSmallestValue))
+                        if (CardsValue.GetValueOfCard(eachCard) < CardsValue.GetValueOfCard(firstSmallestCard))
                         {
-                            SecondSmallestValue = firstSmallestValue;
-                            firstSmallestValue = eachCard;
+                            secondSmallestCard = firstSmallestCard;
+                            firstSmallestCard = eachCard;
                         }
-                        else if (CardsValue.GetValueOfCard(eachCard) < CardsValue.GetValueOfCard(SecondSmallestValue) &&
-                            CardsValue.GetValueOfCard(eachCard) != CardsValue.GetValueOfCard(firstSmallestValue))
+                        else if (CardsValue.GetValueOfCard(eachCard) < CardsValue.GetValueOfCard(secondSmallestCard) &&
+                            CardsValue.GetValueOfCard(eachCard) != CardsValue.GetValueOfCard(firstSmallestCard))
                         {
-                            SecondSmallestValue = eachCard;
+                            secondSmallestCard = eachCard;
 
                         }
 
                     }
-                    _cards.Add(firstSmallestValue);
-                    _cards.Add(SecondSmallestValue);
+                    _cards.Add(firstSmallestCard);
+                    _cards.Add(secondSmallestCard);
                     PlayHandPlayer(_cards, _gameDeck);
                     CentralVariables.SELECTED_CARDS.Clear();
                 }
