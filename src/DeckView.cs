@@ -1232,11 +1232,11 @@ public class DeckView : MonoBehaviour
     {
         // Only cards still in the hand are highlighted. A null list, as when no exchange has
         // happened yet, throws.
-        var uselist = currentDeck.Where(u => exchangedCards.Contains(u.Key)).ToDictionary(mc => mc.Key, mc => mc.Value);
+        var exchangedInHand = currentDeck.Where(u => exchangedCards.Contains(u.Key)).ToDictionary(mc => mc.Key, mc => mc.Value);
 
 
 
-        foreach (GameObject _go in uselist.Values.Select(mc => mc))
+        foreach (GameObject _go in exchangedInHand.Values)
         {
             _go.GetComponent<CardModel>().AnimateGreenColor();
         }
