@@ -330,10 +330,8 @@ public class SinglePlayerGameController : MonoBehaviour
 
     public void ExchangeAndStart()
     {
-        int counter = 0;
-
         uiPlayer.ExchangeMessage.text = "Select " + CentralVariables.NUMBER_OF_CARDS_TO_EXCHANGE + " Cards To Exchange";
-        StartCoroutine(Exchange(counter));
+        StartCoroutine(Exchange(0));
     }
 
     private IEnumerator Exchange(int counter)
@@ -1250,9 +1248,8 @@ public class SinglePlayerGameController : MonoBehaviour
             }
             else
             {
-                var yellowTemp = 5 - subtract;
                 SubtractGreenChips(_player, 1);
-                AddYellowChips(_player, yellowTemp);
+                AddYellowChips(_player, 5 - subtract);
             }
         }
 
