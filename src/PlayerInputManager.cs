@@ -695,7 +695,6 @@ public class PlayerInputManager : MonoBehaviour {
         if (IsAllFive() || IsAllThree() && _cardsSelected.Count > 1)
             return false;
 
-        List<int> _playerValues = new List<int>();
         _cardsPlayed = CentralVariables.BubbleSortA(_cardsPlayed);
         _cardsSelected = CentralVariables.BubbleSortA(_cardsSelected);
 
@@ -714,7 +713,7 @@ public class PlayerInputManager : MonoBehaviour {
             _canPlay = true;
             // This uses the player's own values list, so Sort reorders the player's list and not a
             // copy.
-            _playerValues = SP_gameController.GetPlayer().values;
+            List<int> _playerValues = SP_gameController.GetPlayer().values;
             _playerValues.Sort();
             for (int i = 0; i < _cardsPlayed.Count; i++)
             {
