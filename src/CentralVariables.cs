@@ -222,8 +222,7 @@ public class CentralVariables
     {
         get
         {
-            string str = PlayerPrefs.GetString("PLAYER_DATA", string.Empty);
-            return JsonConvert.DeserializeObject<PlayerStats>(str);
+            return JsonConvert.DeserializeObject<PlayerStats>(PlayerPrefs.GetString("PLAYER_DATA", string.Empty));
         }
         set
         {
