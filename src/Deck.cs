@@ -148,13 +148,13 @@ public class Deck : MonoBehaviour
 	{
 		// Throws on an empty deck; among equal values the last one in the list wins because of the
 		// >=.
-		int temp = CardsValue.GetValueOfCard(Cards[0]);
+		int smallestValue = CardsValue.GetValueOfCard(Cards[0]);
 		int card = Cards[0];
 		for (int i = 0; i < Cards.Count; i++)
 		{
-			if (temp >= CardsValue.GetValueOfCard(Cards[i]))
+			if (smallestValue >= CardsValue.GetValueOfCard(Cards[i]))
 			{
-				temp = CardsValue.GetValueOfCard(Cards[i]);
+				smallestValue = CardsValue.GetValueOfCard(Cards[i]);
 				card = Cards[i];
 			}
 		}
