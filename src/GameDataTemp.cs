@@ -40,11 +40,11 @@ public class GameDataTemp : MonoBehaviour
             if(CentralVariables.IS_FIRST_GAME == true)
             {
                 SetData(_index, 10);
-                return (PlayerPrefs.GetInt("chipsCount_" + _index, 0));
+                return PlayerPrefs.GetInt("chipsCount_" + _index, 0);
             }
             else
             {
-                return (0);
+                return 0;
             }
             
         }
