@@ -52,7 +52,7 @@ public class Checker : MonoBehaviour
     /// </summary>
     private bool hasSameValues(List<DeckView> _players, List<int> losers, int newLoser)
     {
-        bool hasV = true;
+        bool sameValues = true;
 
         
         int loserHandCount = _players[newLoser].lastCardsPlayed.Count;
@@ -64,11 +64,11 @@ public class Checker : MonoBehaviour
             int firstLoserValue = CardsValue.GetValueOfCard(firstLoserHand[i]);
             if (newLoserValue != firstLoserValue)
             {
-                hasV = false;
+                sameValues = false;
                 break;
             }
         }
-        return hasV;
+        return sameValues;
     }
 
     /// <summary>
