@@ -67,7 +67,7 @@ public class TEST : MonoBehaviour
     /// Walks left to right and collects the indices where a running maximum is met or beaten; a
     /// new, higher value clears the earlier indices. Needs a non-empty array.
     /// </summary>
-    List<int> CheckForHighestnumbers(int[] _values)
+    List<int> CheckForHighestNumbers(int[] _values)
     {
         int temp = 0;
 
