@@ -579,7 +579,7 @@ public class SinglePlayerGameController : MonoBehaviour
 
     public void ResetPlayers(int _numberOfPlayers)
     {
-        var index1 = 0;
+        var index = 0;
         // Uses the starting player count, not the current one, so the step matches the one used
         // when the seats were created.
         var jumpFactor = playerDeckPositions.Length / numberOfPlayerProfiles;
@@ -589,29 +589,29 @@ public class SinglePlayerGameController : MonoBehaviour
             if (i == 0)
             {
                 Players[i].SetDeckViewPosition(GameObject.FindGameObjectWithTag("PlayerDeckPos0").transform);
-                playerDeckPositions[index1].GetComponent<UI_Profile>().SetProfilePicture(CentralVariables.PLAYER_DATA.isFacebookLogin ? CentralVariables.PLAYER_DATA.Player_imageURL : string.Empty);
+                playerDeckPositions[index].GetComponent<UI_Profile>().SetProfilePicture(CentralVariables.PLAYER_DATA.isFacebookLogin ? CentralVariables.PLAYER_DATA.Player_imageURL : string.Empty);
             }
             else
             {
-                Players[i].SetDeckViewPosition(playerDeckPositions[index1]);
+                Players[i].SetDeckViewPosition(playerDeckPositions[index]);
 
             }
 
-            playerDeckPositions[index1].GetComponent<UI_Profile>().profilePanel.SetActive(true);
+            playerDeckPositions[index].GetComponent<UI_Profile>().profilePanel.SetActive(true);
 
-            Players[i].text_Name = playerDeckPositions[index1].GetComponent<UI_Profile>().textName;
-            Players[i].text_chips = playerDeckPositions[index1].GetComponent<UI_Profile>().textChips;
-            Players[i].TurnIndication = playerDeckPositions[index1].GetComponent<UI_Profile>().turnIndicationImage.gameObject;
-            Players[i].DealerIndication = playerDeckPositions[index1].GetComponent<UI_Profile>().DealerIndicationImage.gameObject;
-            Players[i].SmallestCardImage = playerDeckPositions[index1].GetComponent<UI_Profile>().smallestCardImage;
-            Players[i].messagePanel = playerDeckPositions[index1].GetComponent<UI_Profile>().messagePanel;
-            Players[i].message = playerDeckPositions[index1].GetComponent<UI_Profile>().message;
+            Players[i].text_Name = playerDeckPositions[index].GetComponent<UI_Profile>().textName;
+            Players[i].text_chips = playerDeckPositions[index].GetComponent<UI_Profile>().textChips;
+            Players[i].TurnIndication = playerDeckPositions[index].GetComponent<UI_Profile>().turnIndicationImage.gameObject;
+            Players[i].DealerIndication = playerDeckPositions[index].GetComponent<UI_Profile>().DealerIndicationImage.gameObject;
+            Players[i].SmallestCardImage = playerDeckPositions[index].GetComponent<UI_Profile>().smallestCardImage;
+            Players[i].messagePanel = playerDeckPositions[index].GetComponent<UI_Profile>().messagePanel;
+            Players[i].message = playerDeckPositions[index].GetComponent<UI_Profile>().message;
             Players[i].chipsCount = gameData.GetPlayerChipsCountFromPrefs(Players[i].playerName);
-            RemakeChips(Players[i], playerDeckPositions[index1].GetComponent<UI_Profile>().greenPos, playerDeckPositions[index1].GetComponent<UI_Profile>().yellowPos);
+            RemakeChips(Players[i], playerDeckPositions[index].GetComponent<UI_Profile>().greenPos, playerDeckPositions[index].GetComponent<UI_Profile>().yellowPos);
             DisplayPlayersProfile(Players[i]);
             SetPlayersProfile(Players[i]);
 
-            index1 += jumpFactor;
+            index += jumpFactor;
         }
     }
 
