@@ -214,7 +214,7 @@ public class SinglePlayerGameController : MonoBehaviour
                 }
                 else
                 {
-                    numberOfCardsToExchange = (Dealer.values.Count / numberOfPlayers);
+                    numberOfCardsToExchange = Dealer.values.Count / numberOfPlayers;
                     uiPlayer.NumberOfExchange.text = (Dealer.values.Count / numberOfPlayers) + "";
                 }
             }
