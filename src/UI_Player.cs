@@ -100,14 +100,14 @@ public class UI_Player : MonoBehaviour
             CentralVariables.CARDS_PLAYED = CentralVariables.BubbleSort(CentralVariables.CARDS_PLAYED);
 
 
-            Stack<int> playedcards = new Stack<int>();
+            Stack<int> playedCards = new Stack<int>();
             Stack<int> playerCards = new Stack<int>();
             List<int> highlight = new List<int>();
 
             // Pushing from the end makes element 0 of the sorted list the top of the stack.
             for (int i = CentralVariables.CARDS_PLAYED.Count - 1; i >= 0; i--)
             {
-                playedcards.Push(CentralVariables.CARDS_PLAYED[i]);
+                playedCards.Push(CentralVariables.CARDS_PLAYED[i]);
             }
 
             // Uses the key order of currentDeck, which is not sorted here, so the order depends on
@@ -123,22 +123,22 @@ public class UI_Player : MonoBehaviour
                 // A player card that beats the top table card is taken and the table card stays to
                 // be matched. An equal card consumes both. Otherwise the last taken card may cover
                 // the table card, or else a partial set is dropped.
-                if (playedcards.Count > 0 && playerCards.Count > 0)
+                if (playedCards.Count > 0 && playerCards.Count > 0)
                 {
-                    if (CardsValue.GetValueOfCard(playedcards.Peek()) < CardsValue.GetValueOfCard(playerCards.Peek()))
+                    if (CardsValue.GetValueOfCard(playedCards.Peek()) < CardsValue.GetValueOfCard(playerCards.Peek()))
                     {
                         highlight.Add(playerCards.Pop());
                     }
-                    else if (CardsValue.GetValueOfCard(playedcards.Peek()) == CardsValue.GetValueOfCard(playerCards.Peek()))
+                    else if (CardsValue.GetValueOfCard(playedCards.Peek()) == CardsValue.GetValueOfCard(playerCards.Peek()))
                     {
                         highlight.Add(playerCards.Pop());
-                        playedcards.Pop();
+                        playedCards.Pop();
                     }
-                    else if (highlight.Count > 0 && playedcards.Count > 0)
+                    else if (highlight.Count > 0 && playedCards.Count > 0)
                     {
-                        if (CardsValue.GetValueOfCard(highlight[highlight.Count - 1]) >= CardsValue.GetValueOfCard(playedcards.Peek()))
+                        if (CardsValue.GetValueOfCard(highlight[highlight.Count - 1]) >= CardsValue.GetValueOfCard(playedCards.Peek()))
                         {
-                            playedcards.Pop();
+                            playedCards.Pop();
                         }
                         else
                         {
