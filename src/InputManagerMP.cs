@@ -321,7 +321,7 @@ public class InputManagerMP : MonoBehaviour
             }
         }
 
-        return (cardFiveOfSpade && cardFive) ? true : false;
+        return cardFiveOfSpade && cardFive;
 
     }
 
@@ -349,7 +349,7 @@ public class InputManagerMP : MonoBehaviour
                 cardFiveOfSpade = false;
             }
         }
-        return (cardFiveOfSpade && cardFive) ? true : false;
+        return cardFiveOfSpade && cardFive;
 
     }
 
