@@ -548,7 +548,6 @@ public class DeckViewMP : MonoBehaviour
 
         int xPos = 0, prevHigh = 0;
         float zPos = 0f;
-        int cardCount = 0;
         if (deck.HasCards)
         {
             if (isPlayer)
@@ -601,7 +600,6 @@ public class DeckViewMP : MonoBehaviour
                 // Each card sits 0.01 further along -z, so later cards draw in front. For example,
                 // the third card gets z = -0.03.
                 zPos -= 0.01f;
-                cardCount++;
 
                 c.transform.SetParent(initPos);
 
