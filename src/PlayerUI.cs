@@ -606,11 +606,9 @@ public class PlayerUI : MonoBehaviour
             if (timeLeftToPlay < 0.05f)
                 return;
 
-            Players players = GetComponent<Players>();
-
             // MyTurn restarts the turn. Every client is then told to reset its indicator, so the
             // countdown restarts for everyone.
-            players.MyTurn();
+            GetComponent<Players>().MyTurn();
 
             if (CentralVariables.CONNECTION_TYPE == CentralVariables.Connections.Internet)
             {
@@ -796,9 +794,7 @@ public class PlayerUI : MonoBehaviour
 
         if (CentralVariables.CONNECTION_TYPE == CentralVariables.Connections.Internet)
         {
-            int firstelement = 0;
-
-            firstelement = _myTurn;
+            int firstelement = _myTurn;
 
             for (int a = 0; a < _info.AllPlayersList.Count; a++)
             {
