@@ -1123,15 +1123,13 @@ public class Players : MonoBehaviour
         {
             if (CentralVariables.CONNECTION_TYPE == CentralVariables.Connections.Internet)
             {
-                PhotonView photonView = PhotonView.Get(this);
-                photonView.RPC("RPC_DealCallBack", PhotonTargets.MasterClient);
+                PhotonView.Get(this).RPC("RPC_DealCallBack", PhotonTargets.MasterClient);
             }
             else
             {
                 if (!Network.isServer)
                 {
-                    NetworkView networkView = GetComponent<NetworkView>();
-                    networkView.RPC("RPC_DealCallBackUnet", RPCMode.Server);
+                    GetComponent<NetworkView>().RPC("RPC_DealCallBackUnet", RPCMode.Server);
                 }
                 else
                 {
@@ -1349,8 +1347,7 @@ public class Players : MonoBehaviour
             playerInfo.isInGame = true;
         }
         string playerInfoJson = UtilsScript.GetJSONFromObject(playerInfo);
-        PhotonView photonView = PhotonView.Get(this);
-        photonView.RPC("RPC_GetPlayersStateCallBack", PhotonTargets.MasterClient, playerInfoJson);
+        PhotonView.Get(this).RPC("RPC_GetPlayersStateCallBack", PhotonTargets.MasterClient, playerInfoJson);
     }
     [RPC]
     public void GetPlayerUnet()
@@ -2765,8 +2762,7 @@ public class Players : MonoBehaviour
         }
         else
         {
-            NetworkView networkView = GetComponent<NetworkView>();
-            networkView.RPC("RPC_PlayerCreatedCallBackUnet", RPCMode.Server);
+            GetComponent<NetworkView>().RPC("RPC_PlayerCreatedCallBackUnet", RPCMode.Server);
         }
     }
     [RPC]
@@ -3424,8 +3420,7 @@ public class Players : MonoBehaviour
                 }
                 else
                 {
-                    NetworkView networkView = GetComponent<NetworkView>();
-                    networkView.RPC("RPC_PlayHandCallBackUnet", RPCMode.Server, selectedCards);
+                    GetComponent<NetworkView>().RPC("RPC_PlayHandCallBackUnet", RPCMode.Server, selectedCards);
                 }
             }
             if (!isTurnAcknowledged)
