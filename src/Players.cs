@@ -325,7 +325,7 @@ public class Players : MonoBehaviour
     /// Repeats the callback until the master acknowledges it. The cards are exchanged on the first
     /// pass only, so a slow acknowledgement draws no further cards.
     /// </summary>
-    IEnumerator GetExchangeAcknowledge(bool DidExchange, List<int> _cards1)
+    IEnumerator GetExchangeAcknowledge(bool DidExchange, List<int> _cards)
     {
         yield return null;
         isExchangeAcknowledged = false;
@@ -334,15 +334,15 @@ public class Players : MonoBehaviour
         {
             if (DidExchange)
             {
-                if(_cards1.Count <= 0)
+                if(_cards.Count <= 0)
                 {
                     // If the list is empty, the cards saved by DoExchange are used instead.
-                    _cards1 = new List<int>(_cardsList);
+                    _cards = new List<int>(_cardsList);
                 }
                 if (CentralVariables.CONNECTION_TYPE == CentralVariables.Connections.Internet)
                 {
                     playerUI.DeactiveExchangePanel();
-                    if (!exchanged) Exchange(_cards1);
+                    if (!exchanged) Exchange(_cards);
                     myPhotonView.RPC("RPC_ExchangeCallBack", PhotonTargets.MasterClient);
                     isMyTurn = false;
                     CentralVariables.IS_SELECTION_FOR_EXCHANGE = false;
@@ -355,7 +355,7 @@ public class Players : MonoBehaviour
                 else
                 {
                     playerUI.DeactiveExchangePanel();
-                    if (!exchanged) Exchange(_cards1);
+                    if (!exchanged) Exchange(_cards);
                     if (Network.isServer)
                     {
                         GetComponent<MultiplayerManager>().RPC_ExchangeCallBackUnet();
