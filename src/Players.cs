@@ -1928,15 +1928,15 @@ public class Players : MonoBehaviour
         bool CardsAreGreat = true;
         for (int i = 0; i < _cardsPlayedSoFar.Count; i++)
         {
-            List<int> tempCardsPlayed1 = _cardsPlayedSoFar[i].cardsPlayed;
-            tempCardsPlayed1 = CentralVariables.BubbleSortA(tempCardsPlayed1);
+            List<int> tempCardsPlayed = _cardsPlayedSoFar[i].cardsPlayed;
+            tempCardsPlayed = CentralVariables.BubbleSortA(tempCardsPlayed);
             for (int j = i + 1; j < _cardsPlayedSoFar.Count; j++)
             {
-                List<int> tempMyCard = _cardsPlayedSoFar[j].cardsPlayed;
-                tempMyCard = CentralVariables.BubbleSortA(tempMyCard);
+                List<int> tempLaterCardsPlayed = _cardsPlayedSoFar[j].cardsPlayed;
+                tempLaterCardsPlayed = CentralVariables.BubbleSortA(tempLaterCardsPlayed);
                 for (int k = 0; k < _cardsPlayedSoFar[i].cardsPlayed.Count; k++)
                 {
-                    if (CardsValue.GetValueOfCard(tempCardsPlayed1[k]) < CardsValue.GetValueOfCard(tempMyCard[k]))
+                    if (CardsValue.GetValueOfCard(tempCardsPlayed[k]) < CardsValue.GetValueOfCard(tempLaterCardsPlayed[k]))
                     {
                         CardsAreGreat = false;
                         break;
@@ -1961,18 +1961,18 @@ public class Players : MonoBehaviour
     {
         bool cardsAreGreater = false;
         int playerIndex = -1;
-        List<int> highestcards = new List<int>();
+        List<int> playerCards = new List<int>();
         for (int i = 0; i < PhotonNetwork.playerList.Length; i++)
         {
-            highestcards.Clear();
+            playerCards.Clear();
             for (int j = 0; j < _highestCards[0].cardsPlayed.Count; j++)
             {
                 if (PhotonNetwork.playerList[i].CustomProperties.ContainsKey("_cards" + j))
                 {
-                    highestcards.Add((int)PhotonNetwork.playerList[i].CustomProperties["_cards" + j]);
+                    playerCards.Add((int)PhotonNetwork.playerList[i].CustomProperties["_cards" + j]);
                 }
             }
-            cardsAreGreater = highestcards.Count == _highestCards[0].cardsPlayed.Count && MyCardsAreGreater(highestcards, _highestCards);
+            cardsAreGreater = playerCards.Count == _highestCards[0].cardsPlayed.Count && MyCardsAreGreater(playerCards, _highestCards);
             if (cardsAreGreater)
             {
                 playerIndex = GetPlayerIndexRelativeToPhoton(PhotonNetwork.playerList[i].ID);
