@@ -3095,15 +3095,15 @@ public class Players : MonoBehaviour
     private bool MyCardsAreGreater()
     {
         // This is not a copy. BubbleSortA may reorder myCard itself.
-        List<int> myCardCopy = myCard;
-        myCardCopy = CentralVariables.BubbleSortA(myCardCopy);
+        List<int> sortedMyCard = myCard;
+        sortedMyCard = CentralVariables.BubbleSortA(sortedMyCard);
         for (int i = 0; i < cardsPlayedSoFar.Count; i++)
         {
             List<int> tempCardsPlayed = cardsPlayedSoFar[i].cardsPlayed;
             tempCardsPlayed = CentralVariables.BubbleSortA(tempCardsPlayed);
-            for (int j = 0; j < myCardCopy.Count; j++)
+            for (int j = 0; j < sortedMyCard.Count; j++)
             {
-                if (CardsValue.GetValueOfCard(myCardCopy[j]) < CardsValue.GetValueOfCard(tempCardsPlayed[j]))
+                if (CardsValue.GetValueOfCard(sortedMyCard[j]) < CardsValue.GetValueOfCard(tempCardsPlayed[j]))
                 {
                     return false;
                 }
@@ -3117,8 +3117,8 @@ public class Players : MonoBehaviour
     /// </summary>
     private bool MyCardsAreGreaterThanCardsPlayed(List<int> _cardsPlayed)
     {
-        List<int> myCardCopy = myCard;
-        myCardCopy = CentralVariables.BubbleSortA(myCardCopy);
+        List<int> sortedMyCard = myCard;
+        sortedMyCard = CentralVariables.BubbleSortA(sortedMyCard);
         _cardsPlayed = CentralVariables.BubbleSortA(_cardsPlayed);
         bool CardsAreGreater = false;
         if (IsAllThreeOfClubs(_cardsPlayed))
@@ -3131,7 +3131,7 @@ public class Players : MonoBehaviour
         }
         for (int k = 0; k < _cardsPlayed.Count; k++)
         {
-            if (CardsValue.GetValueOfCard(myCardCopy[k]) <= CardsValue.GetValueOfCard(_cardsPlayed[k]))
+            if (CardsValue.GetValueOfCard(sortedMyCard[k]) <= CardsValue.GetValueOfCard(_cardsPlayed[k]))
             {
                 CardsAreGreater = false;
 
@@ -3150,8 +3150,8 @@ public class Players : MonoBehaviour
     /// </summary>
     private bool MyCardsAreGreaterOrEqualThanCardsPlayed(List<int> _cardsPlayed)
     {
-        List<int> myCardCopy = myCard;
-        myCardCopy = CentralVariables.BubbleSortA(myCardCopy);
+        List<int> sortedMyCard = myCard;
+        sortedMyCard = CentralVariables.BubbleSortA(sortedMyCard);
         _cardsPlayed = CentralVariables.BubbleSortA(_cardsPlayed);
         if (IsAllThreeOfClubs(_cardsPlayed))
         {
@@ -3163,7 +3163,7 @@ public class Players : MonoBehaviour
         }
         for (int k = 0; k < _cardsPlayed.Count; k++)
         {
-            if (CardsValue.GetValueOfCard(myCardCopy[k]) < CardsValue.GetValueOfCard(_cardsPlayed[k]))
+            if (CardsValue.GetValueOfCard(sortedMyCard[k]) < CardsValue.GetValueOfCard(_cardsPlayed[k]))
             {
                 return false;
             }
