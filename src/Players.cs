@@ -645,16 +645,14 @@ public class Players : MonoBehaviour
     [PunRPC]
     public void SyncDealerDeckAfterExchange(string cardsJson)
     {
-        CardsJson dealCards = new CardsJson();
-        dealCards = UtilsScript.GetValueFromJSON<CardsJson>(cardsJson);
+        CardsJson dealCards = UtilsScript.GetValueFromJSON<CardsJson>(cardsJson);
         Dealer.PopOutCardsFromDeck(dealCards.cards);
         Dealer.MakeDeck();
     }
     [RPC]
     public void SyncDealerDeckAfterExchangeUnet(string cardsJson)
     {
-        CardsJson dealCards = new CardsJson();
-        dealCards = UtilsScript.GetValueFromJSON<CardsJson>(cardsJson);
+        CardsJson dealCards = UtilsScript.GetValueFromJSON<CardsJson>(cardsJson);
         Dealer.PopOutCardsFromDeck(dealCards.cards);
         Dealer.MakeDeck();
     }
@@ -1080,8 +1078,7 @@ public class Players : MonoBehaviour
     [PunRPC]
     public void SyncDealerDeckAfterRestartingRound(string _cardsJson)
     {
-        CardsJson dealCards = new CardsJson();
-        dealCards = UtilsScript.GetValueFromJSON<CardsJson>(_cardsJson);
+        CardsJson dealCards = UtilsScript.GetValueFromJSON<CardsJson>(_cardsJson);
         Dealer.PopOutCardsFromDeck(dealCards.cards);
     }
     [PunRPC]
@@ -1641,8 +1638,7 @@ public class Players : MonoBehaviour
                 cardsPlayedSoFar[i].cardsPlayed = CentralVariables.BubbleSort(cardsPlayedSoFar[i].cardsPlayed);
             }
             myCard = CentralVariables.BubbleSort(myCard);
-            List<int> highestCards = new List<int>();
-            highestCards = cardsPlayedSoFar[0].cardsPlayed;
+            List<int> highestCards = cardsPlayedSoFar[0].cardsPlayed;
             for (int i = 0; i < cardsPlayedSoFar.Count; i++)
             {
                 if (CardsValue.GetValueOfCard(highestCards[0]) < CardsValue.GetValueOfCard(cardsPlayedSoFar[i].cardsPlayed[0]))
@@ -1847,8 +1843,7 @@ public class Players : MonoBehaviour
             {
                 cardsPlayedSoFar[i].cardsPlayed = CentralVariables.BubbleSort(cardsPlayedSoFar[i].cardsPlayed);
             }
-            List<CardsPlayedSoFar> tempList = new List<CardsPlayedSoFar>();
-            tempList = cardsPlayedSoFar;
+            List<CardsPlayedSoFar> tempList = cardsPlayedSoFar;
             myCard = CentralVariables.BubbleSort(myCard);
             List<int> highestCards = new List<int>();
             int indexToRemove = 0;
@@ -3274,9 +3269,7 @@ public class Players : MonoBehaviour
     private IEnumerator TimeOut()
     {
         yield return new WaitForSeconds(CentralVariables.TIMEOUT_DELAY);
-        List<int> _card = new List<int>();
-
-        _card = GetSmallestCard();
+        List<int> _card = GetSmallestCard();
 
         if (!CentralVariables.IS_PLAY_BUTTON_PRESSED)
         {
