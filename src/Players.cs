@@ -679,8 +679,7 @@ public class Players : MonoBehaviour
     public void SetLastLeaderPlayerIndexInRoom(int _playerIndex)
     {
         ExitGames.Client.Photon.Hashtable ht = new ExitGames.Client.Photon.Hashtable();
-        int count = 0;
-        count = GetCountForLeadersIndexes();
+        int count = GetCountForLeadersIndexes();
         IncreamentLeadersIndexes();
         ht.Add("LPI" + count, _playerIndex);
         GetComponent<MultiplayerManager>().CurrentDealerTextInRoom.text = "Current Dealer In Room : " + _playerIndex;
@@ -692,8 +691,7 @@ public class Players : MonoBehaviour
     public static int GetLastLeaderPlayerIndexFromRoom()
     {
         int playerIndex = -1;
-        int count = 0;
-        count = GetCountForLeadersIndexes();
+        int count = GetCountForLeadersIndexes();
         if (PhotonNetwork.room.CustomProperties.ContainsKey("LPI" + (count - 1).ToString()))
         {
             int.TryParse(PhotonNetwork.room.CustomProperties["LPI" + (count - 1).ToString()].ToString(), out playerIndex);
@@ -762,8 +760,7 @@ public class Players : MonoBehaviour
 
     public static void ReIntializeLeaderIndexesInRoom()
     {
-        int count = 0;
-        count = GetCountForLeadersIndexes();
+        int count = GetCountForLeadersIndexes();
         for (int i = 0; i < count; i++)
         {
             DeleteLeaderPlayerKeyAtIndex(i);
@@ -1715,8 +1712,7 @@ public class Players : MonoBehaviour
         else
         {
             Debug.LogError("--- NOT Leader ---");
-            int count = 0;
-            count = GetCountForLeadersIndexes();
+            int count = GetCountForLeadersIndexes();
             int newleaderplayerindex = GetLastLeaderPlayerIndex(count);
             while (!checkIfThePlayerIsConnected(newleaderplayerindex) && newleaderplayerindex != -1)
             {
@@ -1827,8 +1823,7 @@ public class Players : MonoBehaviour
     public int GetNewLeaderPlayerIndex()
     {
         Debug.LogError("--- NOT Leader ---");
-        int count = 0;
-        count = GetCountForLeadersIndexes();
+        int count = GetCountForLeadersIndexes();
         int newleaderplayerindex = GetLastLeaderPlayerIndex(count);
         while (!checkIfThePlayerIsConnected(newleaderplayerindex) && newleaderplayerindex != -1)
         {
@@ -2073,8 +2068,7 @@ public class Players : MonoBehaviour
         AllPlayersInfo allPlayersInfo = UtilsScript.GetValueFromJSON<AllPlayersInfo>(_info);
         string lossMessage = string.Empty;
 
-        int remainingChips = 0;
-        remainingChips = CardsValue.GetValueOfCard(CentralVariables.H_CARDS[CentralVariables.H_CARDS.Count - 1]);
+        int remainingChips = CardsValue.GetValueOfCard(CentralVariables.H_CARDS[CentralVariables.H_CARDS.Count - 1]);
         for (int i = 0; i < allPlayersInfo.count; i++)
         {
 
