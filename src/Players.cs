@@ -717,7 +717,7 @@ public class Players : MonoBehaviour
     public static int GetCountForLeadersIndexes()
     {
         int count = 0;
-        if ((PhotonNetwork.room.CustomProperties.ContainsKey("LeaderCount")))
+        if (PhotonNetwork.room.CustomProperties.ContainsKey("LeaderCount"))
         {
             int.TryParse(PhotonNetwork.room.CustomProperties["LeaderCount"].ToString(), out count);
         }
@@ -1380,8 +1380,7 @@ public class Players : MonoBehaviour
 
         PhotonView photonView = PhotonView.Get(this);
         ExitGames.Client.Photon.Hashtable properties = new ExitGames.Client.Photon.Hashtable();
-        int CardsPlayedCount = 0;
-        properties.Add("NUMBER_OFCARDS_PLAYED", CardsPlayedCount);
+        properties.Add("NUMBER_OFCARDS_PLAYED", 0);
         PhotonNetwork.player.SetCustomProperties(properties);
         photonView.RPC("RPC_PlayerCreatedCallBack", PhotonTargets.MasterClient);
     }
