@@ -634,7 +634,6 @@ public class MultiplayerManager : MonoBehaviour
         else
         {
             numberOfPlayers = networkPlayers.Count;
-            string[] turnListToStringArray = CentralVariables.ListToString(turnList);
             TurnListJson turnListJson = new TurnListJson();
             turnListJson.turnList = turnList;
             myNetworkView.RPC("SetPlayerUnet", RPCMode.All, numberOfPlayers, UtilsScript.GetJSONFromObject(turnListJson));
@@ -1497,7 +1496,6 @@ public class MultiplayerManager : MonoBehaviour
     void MakeNetworkPlayers()
     {
         networkPlayers.Clear();
-        var numberOfPlayers = Network.connections.Length;
         networkPlayers.Add(Network.player);
         for (int i = 0; i < Network.connections.Length; i++)
         {
@@ -1542,7 +1540,6 @@ public class MultiplayerManager : MonoBehaviour
     void CreatePlayers(NetworkView _networkview)
     {
         numberOfPlayers = networkPlayers.Count;
-        string[] turnListToStringArray = CentralVariables.ListToString(turnList);
 
         TurnListJson turnListJson = new TurnListJson();
         turnListJson.turnList = turnList;
@@ -2115,7 +2112,6 @@ public class MultiplayerManager : MonoBehaviour
             _index--;
         }
         dealerIndex = _index;
-        ExitGames.Client.Photon.Hashtable roomProps = new ExitGames.Client.Photon.Hashtable();
         InitializeNextRound();
     }
 
@@ -2544,7 +2540,6 @@ public class MultiplayerManager : MonoBehaviour
     void UpdateConnectionsUI()
     {
         int count = 0;
-        int j = 0;
         if (CentralVariables.CONNECTION_TYPE == CentralVariables.Connections.Internet)
         {
             for (int i = 0; i < PhotonNetwork.playerList.Length; i++)
@@ -2560,7 +2555,6 @@ public class MultiplayerManager : MonoBehaviour
             {
                 count = i + 1;
                 menuMultiplayer.playerNamesUI[i].text = count + ". " + Network.connections[i].ipAddress;
-                j++;
             }
         }
     }
@@ -2766,7 +2760,6 @@ public class MultiplayerManager : MonoBehaviour
                 Debug.Log("Setting new dealer: " + dealerIndex);
                 myPhotonView.RPC("SetDealer", gamePlayers[dealerIndex].photonPlayer, -1);
                 myPhotonView.RPC("WaitForDeal", PhotonTargets.All);
-                ExitGames.Client.Photon.Hashtable roomProps = new ExitGames.Client.Photon.Hashtable();
             }
             else
             {
@@ -2961,13 +2954,11 @@ public class MultiplayerManager : MonoBehaviour
                 }
                 else
                 {
-                    int tempCountNotSpecConnected = 0;
                     var nonSpect = new List<GamePlayer>();
                     foreach (GamePlayer player in gamePlayers)
                     {
                         if (!player.IsSpectator && player.isConnectedToGame)
                         {
-                            tempCountNotSpecConnected++;
                             nonSpect.Add(player);
                         }
                     }
