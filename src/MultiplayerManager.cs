@@ -300,8 +300,7 @@ public class MultiplayerManager : MonoBehaviour
     [PunRPC]
     public void SyncAllPlayersInfo(string _infoJson)
     {
-        AllPlayersInfo infoJSON = UtilsScript.GetValueFromJSON<AllPlayersInfo>(_infoJson);
-        allPlayersInfo = infoJSON;
+        allPlayersInfo = UtilsScript.GetValueFromJSON<AllPlayersInfo>(_infoJson);
         GetComponent<Players>().SetAllPlayersInfo(allPlayersInfo);
     }
 
@@ -497,10 +496,9 @@ public class MultiplayerManager : MonoBehaviour
             {
                 if (networkPlayers[i].ipAddress == Network.player.ipAddress)
                 {
-                    Players netPlayer = GetComponent<Players>();
                     string tempNoPlayerIndex = BitConverter.ToInt32(System.Net.IPAddress.Parse(networkPlayers[i].ipAddress).GetAddressBytes(), 0).ToString();
                     Debug.Log(tempNoPlayerIndex);
-                    netPlayer.SetIndexUNET(i, int.Parse(tempNoPlayerIndex));
+                    GetComponent<Players>().SetIndexUNET(i, int.Parse(tempNoPlayerIndex));
                 }
                 else
                 {
@@ -1555,12 +1553,11 @@ public class MultiplayerManager : MonoBehaviour
         }
 
         var cards = new CardsJson();
-        Players netPlayer = GetComponent<Players>();
         for (int j = 0; j < 7; j++)
         {
             cards.cards.Add(Dealer.PopoutCardFromDeck());
         }
-        netPlayer.GetCardsForDeckUnet(UtilsScript.GetJSONFromObject(cards));
+        GetComponent<Players>().GetCardsForDeckUnet(UtilsScript.GetJSONFromObject(cards));
         cards.cards.Clear();
         foreach (NetworkPlayer player in Network.connections)
         {
