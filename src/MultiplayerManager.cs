@@ -2150,8 +2150,8 @@ public class MultiplayerManager : MonoBehaviour
             eliminatedPlayerCount++;
         }
 
-        cCounter++;
-        if (cCounter >= GetConnectedPlayers().Count)
+        nextGameCallBackCounter++;
+        if (nextGameCallBackCounter >= GetConnectedPlayers().Count)
         {
             FlushAllPlayersInfo();
             myPhotonView.RPC("GetPlayer", PhotonTargets.All);
@@ -2159,7 +2159,7 @@ public class MultiplayerManager : MonoBehaviour
         }
     }
 
-    int cCounter;
+    int nextGameCallBackCounter;
     bool cContinue;
     [RPC]
     public void RPC_StartNextGameCallBackUnet(int _index, bool isSomeoneEliminated, int _chipsDeducted)
@@ -2168,11 +2168,11 @@ public class MultiplayerManager : MonoBehaviour
         {
             eliminatedPlayerCount++;
         }
-        cCounter++;
+        nextGameCallBackCounter++;
 
         if (CentralVariables.CONNECTION_TYPE == CentralVariables.Connections.Internet)
         {
-            if (cCounter >= PhotonNetwork.playerList.Length)
+            if (nextGameCallBackCounter >= PhotonNetwork.playerList.Length)
             {
                 FlushAllPlayersInfo();
                 myPhotonView.RPC("GetPlayer", PhotonTargets.All);
@@ -2181,7 +2181,7 @@ public class MultiplayerManager : MonoBehaviour
         }
         else
         {
-            if (cCounter >= networkPlayers.Count)
+            if (nextGameCallBackCounter >= networkPlayers.Count)
             {
                 FlushAllPlayersInfo();
                 myNetworkView.RPC("GetPlayerUnet", RPCMode.All);
@@ -2234,7 +2234,7 @@ public class MultiplayerManager : MonoBehaviour
         //add delay as callbacks can come a bit later
         yield return new WaitForSeconds(1f);
 
-        cCounter = 0;
+        nextGameCallBackCounter = 0;
         callBackCount = 0;
         
         Debug.Log("Checking if there are still players left to play");
@@ -2302,7 +2302,7 @@ public class MultiplayerManager : MonoBehaviour
         {
             yield return null;
         }
-        cCounter = 0;
+        nextGameCallBackCounter = 0;
         callBackCount = 0;
         if (networkPlayers.Count - eliminatedPlayerCount == 1 || (networkPlayers.Count - eliminatedPlayerCount == 0))
         {
