@@ -2824,8 +2824,8 @@ public class MultiplayerManager : MonoBehaviour
         currentHandCount--;
         _roomProps.Add(ROOM_PROPERTIES_STRING.CURRENT_HAND_COUNT, currentHandCount);
         PhotonNetwork.room.SetCustomProperties(_roomProps);
-        int NoCardsDealt = (int)PhotonNetwork.player.CustomProperties["NUMBER_OFCARDS_PLAYED"];
-        if (currentHandCount > 0 && (NoCardsDealt) % currentHandCount != 0)
+        int countOfCardsPlayed = (int)PhotonNetwork.player.CustomProperties["NUMBER_OFCARDS_PLAYED"];
+        if (currentHandCount > 0 && countOfCardsPlayed % currentHandCount != 0)
         {
             Debug.LogError("NOCD111: Issue: Spotted");
             int cardDeals = (int)PhotonNetwork.room.CustomProperties[ROOM_PROPERTIES_STRING.NUMBER_OF_CARDS_TO_DEAL];
