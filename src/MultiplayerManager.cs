@@ -683,7 +683,7 @@ public class MultiplayerManager : MonoBehaviour
             {
                 numberOfCardsToDeal--;
             }
-            totalNumberOfCardsDealt = numberOfCardsToDeal * (GetConnectedNonSpectatorPlayers().Count);
+            totalNumberOfCardsDealt = numberOfCardsToDeal * GetConnectedNonSpectatorPlayers().Count;
         }
         else
         {
@@ -1770,13 +1770,13 @@ public class MultiplayerManager : MonoBehaviour
                 if (cardsCount >= (int)PhotonNetwork.room.CustomProperties[ROOM_PROPERTIES_STRING.NUMBER_OF_CARDS_DEALT])
                 {
                     Debug.Log("Checking game looser");
-                    Debug.Log("Cards: " + cardsCount + " , NoCD : " + (int)(PhotonNetwork.room.CustomProperties[ROOM_PROPERTIES_STRING.NUMBER_OF_CARDS_DEALT]));
+                    Debug.Log("Cards: " + cardsCount + " , NoCD : " + (int)PhotonNetwork.room.CustomProperties[ROOM_PROPERTIES_STRING.NUMBER_OF_CARDS_DEALT]);
                     CheckForGameLoser();
                 }
                 else
                 {
                     Debug.Log("Checking round looser");
-                    Debug.Log("Cards: " + cardsCount + " , NoCD : " + (int)(PhotonNetwork.room.CustomProperties[ROOM_PROPERTIES_STRING.NUMBER_OF_CARDS_DEALT]));
+                    Debug.Log("Cards: " + cardsCount + " , NoCD : " + (int)PhotonNetwork.room.CustomProperties[ROOM_PROPERTIES_STRING.NUMBER_OF_CARDS_DEALT]);
                     StartCoroutine(CallRoundEndAfterDelay(CheckForRoundLoser));
                 }
             }
@@ -1929,8 +1929,8 @@ public class MultiplayerManager : MonoBehaviour
     [PunRPC]
     public void RPC_PlayHandCallBack(string _cardJson, int turn)
     {
-        Debug.Log("RPC_PlayHandCallBack : turn : " + turn + " ,  fromRoomProp : " + ((int) PhotonNetwork.room.CustomProperties[ROOM_PROPERTIES_STRING.CURRENT_TURN]));
-        Debug.Log("RPC_PlayHandCallBack : currentHand fromRoomProp : " + ((int) PhotonNetwork.room.CustomProperties[ROOM_PROPERTIES_STRING.CURRENT_HAND_COUNT]));
+        Debug.Log("RPC_PlayHandCallBack : turn : " + turn + " ,  fromRoomProp : " + (int) PhotonNetwork.room.CustomProperties[ROOM_PROPERTIES_STRING.CURRENT_TURN]);
+        Debug.Log("RPC_PlayHandCallBack : currentHand fromRoomProp : " + (int) PhotonNetwork.room.CustomProperties[ROOM_PROPERTIES_STRING.CURRENT_HAND_COUNT]);
         if (previousCardsJson.Equals(_cardJson))
         {
             Debug.Log("Duplicate Call identified at RPC_PlayHandCallBack, ignoring");
@@ -2995,7 +2995,7 @@ public class MultiplayerManager : MonoBehaviour
                 {
                     numberOfCardsDealtPlayerwise = (int) PhotonNetwork.room.CustomProperties[ROOM_PROPERTIES_STRING.NUMBER_OF_CARDS_DEALT];
                     if (PhotonNetwork.room.CustomProperties.ContainsKey(ROOM_PROPERTIES_STRING.NUMBER_OF_CARDS_TO_DEAL))
-                        numberOfCardsDealtPlayerwise = numberOfCardsDealtPlayerwise - ((int) PhotonNetwork.room.customProperties[ROOM_PROPERTIES_STRING.NUMBER_OF_CARDS_TO_DEAL]);
+                        numberOfCardsDealtPlayerwise = numberOfCardsDealtPlayerwise - (int) PhotonNetwork.room.customProperties[ROOM_PROPERTIES_STRING.NUMBER_OF_CARDS_TO_DEAL];
                 }
                 int cardsTillNow = 0;
                 if (PhotonNetwork.room.CustomProperties.ContainsKey(ROOM_PROPERTIES_STRING.CARDS_COUNT))
@@ -3299,7 +3299,7 @@ public class MultiplayerManager : MonoBehaviour
         int count = 0;
         foreach (PhotonPlayer player in PhotonNetwork.playerList)
         {
-            if (!((bool)player.CustomProperties["isSpectating"]))
+            if (!(bool)player.CustomProperties["isSpectating"])
             {
                 count++;
             }

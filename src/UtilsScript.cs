@@ -80,7 +80,7 @@ public class UtilsScript : MonoBehaviour
             // 255 items.
             do provider.GetBytes(box);
             while (!(box[0] < n * (Byte.MaxValue / n)));
-            int k = (box[0] % n);
+            int k = box[0] % n;
             n--;
             T value = list[k];
             list[k] = list[n];
