@@ -496,14 +496,14 @@ public class MultiplayerManager : MonoBehaviour
             {
                 if (networkPlayers[i].ipAddress == Network.player.ipAddress)
                 {
-                    string tempNoPlayerIndex = BitConverter.ToInt32(System.Net.IPAddress.Parse(networkPlayers[i].ipAddress).GetAddressBytes(), 0).ToString();
-                    Debug.Log(tempNoPlayerIndex);
-                    GetComponent<Players>().SetIndexUNET(i, int.Parse(tempNoPlayerIndex));
+                    string tempPlayerID = BitConverter.ToInt32(System.Net.IPAddress.Parse(networkPlayers[i].ipAddress).GetAddressBytes(), 0).ToString();
+                    Debug.Log(tempPlayerID);
+                    GetComponent<Players>().SetIndexUNET(i, int.Parse(tempPlayerID));
                 }
                 else
                 {
-                    string tempNoPlayerIndex = BitConverter.ToInt32(System.Net.IPAddress.Parse(networkPlayers[i].ipAddress).GetAddressBytes(), 0).ToString();
-                    myNetworkView.RPC("SetIndexUNET", networkPlayers[i], i, int.Parse(tempNoPlayerIndex));
+                    string tempPlayerID = BitConverter.ToInt32(System.Net.IPAddress.Parse(networkPlayers[i].ipAddress).GetAddressBytes(), 0).ToString();
+                    myNetworkView.RPC("SetIndexUNET", networkPlayers[i], i, int.Parse(tempPlayerID));
                 }
             }
         }
@@ -773,8 +773,8 @@ public class MultiplayerManager : MonoBehaviour
                 _isInGame = false;
                 for (int i = 0; i < allPlayersInfo.count; i++)
                 {
-                    string tempPlayerIndex = BitConverter.ToInt32(System.Net.IPAddress.Parse(networkPlayer.ipAddress).GetAddressBytes(), 0).ToString();
-                    if (allPlayersInfo.AllPlayersList[i].playerID == int.Parse(tempPlayerIndex))
+                    string tempPlayerID = BitConverter.ToInt32(System.Net.IPAddress.Parse(networkPlayer.ipAddress).GetAddressBytes(), 0).ToString();
+                    if (allPlayersInfo.AllPlayersList[i].playerID == int.Parse(tempPlayerID))
                     {
                         _isInGame = allPlayersInfo.AllPlayersList[i].isInGame;
                     }
